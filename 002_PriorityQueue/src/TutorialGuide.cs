@@ -1,0 +1,10 @@
+/// <summary>
+/// Stored by position, so inserting a member shifts the values after it.
+/// </summary>
+public enum TutorialGuide {
+	Off,
+	FillOnlyEmpty,
+	FillOnlyPrimary,
+	InsideEdgeBlips,
+	OutsideEdgeBlips
+}
