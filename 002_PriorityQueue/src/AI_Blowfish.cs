@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Foam;
 using VectorExtensions;
 
 // Uses the AI_Swim movement behaviors to produce targeted movement to a

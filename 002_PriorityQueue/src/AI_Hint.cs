@@ -1,5 +1,5 @@
 using UnityEngine;
-using Foam;
+using static Foam;
 using VectorExtensions;
 
 // Implements behavior for hint markers

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Foam;
+using static Foam;
 using VectorExtensions;
 
 public class AI_JellyCrab : AI_Predator

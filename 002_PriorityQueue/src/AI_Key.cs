@@ -1,5 +1,5 @@
 using UnityEngine;
-using Foam;
+using static Foam;
 
 // This component is for key foam cells. Whenever a lock foam cell is
 // a neighbor (of this cell) for a certain amount of time then they chemically

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Foam;
+using static Foam;
 using VectorExtensions;
 
 // A cell that drifts among the foam cells causing some kind of modification

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Foam;
+using static Foam;
 
 // This class is intended to define a template from which many instances of player progress (each represented as a counter)
 // can be tracked. All counters from all users will refer to this one achievement object as its definition.

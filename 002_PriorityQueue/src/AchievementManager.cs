@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Foam;
+using static Foam;
 
 // Keeps track of key game stats and relays them to the achievement manager.
 

@@ -335,7 +335,8 @@ public class AdManager : Singleton<AdManager>, IAdManager
     {
         Failed,
         Skipped,
-        Finished
+        Finished,
+        NotFound
     }
     #endregion
 }

@@ -223,7 +223,7 @@ public class BubbleSpawner
         //----------------------------------------
 
         // for infinite levels, just keep spawning blowfish forever
-        Level l = game.level;
+        LevelAsset l = game.level;
         // An empty foam in an infinite level would leave nothing to pop, so one bubble is queued.
         if (countPending == 0 && foam.vertices.Count == 0 && l && l.isInfinite)
         {

@@ -11,7 +11,7 @@ public static class ColorUtils {
         return new Color( (0xFF & (hex32 >> 24)) / 255f, (0xFF & (hex32 >> 16)) / 255f, (0xFF & (hex32 >> 8)) / 255f, (0xFF & hex32) / 255f );
     }
 
-    public static Color SetAlpha( Color col, float alpha ){
+    public static Color SetAlpha( this Color col, float alpha ){
         col.a = alpha;
         return col;
     }

@@ -257,7 +257,7 @@ public class GameController : MonoBehaviour {
 
 
                         Singleton<AdManager>.Instance.Play(placement, delegate(AdPlacement ad, AdManager.PlayResult result) {
-                              if (result == AdManager.PlayResult.FailedToPlay) {
+                              if (result == AdManager.PlayResult.Failed) {
                                     // we do not resume game or reset the retry timer because the ad is now marked for display at a later time. When the user asks for next level, they'll proceed
 
                                     AdLoadingOverlay.ShowErrorPopup(delegate{
@@ -286,7 +286,7 @@ public class GameController : MonoBehaviour {
                   // interval applies. Otherwise the tutorial or normal interval applies, depending
                   // on the profile.
                   if (Singleton<AdManager>.Instance.countAdsWatched > 0) {
-                        if (Singleton<AdManager>.Instance.adLastShown != null && Singleton<AdManager>.Instance.adLastShown.type == AdPlacement.Type.Reward) {
+                        if (Singleton<AdManager>.Instance.adLastShown != null && Singleton<AdManager>.Instance.adLastShown.type == AdType.RewardVideo) {
                               remotekey = "ads_MinutesAfterRewardAd";
                               seconds = defaultMinAfterRewardAd;
                         }
@@ -722,7 +722,7 @@ public class GameController : MonoBehaviour {
             if (hudLandscape.fader) hudLandscape.fader.alpha = 0;
 
             // The first random tweak waits 5 s after the level starts.
-            timeToNextTweak = (level.tweakPressures == TweakPressure.None) ? float.MaxValue : Time.time + 5.0f;   // do one extra warm-up delay before starting the tweaks
+            timeToNextTweak = (level.tweakPressures == TweakPressure.Off) ? float.MaxValue : Time.time + 5.0f;   // do one extra warm-up delay before starting the tweaks
             ringInner.transform.localScale = Vector3.one * level.innerRadius;
             ringOuter.transform.localScale = Vector3.one * level.outerRadius;
             ringInner.gameObject.SetActive(level.hasGoal(LevelAsset.Goal.Type.SizeReduction));

@@ -250,7 +250,7 @@ public class LevelSolvedController : MonoBehaviour
             // win.
             progress.tries = 0;
             // Saved at once, before the next level loads.
-            Profile.current.Save(isImmediate: true);
+            Profile.current.Save(true);
         }
 
         game.gotoNextLevel(true);

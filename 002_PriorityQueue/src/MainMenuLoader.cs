@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
-using Foam;
 using TMPro;
 using UnityEngine.Serialization;
 using System.IO;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Foam;
+using static Foam;
 
 [RequireComponent(typeof(SpriteRenderer))]
 public class Marker : MonoBehaviour

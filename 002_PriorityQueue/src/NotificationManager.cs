@@ -114,7 +114,7 @@ public class NotificationManager : MonoBehaviour
         if (Utils.inProductionBuild) // disable on developer builds so that we don't eat up allowed daily allotment on iOS
         {
             // Later notify that the higher number of moves is ready.
-            if (Profile.current.canPlayInfinity && Profile.current.infinite.remainingMoves < InfiniteLevelProgress.maxMoves)
+            if (Profile.current.canPlayInfinity && Profile.current.infinite.remainingMoves < InfiniteGame.movesWhenFull)
             {
                 when = DateTime.Now.AddSeconds(Profile.current.infinite.secondsToFullMoves);
                 SchedulePlusFollowup("infinite_ready", ScriptLocalization.Notification.infinite_ready_body, soundIndexRoutine, when, null, worldInfinite.nameOfNotifyIcon);

@@ -180,8 +180,8 @@ public class ShakeIt : MonoBehaviour
 					offset = (Mathf.SmoothStep(1.0f, -1.0f, Mathf.SmoothStep(0.0f, 1.0f, 0.5f*loop))) * Vector3.one;
 					} break;
 				case Effect.Bounce: {
-					float angle = value * Mathf.PI;
-					offset = Mathf.Abs(Mathf.Sin(angle)) * Vector3.one;
+					float bounceAngle = value * Mathf.PI;
+					offset = Mathf.Abs(Mathf.Sin(bounceAngle)) * Vector3.one;
 					} break;
 				}
 				offset.Scale(amplitude); // element-wise amplitude

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Diagnostics;
-using Foam;
+using static Foam;
 using System.Text;
 using Unity.IL2CPP.CompilerServices;
 

@@ -47,8 +47,8 @@ public class UIFaultScreen : MonoBehaviour, UIFader.IFadeInEndHandler {
 		// register for achievement
 		if (AchievementManager.instance) {
 			// Any reason other than the first two counts as a lost star.
-			Achievement.Type achiev = (reason == Reason.BoundaryFault) ? Achievement.Type.BoundaryFaults :
-				((reason == Reason.PredatorKill) ? Achievement.Type.PredatorsKilled : Achievement.Type.StarsLost);
+			Achievement.Type achiev = (reason == Reason.BoundaryFault) ? Achievement.Type.StruggleBoundary :
+				((reason == Reason.PredatorKill) ? Achievement.Type.StruggleJellyCrab : Achievement.Type.StruggleStarLost);
 			bool queue = AchievementManager.instance.Update_Increment(achiev);
 			// Saves only when the increment reports something to queue.
 			if (queue) {

@@ -96,7 +96,7 @@ public abstract class UIScreenMonetize : MonoBehaviour, UIFader.IFadeInEndHandle
 
         // Tickets are spent before the reward is granted, and the screen then fades out, which
         // also restores the game visuals.
-        ticketCounter.ChangeValue(-usage, setLimits: true, log: true);
+        ticketCounter.ChangeValue(-usage, true, true);
         rewardPurchase();
 
         GetComponent<UIFader>().fadeOut();

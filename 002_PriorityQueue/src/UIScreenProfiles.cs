@@ -228,14 +228,14 @@ public class UIScreenProfiles : UIScreen
             if (newProfile)
             {
                 newProfile.indexName = nameIndex;
-                newProfile.Save(saveCloud:true);
+                newProfile.Save(true);
                 PlayProfile(newProfile);
             }
         }
         else
         {
             profileForPrompt.indexName = nameIndex;
-            profileForPrompt.Save(saveCloud: true);
+            profileForPrompt.Save(true);
             RefreshProfileSlots();
         }
     }

@@ -1,0 +1,530 @@
+// Stand-in for TextMesh Pro: TMP_Text keeps its text, formats SetText placeholders, and lays the text out monospace into textInfo and a mesh.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public abstract class TMP_Text : MaskableGraphic
+	{
+		// Monospace metrics as fractions of the font size.
+		const float kAdvance = 0.5f;
+		const float kAscender = 0.8f;
+		const float kLineHeight = 1f;
+
+		[SerializeField] protected string m_text = string.Empty;
+		[SerializeField] protected TMP_FontAsset m_fontAsset;
+		[SerializeField] protected float m_fontSize = 36;
+		[SerializeField] protected float m_fontSizeMin = 18;
+		[SerializeField] protected float m_fontSizeMax = 72;
+		[SerializeField] protected bool m_enableAutoSizing;
+		[SerializeField] protected bool m_enableWordWrapping = true;
+		[SerializeField] protected bool m_isRichText = true;
+		[SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+		[SerializeField] protected Vector4 m_margin = Vector4.zero;
+		[SerializeField] protected TextRenderFlags m_renderMode = TextRenderFlags.Render;
+		[SerializeField] protected bool m_ignoreRectMaskCulling;
+
+		protected bool m_havePropertiesChanged = true;
+		[NonSerialized] bool m_layoutDirty = true;
+		[NonSerialized] Rect m_layoutRect;
+		[NonSerialized] TMP_TextInfo m_textInfo;
+		[NonSerialized] Mesh m_mesh;
+		[NonSerialized] Bounds m_bounds;
+
+		public virtual string text {
+			get { return m_text; }
+			set {
+				if (m_text == value)
+					return;
+				m_text = value ?? string.Empty;
+				SetVerticesDirty();
+			}
+		}
+
+		public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; SetAllDirty(); } }
+		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; SetVerticesDirty(); } }
+		public float fontSizeMin { get { return m_fontSizeMin; } set { m_fontSizeMin = value; SetVerticesDirty(); } }
+		public float fontSizeMax { get { return m_fontSizeMax; } set { m_fontSizeMax = value; SetVerticesDirty(); } }
+		public bool enableAutoSizing { get { return m_enableAutoSizing; } set { m_enableAutoSizing = value; SetVerticesDirty(); } }
+		public bool enableWordWrapping { get { return m_enableWordWrapping; } set { m_enableWordWrapping = value; SetVerticesDirty(); } }
+		public bool richText { get { return m_isRichText; } set { m_isRichText = value; SetVerticesDirty(); } }
+		public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; SetVerticesDirty(); } }
+		public Vector4 margin { get { return m_margin; } set { m_margin = value; SetVerticesDirty(); } }
+		public TextRenderFlags renderMode { get { return m_renderMode; } set { m_renderMode = value; } }
+		public bool ignoreRectMaskCulling { get { return m_ignoreRectMaskCulling; } set { m_ignoreRectMaskCulling = value; } }
+		// Set by changes and cleared only by ForceMeshUpdate, so a LateUpdate that checks it sees every change.
+		public bool havePropertiesChanged { get { return m_havePropertiesChanged; } set { m_havePropertiesChanged = value; if (value) m_layoutDirty = true; } }
+
+		public float alpha {
+			get { return color.a; }
+			set {
+				Color c = color;
+				c.a = value;
+				color = c;
+			}
+		}
+
+		public Mesh mesh {
+			get {
+				if (m_mesh == null)
+					m_mesh = new Mesh();
+				return m_mesh;
+			}
+		}
+
+		// Laid out on first read after a change, as if the canvas had drawn the text.
+		public TMP_TextInfo textInfo {
+			get {
+				EnsureLayout();
+				return m_textInfo;
+			}
+		}
+
+		public Bounds bounds {
+			get {
+				EnsureLayout();
+				return m_bounds;
+			}
+		}
+		public Bounds textBounds { get { return bounds; } }
+
+		public float preferredWidth { get { return GetPreferredValues().x; } }
+		public float preferredHeight { get { return GetPreferredValues().y; } }
+
+		public override void SetVerticesDirty()
+		{
+			m_havePropertiesChanged = true;
+			m_layoutDirty = true;
+			base.SetVerticesDirty();
+		}
+
+		public void SetText(string text)
+		{
+			this.text = text;
+		}
+
+		public void SetText(StringBuilder text)
+		{
+			this.text = text == null ? string.Empty : text.ToString();
+		}
+
+		public void SetText(string text, float arg0)
+		{
+			this.text = Format(text, arg0, 0, 0);
+		}
+
+		public void SetText(string text, float arg0, float arg1)
+		{
+			this.text = Format(text, arg0, arg1, 0);
+		}
+
+		public void SetText(string text, float arg0, float arg1, float arg2)
+		{
+			this.text = Format(text, arg0, arg1, arg2);
+		}
+
+		// TMP placeholders: {n} is argument n with no decimals, {n:d} with d decimals.
+		static string Format(string format, float arg0, float arg1, float arg2)
+		{
+			if (format == null)
+				return string.Empty;
+			var sb = new StringBuilder(format.Length + 8);
+			for (int i = 0; i < format.Length; i++) {
+				char c = format[i];
+				int close = c == '{' ? format.IndexOf('}', i + 1) : -1;
+				if (close > i + 1) {
+					string inner = format.Substring(i + 1, close - i - 1);
+					string[] parts = inner.Split(':');
+					int index, decimals = 0;
+					if (int.TryParse(parts[0], NumberStyles.None, CultureInfo.InvariantCulture, out index) && index <= 2
+						&& (parts.Length == 1 || (parts.Length == 2 && int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out decimals)))) {
+						float v = index == 0 ? arg0 : index == 1 ? arg1 : arg2;
+						sb.Append(Math.Round((double)v, decimals, MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture));
+						i = close;
+						continue;
+					}
+				}
+				sb.Append(c);
+			}
+			return sb.ToString();
+		}
+
+		public void ForceMeshUpdate()
+		{
+			ForceMeshUpdate(false);
+		}
+
+		public void ForceMeshUpdate(bool ignoreActiveState)
+		{
+			GenerateTextMesh();
+			m_havePropertiesChanged = false;
+		}
+
+		public void UpdateVertexData()
+		{
+			UpdateVertexData(TMP_VertexDataUpdateFlags.All);
+		}
+
+		// Uploads the (possibly edited) meshInfo arrays to the mesh.
+		public void UpdateVertexData(TMP_VertexDataUpdateFlags flags)
+		{
+			TMP_MeshInfo info = textInfo.meshInfo[0];
+			Mesh m = mesh;
+			if ((flags & TMP_VertexDataUpdateFlags.Vertices) != 0)
+				m.vertices = info.vertices;
+			if ((flags & TMP_VertexDataUpdateFlags.Uv0) != 0)
+				m.uv = info.uvs0;
+			if ((flags & TMP_VertexDataUpdateFlags.Uv2) != 0)
+				m.uv2 = info.uvs2;
+			if ((flags & TMP_VertexDataUpdateFlags.Colors32) != 0)
+				m.colors32 = info.colors32;
+			m.RecalculateBounds();
+			canvasRenderer.SetMesh(m);
+		}
+
+		public override void Rebuild(CanvasUpdate update)
+		{
+			if (update != CanvasUpdate.PreRender)
+				return;
+			if (m_layoutDirty)
+				GenerateTextMesh();
+			if (m_MaterialDirty) {
+				UpdateMaterial();
+				m_MaterialDirty = false;
+			}
+		}
+
+		public Vector2 GetPreferredValues()
+		{
+			return GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity);
+		}
+
+		public Vector2 GetPreferredValues(string text)
+		{
+			return GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
+		}
+
+		public Vector2 GetPreferredValues(float width, float height)
+		{
+			return GetPreferredValues(m_text, width, height);
+		}
+
+		public Vector2 GetPreferredValues(string text, float width, float height)
+		{
+			float size = m_enableAutoSizing ? m_fontSizeMax : m_fontSize;
+			float wrapWidth = m_enableWordWrapping ? width - m_margin.x - m_margin.z : float.PositiveInfinity;
+			int lines;
+			List<Glyph> glyphs = Layout(text ?? string.Empty, size, wrapWidth, out lines);
+			float longest = 0;
+			foreach (Glyph g in glyphs) {
+				if (g.visible)
+					longest = Mathf.Max(longest, g.x + size * kAdvance);
+			}
+			return new Vector2(longest + m_margin.x + m_margin.z, lines * size * kLineHeight + m_margin.y + m_margin.w);
+		}
+
+		struct Glyph
+		{
+			public char c;
+			public int index;
+			public int line;
+			public float x;
+			public bool visible;
+		}
+
+		// One glyph per character, rich-text tags left out (<sprite> counts as one visible glyph, <br> as a line break);
+		// lines break at '\n' and, when wrapWidth is finite, after the last space that keeps a word inside the width.
+		List<Glyph> Layout(string src, float size, float wrapWidth, out int lineCount)
+		{
+			var glyphs = new List<Glyph>(src.Length);
+			float advance = size * kAdvance;
+			int line = 0, lineStart = 0, lastSpace = -1;
+			float x = 0;
+			for (int i = 0; i < src.Length; i++) {
+				char c = src[i];
+				if (c == '<' && m_isRichText) {
+					int close = src.IndexOf('>', i + 1);
+					if (close > i) {
+						string tag = src.Substring(i + 1, close - i - 1).Trim().ToLowerInvariant();
+						i = close;
+						if (tag == "br")
+							c = '\n';
+						else if (tag.StartsWith("sprite"))
+							c = '\uE000';
+						else
+							continue;
+					}
+				}
+				if (c == '\n') {
+					glyphs.Add(new Glyph { c = c, index = i, line = line, x = x, visible = false });
+					line++;
+					x = 0;
+					lineStart = glyphs.Count;
+					lastSpace = -1;
+					continue;
+				}
+				bool visible = !char.IsWhiteSpace(c) && !char.IsControl(c);
+				if (visible && x > 0 && x + advance > wrapWidth + 0.001f) {
+					if (lastSpace >= lineStart) {
+						line++;
+						x = 0;
+						for (int k = lastSpace + 1; k < glyphs.Count; k++) {
+							Glyph g = glyphs[k];
+							g.line = line;
+							g.x = x;
+							x += advance;
+							glyphs[k] = g;
+						}
+						lineStart = lastSpace + 1;
+					}
+					else {
+						line++;
+						x = 0;
+						lineStart = glyphs.Count;
+					}
+					lastSpace = -1;
+				}
+				glyphs.Add(new Glyph { c = c, index = i, line = line, x = x, visible = visible });
+				if (c == ' ' || c == '\t')
+					lastSpace = glyphs.Count - 1;
+				x += advance;
+			}
+			lineCount = glyphs.Count > 0 ? glyphs[glyphs.Count - 1].line + 1 : 0;
+			return glyphs;
+		}
+
+		void EnsureLayout()
+		{
+			if (m_textInfo == null || m_layoutDirty || CurrentRect() != m_layoutRect)
+				GenerateTextMesh();
+		}
+
+		Rect CurrentRect()
+		{
+			RectTransform rt = rectTransform;
+			return rt != null ? rt.rect : new Rect(0, 0, 0, 0);
+		}
+
+		bool Fits(List<Glyph> glyphs, int lines, float size, float width, float height)
+		{
+			if (lines * size * kLineHeight > height + 0.001f)
+				return false;
+			foreach (Glyph g in glyphs) {
+				if (g.visible && g.x + size * kAdvance > width + 0.001f)
+					return false;
+			}
+			return true;
+		}
+
+		// Fills textInfo (characters, lines, one mesh) from the text; uploads the mesh when rendering.
+		void GenerateTextMesh()
+		{
+			if (m_textInfo == null)
+				m_textInfo = new TMP_TextInfo(this);
+			TMP_TextInfo info = m_textInfo;
+			Rect rect = CurrentRect();
+			m_layoutRect = rect;
+			m_layoutDirty = false;
+
+			float left = rect.xMin + m_margin.x, right = rect.xMax - m_margin.z;
+			float top = rect.yMax - m_margin.y, bottom = rect.yMin + m_margin.w;
+			float width = right - left, height = top - bottom;
+			bool sized = width > 0 && height > 0;
+			float wrapWidth = m_enableWordWrapping && width > 0 ? width : float.PositiveInfinity;
+
+			float size = m_fontSize;
+			int lineCount;
+			List<Glyph> glyphs;
+			if (m_enableAutoSizing && sized) {
+				size = Mathf.Max(m_fontSizeMin, m_fontSizeMax);
+				glyphs = Layout(m_text, size, wrapWidth, out lineCount);
+				while (size > m_fontSizeMin && !Fits(glyphs, lineCount, size, width, height)) {
+					size = Mathf.Max(m_fontSizeMin, size - 1);
+					glyphs = Layout(m_text, size, wrapWidth, out lineCount);
+				}
+				m_fontSize = size;
+			}
+			else {
+				glyphs = Layout(m_text, size, wrapWidth, out lineCount);
+			}
+
+			float advance = size * kAdvance;
+			float lineHeight = size * kLineHeight;
+			int horizontal = (int)m_textAlignment & 0xFF;
+			int vertical = (int)m_textAlignment & 0xFF00;
+			float firstTop = vertical == 0x400 ? bottom + lineCount * lineHeight
+				: vertical == 0x200 ? (top + bottom) * 0.5f + lineCount * lineHeight * 0.5f
+				: top;
+
+			// line lengths over their visible glyphs
+			var lineLength = new float[lineCount];
+			foreach (Glyph g in glyphs) {
+				if (g.visible)
+					lineLength[g.line] = Mathf.Max(lineLength[g.line], g.x + advance);
+			}
+			var lineOffset = new float[lineCount];
+			for (int l = 0; l < lineCount; l++) {
+				lineOffset[l] = horizontal == 4 ? right - lineLength[l]
+					: horizontal == 2 ? (left + right) * 0.5f - lineLength[l] * 0.5f
+					: left;
+			}
+
+			int count = glyphs.Count;
+			if (info.characterInfo.Length < count)
+				info.characterInfo = new TMP_CharacterInfo[Mathf.NextPowerOfTwo(count)];
+			if (info.lineInfo.Length < lineCount)
+				info.lineInfo = new TMP_LineInfo[Mathf.NextPowerOfTwo(lineCount)];
+			Array.Clear(info.characterInfo, 0, info.characterInfo.Length);
+			Array.Clear(info.lineInfo, 0, info.lineInfo.Length);
+
+			int visibleCount = 0;
+			foreach (Glyph g in glyphs) {
+				if (g.visible)
+					visibleCount++;
+			}
+			var vertices = new Vector3[visibleCount * 4];
+			var colors = new Color32[visibleCount * 4];
+			var uvs0 = new Vector2[visibleCount * 4];
+			var uvs2 = new Vector2[visibleCount * 4];
+			var triangles = new int[visibleCount * 6];
+			Color32 c32 = color;
+
+			Vector3 bmin = new Vector3(float.MaxValue, float.MaxValue), bmax = new Vector3(float.MinValue, float.MinValue);
+			int v = 0, spaces = 0, words = 0;
+			bool inWord = false;
+			for (int i = 0; i < count; i++) {
+				Glyph g = glyphs[i];
+				float ascender = firstTop - g.line * lineHeight;
+				float descender = ascender - lineHeight;
+				float baseline = ascender - size * kAscender;
+				float x0 = lineOffset[g.line] + g.x, x1 = x0 + (g.c == '\n' ? 0 : advance);
+				var ci = new TMP_CharacterInfo {
+					character = g.c,
+					index = g.index,
+					isVisible = g.visible,
+					lineNumber = g.line,
+					vertexIndex = v * 4,
+					materialReferenceIndex = 0,
+					bottomLeft = new Vector3(x0, descender),
+					topLeft = new Vector3(x0, ascender),
+					topRight = new Vector3(x1, ascender),
+					bottomRight = new Vector3(x1, descender),
+					origin = new Vector3(x0, baseline),
+					xAdvance = x1,
+					ascender = ascender,
+					baseLine = baseline,
+					descender = descender,
+					pointSize = size,
+					scale = 1f,
+					color = c32
+				};
+				info.characterInfo[i] = ci;
+
+				if (g.visible) {
+					int vi = v * 4;
+					vertices[vi] = ci.bottomLeft;
+					vertices[vi + 1] = ci.topLeft;
+					vertices[vi + 2] = ci.topRight;
+					vertices[vi + 3] = ci.bottomRight;
+					uvs0[vi] = new Vector2(0, 0);
+					uvs0[vi + 1] = new Vector2(0, 1);
+					uvs0[vi + 2] = new Vector2(1, 1);
+					uvs0[vi + 3] = new Vector2(1, 0);
+					for (int k = 0; k < 4; k++)
+						colors[vi + k] = c32;
+					int ti = v * 6;
+					triangles[ti] = vi;
+					triangles[ti + 1] = vi + 1;
+					triangles[ti + 2] = vi + 2;
+					triangles[ti + 3] = vi + 2;
+					triangles[ti + 4] = vi + 3;
+					triangles[ti + 5] = vi;
+					bmin = Vector3.Min(bmin, ci.bottomLeft);
+					bmax = Vector3.Max(bmax, ci.topRight);
+					v++;
+					if (!inWord)
+						words++;
+					inWord = true;
+				}
+				else {
+					inWord = false;
+					if (g.c == ' ')
+						spaces++;
+				}
+
+				TMP_LineInfo li = info.lineInfo[g.line];
+				if (li.characterCount == 0) {
+					li.firstCharacterIndex = i;
+					li.firstVisibleCharacterIndex = -1;
+					li.lastVisibleCharacterIndex = -1;
+					li.ascender = ascender;
+					li.baseline = baseline;
+					li.descender = descender;
+					li.lineHeight = lineHeight;
+					li.width = width;
+					li.length = lineLength[g.line];
+					li.alignment = m_textAlignment;
+					li.lineExtents = new Extents(new Vector2(lineOffset[g.line], descender), new Vector2(lineOffset[g.line], ascender));
+				}
+				li.characterCount++;
+				li.lastCharacterIndex = i;
+				if (g.c == ' ')
+					li.spaceCount++;
+				if (g.visible) {
+					if (li.visibleCharacterCount == 0) {
+						li.firstVisibleCharacterIndex = i;
+						li.lineExtents.min.x = x0;
+					}
+					li.visibleCharacterCount++;
+					li.lastVisibleCharacterIndex = i;
+					li.lineExtents.max.x = x1;
+				}
+				info.lineInfo[g.line] = li;
+			}
+
+			info.characterCount = count;
+			info.lineCount = lineCount;
+			info.pageCount = lineCount > 0 ? 1 : 0;
+			info.spaceCount = spaces;
+			info.wordCount = words;
+			info.materialCount = 1;
+			info.meshInfo[0] = new TMP_MeshInfo {
+				mesh = mesh,
+				vertexCount = visibleCount * 4,
+				vertices = vertices,
+				normals = new Vector3[visibleCount * 4],
+				tangents = new Vector4[visibleCount * 4],
+				uvs0 = uvs0,
+				uvs2 = uvs2,
+				colors32 = colors,
+				triangles = triangles,
+				material = m_fontAsset != null ? m_fontAsset.material : null
+			};
+			m_bounds = visibleCount > 0 ? new Bounds((bmin + bmax) * 0.5f, bmax - bmin) : new Bounds(Vector3.zero, Vector3.zero);
+
+			if (m_renderMode == TextRenderFlags.Render) {
+				Mesh m = mesh;
+				m.Clear();
+				m.vertices = vertices;
+				m.uv = uvs0;
+				m.uv2 = uvs2;
+				m.colors32 = colors;
+				m.triangles = triangles;
+				m.RecalculateBounds();
+				canvasRenderer.SetMesh(m);
+			}
+		}
+	}
+
+	public class TextMeshProUGUI : TMP_Text {}
+
+	[RequireComponent(typeof(MeshRenderer))]
+	public class TextMeshPro : TMP_Text
+	{
+		public new Renderer renderer { get { return GetComponent<Renderer>(); } }
+	}
+}

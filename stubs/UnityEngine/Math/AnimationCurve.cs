@@ -1,0 +1,96 @@
+// Stand-in for UnityEngine: AnimationCurve and Keyframe, keys evaluated by cubic Hermite interpolation of their tangents, clamped outside.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Keyframe
+	{
+		float m_Time;
+		float m_Value;
+		float m_InTangent;
+		float m_OutTangent;
+
+		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
+
+		public Keyframe(float time, float value, float inTangent, float outTangent)
+		{
+			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
+		}
+
+		public float time { get { return m_Time; } set { m_Time = value; } }
+		public float value { get { return m_Value; } set { m_Value = value; } }
+		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+	}
+
+	[Serializable]
+	public class AnimationCurve
+	{
+		Keyframe[] m_Keys;
+
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+		public AnimationCurve() { m_Keys = new Keyframe[0]; }
+
+		// A copy, as Unity's; assigning sorts the keys by time.
+		public Keyframe[] keys {
+			get { return (Keyframe[])m_Keys.Clone(); }
+			set {
+				m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
+				Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
+			}
+		}
+
+		public int length { get { return m_Keys.Length; } }
+
+		public Keyframe this[int index] { get { return m_Keys[index]; } }
+
+		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
+
+		public int AddKey(Keyframe key)
+		{
+			for (int i = 0; i < m_Keys.Length; i++)
+				if (m_Keys[i].time == key.time) return -1;
+			Keyframe[] k = new Keyframe[m_Keys.Length + 1];
+			m_Keys.CopyTo(k, 0);
+			k[m_Keys.Length] = key;
+			keys = k;
+			return Array.IndexOf(m_Keys, key);
+		}
+
+		public float Evaluate(float time)
+		{
+			int n = m_Keys.Length;
+			if (n == 0) return 0f;
+			if (n == 1 || time <= m_Keys[0].time) return m_Keys[0].value;
+			if (time >= m_Keys[n - 1].time) return m_Keys[n - 1].value;
+			int i = 1;
+			while (m_Keys[i].time < time) i++;
+			Keyframe k0 = m_Keys[i - 1], k1 = m_Keys[i];
+			float dt = k1.time - k0.time;
+			if (dt <= 0f) return k1.value;
+			if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+			float s = (time - k0.time) / dt;
+			float s2 = s * s, s3 = s2 * s;
+			float h00 = 2f * s3 - 3f * s2 + 1f;
+			float h10 = s3 - 2f * s2 + s;
+			float h01 = -2f * s3 + 3f * s2;
+			float h11 = s3 - s2;
+			return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
+		}
+
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+			float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+		}
+
+		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+		}
+	}
+}
