@@ -1,11 +1,64 @@
-// The scene builders: each creates the GameObjects and components that the scene of that name held.
+// The scene builders: each creates the GameObjects and components that the scene of that name held,
+// with the references their fields need, and hands the animation events of its clips to the Animators.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
+using static Build;
 
 public static partial class Scenes
 {
 	public static void RegisterAll()
 	{
+		SceneManager.RegisterBuilder("Intro", Intro);
+		SceneManager.RegisterBuilder("Audio", Audio);
+		SceneManager.RegisterBuilder("Menu", Menu);
+		SceneManager.RegisterBuilder("Game", Game);
+		SceneManager.RegisterBuilder("Test_CellDistanceField", () => Test<Test_CellDistanceField>(t => t.material = new Material(Shader.Find("Unlit/Texture"))));
+		SceneManager.RegisterBuilder("Test_CellSimplification", () => Test<Test_CellSimplification>(null));
+		SceneManager.RegisterBuilder("Test_CenterWarp", () => Test<Test_CenterWarp>(t => {
+			t.image = Ui<RawImage>("Image", Canvas("Canvas").transform);
+			t.sources = new[] { new Texture2D(64, 64), new Texture2D(64, 64) };
+		}));
+		SceneManager.RegisterBuilder("Test_CirclePacker", () => Test<Test_CirclePacker>(null));
+		SceneManager.RegisterBuilder("Test_ListPerformance", () => Test<Test_ListPerformance>(null));
+		SceneManager.RegisterBuilder("Test_PhysicsPool", () => Test<Test_PhysicsPool>(null));
+	}
+
+	/// A developer's test scene: a main camera and one object with the component.
+	static void Test<T>(Action<T> wire) where T : MonoBehaviour
+	{
+		MainCamera();
+		Events();
+		var t = Go(typeof(T).Name).AddComponent<T>();
+		if (wire != null) wire(t);
+	}
+
+	static void Intro()
+	{
+		MainCamera();
+		var events = Events();
+		var canvas = Canvas("Canvas");
+		var go = Go("Intro Loader");
+		var animator = go.AddComponent<Animator>();
+		var loader = go.AddComponent<MainMenuLoader>();
+		loader.eventSystem = events;
+		loader.animatorToSignal = animator;
+		loader.boolToSetOnLoad = "Exit";
+		loader.scenesToLoad = new[] { "Menu" };
+		loader.textLoading = Text("Loading", canvas.transform);
+		loader.textTitle = Text("Title", canvas.transform, "Foam");
+		loader.trademark = Ui("Trademark", canvas.transform).GetComponent<RectTransform>();
+		loader.trademark.gameObject.SetActive(false);
+		loader.canvasForStarfieldScale = canvas;
+
+		// The intro clip: title, load the menu, wait for it; the exit clip: fade out and unload the intro.
+		animator.defaultState = "Intro";
+		animator.AddEvent("Intro", 0.2f, "ShowTrademark");
+		animator.AddEvent("Intro", 0.5f, "BeginSceneLoad");
+		animator.AddEvent("Intro", 1.0f, "WaitForSceneLoad", 1.0f);
+		animator.AddEvent("Exit", 0.2f, "HideTrademark");
+		animator.AddEvent("Exit", 1.0f, "DestroyIntroScene");
 	}
 }

@@ -373,7 +373,13 @@ public partial class Foam {
 		float minLengthSq = physics.minEdgeLength * physics.minEdgeLength;
 		var edgeSnapshot = edges.ToArray();
 		foreach (var e in edgeSnapshot) {
-			if (!e.removed && e.lengthSq < minLengthSq) {
+			if (e.removed || e.lengthSq >= minLengthSq) {
+				continue;
+			}
+			if (e.left == e.right) {
+				contractBridge(e);
+			}
+			else {
 				tryFlip(e);
 			}
 		}
@@ -560,6 +566,24 @@ public partial class Foam {
 		return true;
 	}
 
+	/// <summary>
+	/// A wall with one cell on both sides has only tension, so it shrinks; once short it is
+	/// taken out and the corner it leaves is split into proper triple corners.
+	/// </summary>
+	void contractBridge(Edge e) {
+		Vertex s = e.start, t = e.end;
+		if (s == t) {
+			return;
+		}
+		foreach (var x in s.edges) {
+			if (x != e && x.other(s) == t) {
+				return;
+			}
+		}
+		Vertex v = contractEdge(e);
+		cleanupVertex(v, true);
+	}
+
 	Cell thirdCell(Vertex v, Cell r, Cell l) {
 		bool seenR = false, seenL = false;
 		Cell third = null;
@@ -697,23 +721,25 @@ public partial class Foam {
 		for (int i = 0; i < k; ++i) {
 			wedges[i] = wedge(v, i);
 		}
+		// any run whose two sides differ gives a valid split; the narrowest corner of a cell
+		// that meets this corner only once is pulled out first
 		int best = -1;
-		float bestAngle = float.MaxValue;
+		float bestScore = float.MaxValue;
 		for (int i = 0; i < k; ++i) {
 			Cell inner = wedges[i], p = wedges[(i - 1 + k) % k], q = wedges[(i + 1) % k];
-			if (p == q || inner == p || inner == q) {
+			if (p == q) {
 				continue;
 			}
 			int seen = 0;
 			for (int j = 0; j < k; ++j) {
 				if (wedges[j] == inner) seen++;
 			}
-			if (seen != 1) {
-				continue;
+			float score = v.calculateAngle(v.edges[i], v.edges[(i + 1) % k]);
+			if (seen != 1 || inner == p || inner == q) {
+				score += 10f;
 			}
-			float angle = v.calculateAngle(v.edges[i], v.edges[(i + 1) % k]);
-			if (angle < bestAngle) {
-				bestAngle = angle;
+			if (score < bestScore) {
+				bestScore = score;
 				best = i;
 			}
 		}

@@ -27,7 +27,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return m_InstanceID; }
 		public override bool Equals(object other) {
 			var o = other as Object;
-			if (other != null && o == null) return false;
+			if (other != null && (object)o == null) return false;
 			return this == o;
 		}
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
