@@ -20,6 +20,7 @@ public static partial class Scenes
 		SceneManager.RegisterBuilder("Test_CenterWarp", () => Test<Test_CenterWarp>(t => {
 			t.image = Ui<RawImage>("Image", Canvas("Canvas").transform);
 			t.sources = new[] { new Texture2D(64, 64), new Texture2D(64, 64) };
+			t.image.texture = t.sources[0];
 		}));
 		SceneManager.RegisterBuilder("Test_CirclePacker", () => Test<Test_CirclePacker>(null));
 		SceneManager.RegisterBuilder("Test_ListPerformance", () => Test<Test_ListPerformance>(null));
@@ -29,10 +30,23 @@ public static partial class Scenes
 	/// A developer's test scene: a main camera and one object with the component.
 	static void Test<T>(Action<T> wire) where T : MonoBehaviour
 	{
-		MainCamera();
+		DebugConsole(MainCamera());
 		Events();
 		var t = Go(typeof(T).Name).AddComponent<T>();
 		if (wire != null) wire(t);
+	}
+
+	/// The developers' on-screen console (DebugUtils) with its label prefab, and DebugStats feeding it.
+	public static void DebugConsole(Camera camera)
+	{
+		var canvas = Canvas("Debug Canvas");
+		var go = Go("Debug", null, typeof(DebugUtils), typeof(DebugStats));
+		var utils = go.GetComponent<DebugUtils>();
+		utils.debugTextUI = Ui<Text>("Console", canvas.transform);
+		utils.cameraUI = camera;
+		var label = Resources.NewPrefab("DebugLabel");
+		label.AddComponent<RectTransform>();
+		utils.debugTextPrefab = label.AddComponent<Text>();
 	}
 
 	static void Intro()

@@ -21,7 +21,11 @@ namespace UnityEngine
 		public static void LogError(object message) { Write(LogType.Error, "[Error] ", message + ""); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception exception) { Write(LogType.Exception, "[Exception] ", exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
+		public static void LogException(Exception exception) {
+			string stack = exception.StackTrace ?? "";
+			string where = stack.Split('\n')[0].Trim();
+			Write(LogType.Exception, "[Exception] ", exception.GetType().Name + ": " + exception.Message + (where.Length > 0 ? " (" + where + ")" : ""), stack);
+		}
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "[Assert] ", "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, "[Assert] ", message + ""); }
