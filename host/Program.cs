@@ -157,7 +157,7 @@ public static class Program
 		var text = t.GetComponent<TMP_Text>();
 		if (text && text.enabled && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
 		var legacy = t.GetComponent<Text>();
-		if (legacy && legacy.enabled && !string.IsNullOrEmpty(legacy.text)) sb.Append(" \"").Append(legacy.text).Append('"');
+		if (legacy && legacy.enabled && !string.IsNullOrEmpty(legacy.text)) sb.Append(" \"").Append(legacy.text.Replace("\n", "\\n")).Append('"');
 		var toggle = t.GetComponent<Toggle>();
 		if (toggle) sb.Append(toggle.isOn ? " [on]" : " [off]");
 		var slider = t.GetComponent<Slider>();

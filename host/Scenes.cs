@@ -30,20 +30,21 @@ public static partial class Scenes
 	/// A developer's test scene: a main camera and one object with the component.
 	static void Test<T>(Action<T> wire) where T : MonoBehaviour
 	{
-		DebugConsole(MainCamera());
+		DebugConsole(MainCamera(), true);
 		Events();
 		var t = Go(typeof(T).Name).AddComponent<T>();
 		if (wire != null) wire(t);
 	}
 
 	/// The developers' on-screen console (DebugUtils) with its label prefab, and DebugStats feeding it.
-	public static void DebugConsole(Camera camera)
+	public static void DebugConsole(Camera camera, bool persistentText)
 	{
 		var canvas = Canvas("Debug Canvas");
 		var go = Go("Debug", null, typeof(DebugUtils), typeof(DebugStats));
 		var utils = go.GetComponent<DebugUtils>();
 		utils.debugTextUI = Ui<Text>("Console", canvas.transform);
 		utils.cameraUI = camera;
+		utils.persistentText = persistentText;
 		var label = Resources.NewPrefab("DebugLabel");
 		label.AddComponent<RectTransform>();
 		utils.debugTextPrefab = label.AddComponent<Text>();

@@ -542,6 +542,9 @@ public partial class Foam {
 			return false;
 		}
 
+		// the turned wall runs across the old one, with r's side moving out toward r
+		Vector2 along = t.point - s.point;
+		Vector2 towardR = new Vector2(along.y, -along.x);
 		Vertex v = contractEdge(e);
 		int k = v.edges.Count;
 		int run = -1;
@@ -556,7 +559,8 @@ public partial class Foam {
 				break;
 			}
 		}
-		if (run < 0 || !splitVertex(v, run, physics.minEdgeLength * 1.5f, e)) {
+		Vector2 dir = wedge(v, run < 0 ? 0 : run) == r ? towardR : -towardR;
+		if (run < 0 || !splitVertex(v, run, physics.minEdgeLength * 1.5f, e, dir)) {
 			// the corner stays a four-way one; a later pass may split it
 			return false;
 		}
@@ -621,7 +625,7 @@ public partial class Foam {
 	/// Moves edges i and i+1 (counter-clockwise) of v to a new corner joined to v by a short wall
 	/// (reuse, if given, becomes that wall).
 	/// </summary>
-	bool splitVertex(Vertex v, int i, float length, Edge reuse) {
+	bool splitVertex(Vertex v, int i, float length, Edge reuse, Vector2 direction = default(Vector2)) {
 		int k = v.edges.Count;
 		if (k < 4) {
 			return false;
@@ -638,7 +642,7 @@ public partial class Foam {
 
 		Vector2 da = a.getPointByIndex(v, 1) - v.point;
 		Vector2 db = b.getPointByIndex(v, 1) - v.point;
-		Vector2 dir = da.normalized + db.normalized;
+		Vector2 dir = direction.sqrMagnitude > 1e-12f ? direction : da.normalized + db.normalized;
 		if (dir.sqrMagnitude < 1e-8f) {
 			dir = new Vector2(-da.y, da.x);
 		}
