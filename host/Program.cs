@@ -14,6 +14,7 @@ using TMPro;
 public static class Program
 {
 	const float frame = 1f / 60f;
+	static bool paused;
 
 	public static int Main(string[] args)
 	{
@@ -30,7 +31,7 @@ public static class Program
 		EngineLoop.Step(frame);
 
 		string line;
-		while ((line = Console.ReadLine()) != null) {
+		while (!Application.quitRequested && (line = Console.ReadLine()) != null) {
 			if (!Run(line.Trim(), Console.Out)) break;
 		}
 		EngineLoop.Quit();
@@ -62,6 +63,17 @@ public static class Program
 		case "drag" when numeric && n.Length == 4:
 			Press(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), 0.5f);
 			break;
+		case "scroll" when numeric && n.Length == 3:
+			Input.SetMouse(new Vector2(n[0], n[1]), false);
+			Input.SetScroll(new Vector2(0, n[2]));
+			EngineLoop.Step(frame);
+			Input.SetScroll(Vector2.zero);
+			EngineLoop.Step(frame);
+			break;
+		case "pause":
+			paused = true;
+			EngineLoop.SendApplicationPause(true);
+			break;
 		case "key" when w.Length == 2:
 			Key(w[1], output);
 			break;
@@ -76,6 +88,7 @@ public static class Program
 			break;
 		case "notify":
 			output.WriteLine(VoxelBusters.NativePlugins.NotificationService.DeliverFirst() ? "notification delivered" : "no notification scheduled");
+			if (paused) EngineLoop.SendApplicationPause(paused = false);
 			EngineLoop.Step(frame);
 			break;
 		default:

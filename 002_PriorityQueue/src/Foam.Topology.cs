@@ -226,6 +226,20 @@ public partial class Foam {
 	/// walls are rounded.
 	/// </summary>
 	public void removeHoles() {
+		foreach (var cell in cells) {
+			if (cell.edges.Count == 2 && Mathf.Abs(cell.calculateArea()) < 1e-6f) {
+				var e0 = cell.edges[0];
+				var e1 = cell.edges[1];
+				if (e0.other(e0.start) == e1.start || e0.other(e0.start) == e1.end) {
+					Vector2 center = (e0.start.point + e0.end.point) * 0.5f;
+					float r = 0.5f * (e0.end.point - e0.start.point).magnitude;
+					if (r > 1e-5f) {
+						if (e0.isOutside) bowHalfCircle(e0, center, r);
+						if (e1.isOutside) bowHalfCircle(e1, center, r);
+					}
+				}
+			}
+		}
 		for (int i = edges.Count - 1; i >= 0; --i) {
 			var e = edges[i];
 			if (e.left.isOutsideSentinel && e.right.isOutsideSentinel) {
@@ -289,7 +303,7 @@ public partial class Foam {
 					break;
 				}
 			}
-			if (closed && signedArea < 0) {
+			if (closed && signedArea < -1e-5f) {
 				var hole = new Cell();
 				hole.id = nextCellID++;
 				foreach (var h in loop) {
@@ -305,19 +319,12 @@ public partial class Foam {
 		}
 
 		foreach (var cell in cells) {
-			if (cell.edges.Count == 2 && Mathf.Abs(cell.calculateArea()) < 1e-6f) {
-				var e0 = cell.edges[0];
-				var e1 = cell.edges[1];
-				if (e0.other(e0.start) == e1.start || e0.other(e0.start) == e1.end) {
-					Vector2 center = (e0.start.point + e0.end.point) * 0.5f;
-					float r = 0.5f * (e0.end.point - e0.start.point).magnitude;
-					if (r > 1e-5f) {
-						if (e0.isOutside) bowHalfCircle(e0, center, r);
-						if (e1.isOutside) bowHalfCircle(e1, center, r);
-					}
-				}
-			}
 			cell.updateArea();
+		}
+		foreach (var v in vertices.ToArray()) {
+			if (!v.removed && v.edges.Count != 3) {
+				cleanupVertex(v, true);
+			}
 		}
 		sortVertexEdges();
 		updateEnclosingCircle();
@@ -480,17 +487,18 @@ public partial class Foam {
 		if (wall == null) {
 			return false;
 		}
-		Cell a = wall.neighborOf(c);
-		mergeLoops(a, c, wall);
-		a.pressure += c.pressure;
+		// the handlers get the dead cell while its walls still describe it
 		cells.Remove(c);
 		c.markDead(null);
-		cleanupVertex(wall.start, true);
-		cleanupVertex(wall.end, true);
-		a.updateArea();
 		if (raise && eventCellCollapse != null) {
 			eventCellCollapse(c, null);
 		}
+		Cell a = wall.neighborOf(c);
+		mergeLoops(a, c, wall);
+		a.pressure += c.pressure;
+		cleanupVertex(wall.start, true);
+		cleanupVertex(wall.end, true);
+		a.updateArea();
 		return true;
 	}
 

@@ -127,9 +127,26 @@ namespace UnityEngine
 			return (Color32[])m_Pixels.Clone();
 		}
 
+		// Mip level n: each texel the mean of a 2^n square of the top level.
 		public Color32[] GetPixels32(int miplevel)
 		{
-			return GetPixels32();
+			if (miplevel <= 0)
+				return GetPixels32();
+			int s = 1 << miplevel, w = Math.Max(1, m_Width >> miplevel), h = Math.Max(1, m_Height >> miplevel);
+			var res = new Color32[w * h];
+			for (int y = 0; y < h; y++) {
+				for (int x = 0; x < w; x++) {
+					int r = 0, g = 0, b = 0, a = 0, n = 0;
+					for (int j = 0; j < s && y * s + j < m_Height; j++) {
+						for (int i = 0; i < s && x * s + i < m_Width; i++, n++) {
+							Color32 c = m_Pixels[(y * s + j) * m_Width + x * s + i];
+							r += c.r; g += c.g; b += c.b; a += c.a;
+						}
+					}
+					res[y * w + x] = new Color32((byte)(r / n), (byte)(g / n), (byte)(b / n), (byte)(a / n));
+				}
+			}
+			return res;
 		}
 
 		public void Apply() {}
