@@ -122,19 +122,20 @@ public static class Program
 		Input.SetMouse(p, held);
 	}
 
+	/// Presses the keys or buttons of NAME (several joined with +, e.g. LeftCommand+S) together, then releases them.
 	static void Key(string name, TextWriter output)
 	{
-		if (Enum.TryParse(name, true, out KeyCode code)) {
-			Input.SetKey(code, true);
-			EngineLoop.Step(frame);
-			Input.SetKey(code, false);
-		}
-		else {
-			Input.SetButton(name, true);
-			EngineLoop.Step(frame);
-			Input.SetButton(name, false);
-		}
+		string[] names = name.Split('+');
+		foreach (string n in names) Hold(n, true);
 		EngineLoop.Step(frame);
+		foreach (string n in names) Hold(n, false);
+		EngineLoop.Step(frame);
+	}
+
+	static void Hold(string name, bool held)
+	{
+		if (Enum.TryParse(name, true, out KeyCode code)) Input.SetKey(code, held);
+		else Input.SetButton(name, held);
 	}
 
 	static void Click(string path, TextWriter output)
