@@ -46,7 +46,8 @@ namespace Heyzap
 	{
 	}
 
-	public static class HZInterstitialAd
+	// What every kind of ad does; the type argument gives each kind its own listener.
+	public class HZAd<TKind>
 	{
 		public delegate void AdDisplayListener(string state, string tag);
 		private static AdDisplayListener listener;
@@ -55,55 +56,30 @@ namespace Heyzap
 		public static void Fetch(string tag) { }
 		public static bool IsAvailable(string tag) { return true; }
 
-		public static void ShowWithOptions(HZShowOptions options)
+		protected static void Show(HZShowOptions options, bool incentivized)
 		{
-			AdPlayer.Play(options.Tag, false, (state, tag) => { if (listener != null) listener(state, tag); });
+			AdPlayer.Play(options.Tag, incentivized, (state, tag) => { if (listener != null) listener(state, tag); });
 		}
 	}
 
-	public static class HZVideoAd
+	public class HZInterstitialAd : HZAd<HZInterstitialAd>
 	{
-		public delegate void AdDisplayListener(string state, string tag);
-		private static AdDisplayListener listener;
-
-		public static void SetDisplayListener(AdDisplayListener displayListener) { listener = displayListener; }
-		public static void Fetch(string tag) { }
-		public static bool IsAvailable(string tag) { return true; }
-
-		public static void ShowWithOptions(HZShowOptions options)
-		{
-			AdPlayer.Play(options.Tag, false, (state, tag) => { if (listener != null) listener(state, tag); });
-		}
+		public static void ShowWithOptions(HZShowOptions options) { Show(options, false); }
 	}
 
-	public static class HZIncentivizedAd
+	public class HZVideoAd : HZAd<HZVideoAd>
 	{
-		public delegate void AdDisplayListener(string state, string tag);
-		private static AdDisplayListener listener;
-
-		public static void SetDisplayListener(AdDisplayListener displayListener) { listener = displayListener; }
-		public static void Fetch(string tag) { }
-		public static bool IsAvailable(string tag) { return true; }
-
-		public static void ShowWithOptions(HZIncentivizedShowOptions options)
-		{
-			AdPlayer.Play(options.Tag, true, (state, tag) => { if (listener != null) listener(state, tag); });
-		}
+		public static void ShowWithOptions(HZShowOptions options) { Show(options, false); }
 	}
 
-	public static class HZOfferWallAd
+	public class HZIncentivizedAd : HZAd<HZIncentivizedAd>
 	{
-		public delegate void AdDisplayListener(string state, string tag);
-		private static AdDisplayListener listener;
+		public static void ShowWithOptions(HZIncentivizedShowOptions options) { Show(options, true); }
+	}
 
-		public static void SetDisplayListener(AdDisplayListener displayListener) { listener = displayListener; }
-		public static void Fetch(string tag) { }
-		public static bool IsAvailable(string tag) { return true; }
-
-		public static void ShowWithOptions(HZOfferWallShowOptions options)
-		{
-			AdPlayer.Play(options.Tag, false, (state, tag) => { if (listener != null) listener(state, tag); });
-		}
+	public class HZOfferWallAd : HZAd<HZOfferWallAd>
+	{
+		public static void ShowWithOptions(HZOfferWallShowOptions options) { Show(options, false); }
 	}
 
 	// Plays an ad as a view of no length: on the next frame "show", then for a rewarded ad
