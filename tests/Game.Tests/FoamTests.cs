@@ -8,6 +8,8 @@ using UnityEngine;
 using Xunit;
 using C = Foam.Cell.Color;
 
+#pragma warning disable SYSLIB0050
+
 /// The foam rules the play jobs rest on, on foams that FoamGenerator builds from seeds as
 /// GameController and UIFoamMaker build them, with the game's default physics.
 [Collection("Engine")]
@@ -136,22 +138,15 @@ public class FoamTests
 	}
 
 	[Theory]
-	[InlineData(new[] { C.red, C.red, C.red }, C.red, 3)]
-	[InlineData(new[] { C.red, C.red, C.blue }, C.clear, 0)]
-	[InlineData(new[] { C.red, C.wild, C.red }, C.red, 3)]
-	[InlineData(new[] { C.blue, C.blue, C.wild, C.red, C.red }, C.blue, 3)]
-	public void MatchFindsThreeTouchingCellsOfOneColour(C[] colors, C color, int length)
+	[InlineData(new[] { C.red, C.red, C.red }, C.red, 3, 0)]
+	[InlineData(new[] { C.red, C.red, C.blue }, C.clear, 0, 0)]
+	[InlineData(new[] { C.red, C.wild, C.red }, C.red, 3, 1)]
+	[InlineData(new[] { C.blue, C.blue, C.wild, C.red, C.red }, C.blue, 3, 1)]
+	public void MatchFindsThreeTouchingCellsOfOneColour(C[] colors, C color, int length, int wilds)
 	{
-		var foam = Build(false, colors);
-		var match = Foam.Match.Find(foam.cells[0]);
-		if (length == 0) {
-			Assert.Null(match);
-			return;
-		}
-		Assert.NotNull(match);
-		Assert.Equal(color, match.color);
-		Assert.Equal(length, match.length);
-		Assert.Equal(colors.Take(length).Count(c => c == C.wild), match.countWilds);
+		var match = Foam.Match.Find(Build(false, colors).cells[0]);
+		var found = match == null ? (C.clear, 0, 0) : (match.color, match.length, match.countWilds);
+		Assert.Equal((color, length, wilds), found);
 	}
 
 	[Fact]
