@@ -84,6 +84,7 @@ public static partial class Scenes
 			ai.curveVelocityForDistance = AnimationCurve.Linear(0, 0, 1, 1);
 			ai.curveRotVelocityForHeading = AnimationCurve.Linear(-180, -180, 180, 180);
 			ai.curveSlideForDistance = Flat(0.5f);
+			go.GetComponent<Rigidbody2D>().drag = 3;
 			return ai;
 		}
 		GameObject Prefab(string name, Action<GameObject> make, bool ui = false) {
@@ -168,7 +169,10 @@ public static partial class Scenes
 		zoomer.maxOrthoSize = 2.5f;
 		cam.gameObject.AddComponent<BlurOptimized>().enabled = false;
 		Shaken(cam.gameObject, 1);
-		cam.gameObject.AddComponent<CameraDrag2D>();
+		// The developer's wheel zoom and middle-button pan, left on in this scene.
+		var drag = cam.gameObject.AddComponent<CameraDrag2D>();
+		drag.enableOnlyInEditor = false;
+		drag.enabled = true;
 		Camera camUI = Go("UI Camera", null, typeof(Camera)).GetComponent<Camera>();
 		camUI.orthographic = true;
 		camUI.gameObject.AddComponent<CameraZoomRelative>();

@@ -252,6 +252,52 @@ public static partial class Scenes
 		IapOffer("Offer", iap.transform, fullGame, true).fader = iap.GetComponent<UIFader>();
 		metaverse.overlayIapFullGame = iap;
 
+		// The level that opens endless (Profile.canPlayInfinity's) wears the endless concept badge,
+		// and a prize beside it pays a ticket per colour into the counter that its win shows.
+		UIMapNodePuzzle opener = content.GetComponentsInChildren<UIMapNodePuzzle>(true).FirstOrDefault(n => n.puzzle.guid == "fd02d3ad977c74fd5a432e1600284880");
+		if (opener) {
+			Vector2 at = ((RectTransform)opener.transform).anchoredPosition;
+			var prize = El("Prize", opener.transform.parent, at.x - 290, at.y, 150, 150, typeof(Image)).AddComponent<UIMapNodePrize>();
+			prize.conditions = new UIMapNode[] { opener };
+			prize.visualStages = new[] { Sprite("Prize Closed"), Sprite("Prize Open") };
+			prize.childPrizeIcon = El("Icon", prize.transform, 0, 0, 100, 100, typeof(Image));
+			prize.ticketCounter = tickets;
+			prize.ticketColors = new[] { Color.red, Color.yellow, Color.blue };
+			var missiles = Go("Ticket Missiles", map, typeof(EffectsManager), typeof(MissileManager)).GetComponent<MissileManager>();
+			missiles.effectsManager = missiles.GetComponent<EffectsManager>();
+			missiles.prefabTicketMissile = El("Ticket Missile", prefabs.transform, 0, 0, 60, 60, typeof(Image), typeof(MissileSeeking));
+			missiles.prefabTicketMissile.GetComponent<MissileSeeking>().maxLinearVelocity = 20;
+			prize.missileManager = missiles;
+
+			var conceptScreen = Overlay("Concept Popup", map, typeof(UIConceptPopup)).GetComponent<UIConceptPopup>();
+			conceptScreen.screenManager = screenManager;
+			conceptScreen.fader = conceptScreen.GetComponent<UIFader>();
+			conceptScreen.thumbnail = Thumbnail("Thumbnail", conceptScreen.transform, 0, -50, 400);
+			var conceptMessage = El("Message", conceptScreen.transform, 0, 400, 900, 300, typeof(Image), typeof(Animator)).AddComponent<UIPopupMessage>();
+			conceptMessage.badge = El("Badge", conceptMessage.transform, -350, 0, 150, 150, typeof(Image)).GetComponent<Image>();
+			conceptMessage.text = Text("Text", El("Text", conceptMessage.transform, 80, 0, 700, 250).transform);
+			conceptMessage.text.gameObject.AddComponent<Localize>().LocalizeEvent.AddListener(conceptMessage.OnLocalize);
+			Animator clips = conceptMessage.GetComponent<Animator>();
+			clips.AddEvent("open", 0f, "animEvent_OnPopupOpening");
+			clips.AddEvent("open", 0.3f, "animEvent_OnPopupOpen");
+			clips.AddEvent("close", 0f, "animEvent_OnPopupStartClose");
+			clips.AddEvent("close", 0.25f, "animEvent_OnPopupClosed");
+			conceptScreen.popup = conceptMessage;
+			Btn("Play", conceptScreen.transform, conceptScreen.OnClickPlay, 150, -450);
+			Back(Btn("Dismiss", conceptScreen.transform, conceptScreen.OnClickDismiss, -150, -450));
+
+			var concept = El("Concept Endless", metaverse.concepts, 0, 0, 120, 120).AddComponent<UIMapConcept>();
+			concept.attachToNode = opener;
+			concept.conceptGroup = "endless";
+			concept.message = "Map/Concept/Endless";
+			concept.badge = Sprite("Concept Endless");
+			concept.childLocked = El("Locked", concept.transform, 0, 0, 120, 120, typeof(Image));
+			concept.childReady = El("Ready", concept.transform, 0, 0, 120, 120, typeof(Image), typeof(Button));
+			concept.childReady.GetComponent<Button>().onClick.AddPersistentListener(concept.OnButtonShowConcept);
+			concept.burstEffect = Go("Burst", concept.transform, typeof(ParticleSystem));
+			concept.overlay = conceptScreen;
+		}
+
 		var review = Overlay("Review Prompt", map).AddComponent<UIReviewPrompt>();
 		Func<string, (string, UnityAction)[], Animator> popup = (name, answers) => {
 			var p = El(name, review.transform, 0, 0, 900, 900, typeof(Image), typeof(Animator));

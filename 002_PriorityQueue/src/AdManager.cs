@@ -134,6 +134,11 @@ public class AdManager : Singleton<AdManager>, IAdManager
 
     private void SaveTimingData()
     {
+        // Nothing to save before UpdateTiming has read the saved values: the start marker would wipe them.
+        if(timeGamePlayedInSec < 0)
+        {
+            return;
+        }
         CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(PREFSKEY_TIME_PLAYED, timeGamePlayedInSec);
         CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(PREFSKEY_TIME_LASTAD, timeOfLastAdInSec);
         CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt(PREFSKEY_COUNT_WATCHED, countAdsWatched);

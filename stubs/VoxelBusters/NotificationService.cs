@@ -1,4 +1,4 @@
-// Stand-in for VoxelBusters Native Plugins notifications: scheduled local notifications are kept in a list; DeliverFirst() hands the first one to the game as a tap would.
+// Stand-in for VoxelBusters Native Plugins notifications: scheduled local notifications are kept in a list (and logged); DeliverFirst() hands the one that fires first to the game as a tap would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,6 +67,7 @@ namespace VoxelBusters.NativePlugins
 		{
 			string id = (++lastID).ToString();
 			scheduled.Add(notification);
+			UnityEngine.Debug.Log("Notification scheduled for " + notification.FireDate.ToString("s") + ": " + (notification.AndroidProperties != null ? notification.AndroidProperties.ContentTitle : "") + " - " + notification.AlertBody);
 			ids[notification] = id;
 			return id;
 		}
@@ -85,14 +86,17 @@ namespace VoxelBusters.NativePlugins
 		{
 		}
 
-		// Removes the first scheduled notification and raises the launch event (app started by the tap)
-		// or the receive event (app running); false when nothing is scheduled.
+		// Removes the scheduled notification that fires first and raises the launch event (app started
+		// by the tap) or the receive event (app running); false when nothing is scheduled.
 		public static bool DeliverFirst(bool atLaunch = false)
 		{
 			if (scheduled.Count == 0)
 				return false;
 			CrossPlatformNotification notification = scheduled[0];
-			scheduled.RemoveAt(0);
+			foreach (CrossPlatformNotification n in scheduled)
+				if (n.FireDate < notification.FireDate)
+					notification = n;
+			scheduled.Remove(notification);
 			ReceivedNotificationResponse handler = atLaunch ? DidLaunchWithLocalNotificationEvent : DidReceiveLocalNotificationEvent;
 			if (handler != null)
 				handler(notification);

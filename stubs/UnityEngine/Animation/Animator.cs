@@ -226,10 +226,12 @@ namespace UnityEngine
 
 		public void ResetTrigger(string name) { m_Parameters.Remove(name); }
 
+		// A bool turning true enters the state of that name; setting it true again leaves the state playing.
 		public void SetBool(string name, bool value)
 		{
+			bool was = GetBool(name);
 			m_Parameters[name] = value;
-			if (value && HasEventState(name)) Play(name, 0, 0f);
+			if (value && !was && HasEventState(name)) Play(name, 0, 0f);
 		}
 
 		public bool GetBool(string name) { return Get<bool>(name); }

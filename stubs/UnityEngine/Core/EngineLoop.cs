@@ -15,6 +15,7 @@ namespace UnityEngine
 				Time.s_InFixed = true;
 				try {
 					Lifecycle.Tick(Lifecycle.Phase.Fixed);
+					Rigidbody2D.Simulate(Time.fixedDeltaTime);
 					CoroutineRunner.ResumeFixed();
 				} finally {
 					Time.s_InFixed = false;
@@ -39,6 +40,7 @@ namespace UnityEngine
 		// Host side: the application messages Unity sends when the app is paused, resumed or quit.
 		public static void SendApplicationPause(bool paused) { Lifecycle.SendApplicationMessage(false, paused); }
 		public static void Quit() {
+			Lifecycle.SendApplicationMessage(false, true);
 			Lifecycle.SendApplicationMessage(true, false);
 			PlayerPrefs.Save();
 		}
