@@ -222,6 +222,8 @@ public static partial class Scenes
 		var blowfishGo = Go("Blowfish", gameGo.transform, typeof(SpriteRenderer), typeof(CircleCollider2D));
 		var blowfish = Swimmer<AI_Blowfish>(blowfishGo);
 		blowfish.distForOrienation = 0.5f;
+		blowfish.curveVelocityForDistance = AnimationCurve.Linear(0, 0, 1, 3);
+		blowfishGo.GetComponent<Rigidbody2D>().drag = 2;
 		blowfish.particlesForBlow = Particles("Blow", blowfishGo.transform);
 		Anim(blowfishGo, "Swim").AddEvent("blow", 0.3f, "animationEvent_BlowBubble");
 		blowfishGo.SetActive(false);

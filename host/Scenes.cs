@@ -25,6 +25,7 @@ public static partial class Scenes
 		SceneManager.RegisterBuilder("Test_CirclePacker", () => Test<Test_CirclePacker>(null));
 		SceneManager.RegisterBuilder("Test_ListPerformance", () => Test<Test_ListPerformance>(null));
 		SceneManager.RegisterBuilder("Test_PhysicsPool", () => Test<Test_PhysicsPool>(null));
+		SceneManager.RegisterBuilder("DebugSceneLoader", () => Test<DebugSceneLoader>(null));
 	}
 
 	/// A developer's test scene: a main camera and one object with the component.

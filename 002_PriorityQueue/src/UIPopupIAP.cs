@@ -45,9 +45,6 @@ public class UIPopupIAP : MonoBehaviour
 			Product iap = IAP_Store.Instance.GetProduct(product.id);
 			textPrice.text = iap != null ? iap.metadata.localizedPriceString : product.price + " " + product.currencyCode;
 		}
-
-		// Recorded so ShouldOffer waits its days before offering this product again.
-		ProfileGlobal.instance.MarkOffered(product);
 	}
 
 	public void OnButtonClose()

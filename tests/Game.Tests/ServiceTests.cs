@@ -1,0 +1,276 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using CodeStage.AntiCheat.Detectors;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// The services as the start joins them: saves, cloud save, ads, notifications and analytics, driven
+/// by typed commands on data folders the tests prepare.
+public class ServiceTests
+{
+	// Play from the map's focus (screen pixels of the bubbles and nodes); each ends back on the map.
+	const string Intro = "wait 10";
+	// The tutorial's first three bubbles, with the first three tools.
+	const string Fill = "tap 540 1020; wait 1; tap 456 874; wait 1; tap 624 874";
+	const string WinT1 = "tap 540 960; wait 4; " + Fill + "; wait 7; tap 540 300; wait 5";
+	const string WinT2 = "tap 540 960; wait 4; " + Fill + "; wait 7; tap 540 300; wait 2; click Game Screens/Vision Prompt/normal/Good; wait 5";
+	const string PlayT3 = "tap 540 960; wait 4; tap 473 923";
+	const string Worlds = "Menu/Canvas Map/Metaverse/Content/Worlds";
+	// The tutorial gate's count of won levels.
+	const string TutorialStatus = Worlds + "/World 0/Gates/Gate 0/Status";
+	const string AskForHint = "click HUD Portrait/Attributes/Bar/Open; wait 1; click HUD Portrait/Attributes/Bar/Badges/Offer; wait 1; "
+		+ "click HUD Portrait/Popups/Popup Offer; wait 2; show Game Screens/Offer/Hint Progress";
+
+	static string Copy(string data)
+	{
+		string copy = GameProcess.NewDataFolder();
+		foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) {
+			string to = Path.Combine(copy, Path.GetRelativePath(data, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		return copy;
+	}
+
+	static string Prefs(string json)
+	{
+		string data = GameProcess.NewDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), json);
+		return data;
+	}
+
+	[Fact]
+	public void LocalSaveSurvivesARestartAndADamagedProfileGivesANewOne()
+	{
+		string data = GameProcess.NewDataFolder();
+		string first = GameProcess.Run("Intro", Intro + "; " + WinT1 + "; click Menu/Canvas Map/Settings Buttons/Button Settings; wait 1; "
+			+ "click Canvas Settings/Carousel/Menus/Settings/Vision colorblind; click Canvas Settings/Carousel/Menus/Settings/Low Power", data);
+		string id = first.Split("pid=")[1].Split(' ')[0];
+
+		string second = GameProcess.Run("Intro", Intro + "; show " + TutorialStatus + "; click Menu/Canvas Map/Settings Buttons/Button Settings; wait 1; show Canvas Settings", data);
+		Assert.Contains("Loaded profile ID: " + id, second);
+		Assert.Contains("Status \"1/3\"", second);
+		Assert.Contains("Vision colorblind [on]", second);
+		Assert.Contains("Low Power [on]", second);
+
+		// Cut short, with no cloud copy to fall back on: the file is skipped and a new profile begins.
+		string damaged = Copy(data);
+		Directory.Delete(Path.Combine(damaged, "cloud"), true);
+		string file = Path.Combine(damaged, "UPup13374rMy_" + id);
+		byte[] half = File.ReadAllBytes(file)[..200];
+		File.WriteAllBytes(file, half);
+		string third = GameProcess.Run("Intro", Intro + "; show " + TutorialStatus, damaged);
+		Assert.DoesNotContain("Loaded profile ID: " + id, third);
+		Assert.Contains("Status \"0/3\"", third);
+		Assert.Equal(half, File.ReadAllBytes(file));
+		Assert.Equal(2, Directory.GetFiles(damaged, "UPup13374rMy_*").Length);
+	}
+
+	[Fact]
+	public void CloudSaveIsWrittenAndANewerCloudCopyReplacesTheProfile()
+	{
+		string data = GameProcess.NewDataFolder();
+		string first = GameProcess.Run("Intro", Intro + "; " + WinT1, data);
+		string id = first.Split("pid=")[1].Split(' ')[0];
+		Assert.Equal(id, File.ReadAllText(Path.Combine(data, "cloud", "CATALOG")));
+
+		// The same player on another device wins the next level there.
+		string other = Copy(data);
+		GameProcess.Run("Intro", Intro + "; " + WinT2, other);
+
+		using var game = new LiveGame(data);
+		Assert.Contains("Status \"1/3\"", game.Send(Intro + "; wait 2; show " + TutorialStatus));
+		foreach (string f in Directory.GetFiles(Path.Combine(other, "cloud")))
+			File.Copy(f, Path.Combine(data, "cloud", Path.GetFileName(f)), true);
+		string after = game.Send("wait 11; show Menu/Canvas Map/Overlay Profile Changed; show " + TutorialStatus);
+		Assert.Contains("Your progress was updated from the cloud", after);
+		Assert.Contains("Status \"2/3\"", after);
+	}
+
+	[Fact]
+	public void InterstitialsWaitTheirIntervalThenOfferTheFullGameAndARewardedVideoGivesAHint()
+	{
+		// One ad seen and 165 s played: the next waits for 180 s of play (between tutorial ads).
+		string data = Prefs("{\"ints\":{\"AdManager_CountWatched\":1},\"floats\":{\"AdManager_TimeGamePlayed\":165,\"AdManager_TimeOfLast\":0},\"strings\":{}}");
+		string first = GameProcess.Run("Intro", Intro + "; " + WinT1, data);
+		Assert.Contains("level.win", first);
+		Assert.DoesNotContain("AdDisplayEvent", first);
+		GameProcess.Run("Intro", Intro, data); // a visit to the map alone keeps the time played
+
+		string second = GameProcess.Run("Intro", Intro + "; " + WinT2 + "; " + PlayT3 + "; wait 9; show Canvas Overlays/Ad Loading; wait 9; "
+			+ "show Menu/Canvas Map/Overlay IAP Full Game; click Menu/Canvas Map/Overlay IAP Full Game/Offer/Close; wait 1; "
+			// into the arcade world, win its first level, answer the review prompt, then ask for a hint on the second
+			+ "click " + Worlds + "/World 0/Gates/Gate 0/Unlock; wait 9; tap 540 960; wait 1; click Menu/Canvas Map/Concept Popup/Play; wait 4; "
+			+ "tap 454 1010; wait 1; tap 378 844; wait 1; tap 633 1010; wait 7; tap 540 300; wait 2; click Game Screens/Infinity Notice/OK; wait 6; "
+			+ "click Menu/Canvas Map/Review Prompt/Enjoying Foam?/Happy; wait 1; click Menu/Canvas Map/Review Prompt/Rate us?/Later; wait 3; "
+			+ "tap 540 960; wait 4; " + AskForHint + "; click Game Screens/Offer/Watch Video; wait 3; " + AskForHint, data);
+		string ad = second.Substring(second.IndexOf("name=Tutorial_3 group=0 number=2 wins=1"));
+		Assert.Contains("Title \"Blowing bubbles...\"", ad);
+		Assert.Contains("AdDisplayEvent 'show' for tag 'BetweenGames'", ad);
+		Assert.Contains("Price \"$0.01\"", ad);
+		string hint = second.Substring(second.IndexOf("Hint Progress \"0 of "));
+		Assert.Contains("AdDisplayEvent 'incentivized_result_complete' for tag 'RewardOffer'", hint);
+		Assert.Contains("Hint Progress \"1 of ", hint);
+	}
+
+	[Fact]
+	public void NotificationsArePermittedAfterTheNamedWinScheduledOnPauseAndActedOnWhenTapped()
+	{
+		string run = GameProcess.Run("Intro", string.Join("; ", Intro, WinT1, WinT2, PlayT3, "wait 12", "pause", "notify", "wait 2"));
+		int win = run.IndexOf("name=Tutorial_3 group=0 number=2 wins=1");
+		Assert.True(win > 0 && run.IndexOf("Notification scheduled") > win);
+		Assert.Contains(": New world open! - A new world of bubbles is open", run);
+		Assert.Contains("type=world_unlocked level= group=1", run);
+
+		// Permitted before; a puzzle tried twice without a win, and no "almost" reminder for 3 days.
+		string data = Prefs("{\"ints\":{\"NotificationPrompt\":589610735},\"floats\":{},\"strings\":{\"NotificationTimeOfLastAlmost\":\""
+			+ DateTime.Now.ToString("s") + "\"}}");
+		string skip = GameProcess.Run("Intro", Intro + "; tap 540 960; wait 4; tap 540 1020; wait 1; click HUD Portrait/Restart; wait 3; "
+			+ "click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5; pause; notify; wait 3; show " + Worlds + "/World 0/Tutorial_2", data);
+		Assert.Contains("Stuck on a puzzle? - Tap to skip it and play on", skip);
+		Assert.Contains("type=puzzle_skip level=Tutorial_1", skip);
+		Assert.Contains("Selector(Clone)", skip.Substring(skip.IndexOf("notification delivered")));
+	}
+
+	[Fact]
+	public void AnalyticsEventsAreLoggedWithTheirParameters()
+	{
+		string run = GameProcess.Run("Intro", Intro + "; tap 540 960; wait 4; tap 540 1020; wait 1; click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Skip; wait 2");
+		string pid = run.Split("pid=")[1].Split(' ')[0];
+		Assert.Contains("Analytics: level.play pid=" + pid + " name=Tutorial_1 group=0 number=0 wins=0 tries=1 ver=1.0.0", run);
+		Assert.Contains("Analytics: level.skip pid=" + pid + " name=Tutorial_1 group=0 number=0 tries=1 ver=1.0.0", run);
+	}
+}
+
+/// The start left running, for a test that changes the data folder while the game runs.
+sealed class LiveGame : IDisposable
+{
+	readonly Process process;
+	int marks;
+
+	public LiveGame(string data)
+	{
+		var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
+		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
+		info.ArgumentList.Add("--data");
+		info.ArgumentList.Add(data);
+		process = Process.Start(info);
+	}
+
+	/// Types the commands and returns what they printed.
+	public string Send(string commands)
+	{
+		string end = "no object at end" + (++marks);
+		process.StandardInput.Write(commands.Replace("; ", "\n") + "\nshow end" + marks + "\n");
+		process.StandardInput.Flush();
+		var output = new StringBuilder();
+		string line;
+		while ((line = process.StandardOutput.ReadLine()) != null && line != end) output.AppendLine(line);
+		return output.ToString();
+	}
+
+	public void Dispose()
+	{
+		process.StandardInput.Write("quit\n");
+		process.StandardInput.Close();
+		if (!process.WaitForExit(60000)) process.Kill(true);
+		process.Dispose();
+	}
+}
+
+/// The game started in this process, for the jobs whose test must itself make a call: the store
+/// approving a purchase, the cheat detector firing.
+public sealed class RunningGame
+{
+	public RunningGame()
+	{
+		Application.SetPersistentDataPath(GameProcess.NewDataFolder());
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Intro");
+		EngineLoop.Run(12);
+	}
+
+	public string Run(string commands)
+	{
+		var output = new StringWriter();
+		foreach (string command in commands.Split("; ")) Program.Run(command, output);
+		return output.ToString();
+	}
+
+	/// A short press on a map node, as a tap on it delivers it.
+	public void Press(string path)
+	{
+		GameObject node = GameObject.Find(path);
+		var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+		ExecuteEvents.Execute(node, data, ExecuteEvents.pointerDownHandler);
+		EngineLoop.Step(1f / 60f);
+		ExecuteEvents.Execute(node, data, ExecuteEvents.pointerUpHandler);
+		EngineLoop.Step(1f / 60f);
+	}
+}
+
+[Collection("Engine")]
+public class InProcessServiceTests : IClassFixture<RunningGame>
+{
+	const string Gate = "Menu/Canvas Map/Metaverse/Content/Worlds/World 1/Gates/Gate 1/Unlock";
+	const string Offer = "Menu/Canvas Map/Overlay IAP Full Game";
+	const string Alert = "Canvas Overlays/Popup Alert";
+	readonly RunningGame game;
+
+	public InProcessServiceTests(RunningGame game) { this.game = game; }
+
+	[Fact]
+	public void FullGameIsDeclinedUnlessTheStoreApprovesThenFulfilledOnce()
+	{
+		// A player who has finished the arcade world: its gate leads to the world that needs the full game.
+		World arcade = World.FindByGroupID(1);
+		arcade.Unlock();
+		foreach (LevelAsset level in arcade.levels) Profile.current.GetProgressOrInitialize(level).wins = 1;
+		UIScreenMetaverse.instance.RebuildAll();
+		IAP_Product product = IAP_Product.GetById("full_game");
+
+		Assert.Contains("Price \"$0.01\"", game.Run("click " + Gate + "; wait 1; show " + Offer));
+		string declined = game.Run("click " + Offer + "/Offer/Buy; wait 1; show " + Alert);
+		Assert.Contains("Title \"Purchase failed\"", declined);
+		Assert.Contains("(PaymentDeclined)", declined);
+		Assert.False(product.isOwned);
+
+		int tickets = Profile.current.tickets;
+		game.Run("click " + Alert + "/Close; wait 1");
+		UnityPurchasing.ApproveNextPurchaseForTest();
+		Assert.Contains("Title \"Thank you!\"", game.Run("click " + Offer + "/Offer/Buy; wait 1; show " + Alert));
+		Assert.True(product.isOwned);
+		game.Run("click " + Alert + "/Close; wait 2");
+		Assert.Equal(tickets + 100, (int)Profile.current.tickets);
+		UnityPurchasing.ApproveNextPurchaseForTest();
+		game.Run("click " + Offer + "/Offer/Buy; wait 1; click " + Alert + "/Close; wait 2");
+		Assert.Equal(tickets + 100, (int)Profile.current.tickets);
+
+		Assert.False(Singleton<AdManager>.Instance.Request(AdPlacement.GetById("BetweenGames")));
+		Assert.True(Singleton<AdManager>.Instance.Request(AdPlacement.GetById("RewardOffer")));
+		game.Run("click " + Gate + "; wait 3");
+		Assert.True(World.FindByGroupID(4).unlocked);
+	}
+
+	[Fact]
+	public void AFiredCheatDetectionShowsTheProblemAndLevelsRefuseToStart()
+	{
+		const string node = "Menu/Canvas Map/Metaverse/Content/Worlds/World 0/Tutorial_1";
+		game.Press(node);
+		game.Run("wait 4");
+		Assert.True(SceneManager.GetSceneByName("Game").isLoaded);
+		game.Run("click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
+		Assert.False(SceneManager.GetSceneByName("Game").isLoaded);
+
+		ObscuredCheatingDetector.FireDetection();
+		Assert.Contains("Problem \"Problem\"", game.Run("wait 1; show Menu/Canvas Map/Problem"));
+		game.Press(node);
+		game.Run("wait 4");
+		Assert.False(SceneManager.GetSceneByName("Game").isLoaded);
+	}
+}
