@@ -526,17 +526,10 @@ public static partial class Scenes
 		swapper.music = "Music/Settings";
 		Btn("Settings", panel.transform, swapper.showSettings, 0.5f, 0.5f, 0, -300);
 
-		var developer = Go("Developer", null, typeof(ScreenShotMaker), typeof(DebugStats));
-		var shots = developer.GetComponent<ScreenShotMaker>();
+		var shots = Go("Developer", null, typeof(ScreenShotMaker)).GetComponent<ScreenShotMaker>();
 		shots.saveFormat = ScreenShotMaker.SaveFormat.JPEG;
 		shots.extension = ".jpg";
 		shots.colorsets = Array.ConvertAll(new[] { "normal", "colorblind", "night" }, ColorSet.GetById);
-		var debug = Canvas("Debug Canvas");
-		var utils = debug.gameObject.AddComponent<DebugUtils>();
-		utils.cameraUI = camUI;
-		utils.debugTextUI = Ui<Text>("Console", debug.transform);
-		utils.debugTextUI.raycastTarget = false;
-		utils.debugTextUI.gameObject.SetActive(false);
-		utils.debugTextPrefab = Prefab("Debug Label", p => p.AddComponent<Text>().raycastTarget = false, true).GetComponent<Text>();
+		DebugConsole(camUI, false);
 	}
 }

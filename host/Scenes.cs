@@ -44,11 +44,14 @@ public static partial class Scenes
 		var go = Go("Debug", null, typeof(DebugUtils), typeof(DebugStats));
 		var utils = go.GetComponent<DebugUtils>();
 		utils.debugTextUI = Ui<Text>("Console", canvas.transform);
+		utils.debugTextUI.raycastTarget = false;
+		utils.debugTextUI.gameObject.SetActive(false);
 		utils.cameraUI = camera;
 		utils.persistentText = persistentText;
 		var label = Resources.NewPrefab("DebugLabel");
 		label.AddComponent<RectTransform>();
 		utils.debugTextPrefab = label.AddComponent<Text>();
+		utils.debugTextPrefab.raycastTarget = false;
 	}
 
 	static void Intro()

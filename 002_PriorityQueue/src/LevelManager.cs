@@ -164,7 +164,7 @@ public class LevelManager : MonoBehaviour, ISerializationCallbackReceiver {
         Time.timeScale = 1;
 
         // handle switching to other camera
-    	support.GetComponentInChildren<Camera>(true).tag = "MainCamera";
+    	support.GetComponentInChildren<Camera>().tag = "MainCamera";
 
         support.SetActive(true);
         if (onComplete != null) {

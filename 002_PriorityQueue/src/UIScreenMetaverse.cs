@@ -369,7 +369,7 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 
 			// Did we watch a whole batch of ads //
 			var adsWatched = Singleton<AdManager>.Instance.countAdsWatched;
-			var product = overlayIapFullGame ? overlayIapFullGame.GetComponentInChildren<UIPopupIAP>(true).product : null;
+			var product = overlayIapFullGame ? overlayIapFullGame.GetComponentInChildren<UIPopupIAP>().product : null;
 			if (adsWatched >= minAdsBeforeOffer && ProfileGlobal.instance.ShouldOffer(product, 3f)) {
 				this.overlayToShow = overlayIapFullGame;
 			}

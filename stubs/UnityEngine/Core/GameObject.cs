@@ -125,11 +125,13 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+		// The object asked is searched whatever its own state (the game looks into switched-off screens
+		// this way); below it, objects switched off are skipped unless includeInactive.
 		public Component GetComponentInChildren(Type type, bool includeInactive = false) {
-			if (!includeInactive && !activeInHierarchy) return null;
 			var c = GetComponent(type);
 			if (c != null) return c;
 			foreach (var ch in m_Transform.m_Children) {
+				if (!includeInactive && !ch.m_GameObject.m_ActiveSelf) continue;
 				c = ch.m_GameObject.GetComponentInChildren(type, includeInactive);
 				if (c != null) return c;
 			}
@@ -142,10 +144,10 @@ namespace UnityEngine
 			CollectInChildren(includeInactive, results);
 		}
 		void CollectInChildren<T>(bool includeInactive, List<T> results) {
-			if (!includeInactive && !activeInHierarchy) return;
 			foreach (var c in m_Components)
 				if (c is T && !c.m_Destroyed) results.Add((T)(object)c);
-			foreach (var ch in m_Transform.m_Children) ch.m_GameObject.CollectInChildren(includeInactive, results);
+			foreach (var ch in m_Transform.m_Children)
+				if (includeInactive || ch.m_GameObject.m_ActiveSelf) ch.m_GameObject.CollectInChildren(includeInactive, results);
 		}
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
