@@ -152,6 +152,17 @@ public static partial class Scenes
 			previous = area.rewardProgress;
 		}
 		for (int k = 0; k + 1 < areas.Count; k++) areas[k].rewardProgress.nextArea = areas[k + 1];
+		// A fork before the arcade world's third level: its stage is the mask of the first two levels
+		// passed, and the third opens behind its last stage (the fork comes first among the area's nodes).
+		UIMapContainer arcade = areas.FirstOrDefault(a => a.world.isArcadeWorld && a.world.levels.Length > 2);
+		if (arcade) {
+			var third = arcade.transform.Find(arcade.world.levels[2].name).GetComponent<UIMapNodePuzzle>();
+			var fork = El("Fork", arcade.transform, 0, 160, 100, 100, typeof(Image)).AddComponent<UIMapNodeFork>();
+			fork.transform.SetSiblingIndex(third.transform.GetSiblingIndex());
+			fork.conditions = new[] { 0, 1 }.Select(i => (UIMapNode)arcade.transform.Find(arcade.world.levels[i].name).GetComponent<UIMapNodePuzzle>()).ToArray();
+			fork.visualStages = new[] { Sprite("Fork 0"), Sprite("Fork 1"), Sprite("Fork 2"), Sprite("Fork 3") };
+			third.conditions = new UIMapNode[] { fork };
+		}
 		metaverse.containers = areas.ToArray();
 		metaverse.gates = worldsGo.transform;
 		metaverse.concepts = El("Concepts", content.transform, 0, 0, 10, 10, typeof(CanvasGroup)).transform;

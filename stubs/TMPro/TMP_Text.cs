@@ -525,6 +525,6 @@ namespace TMPro
 	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMeshPro : TMP_Text
 	{
-		public new Renderer renderer { get { return GetComponent<Renderer>(); } }
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 	}
 }
