@@ -133,6 +133,7 @@ public static partial class Scenes
 		GameObject Pointer(string name) {
 			return Prefab(name, p => {
 				p.AddComponent<Animator>();
+				p.AddComponent<BoolClip>().parameter = "active";
 				Part("finger", Part("hand", p, typeof(SpriteRenderer)), typeof(SpriteRenderer));
 				Part("contact", p, typeof(SpriteRenderer));
 				var icon = Part("icon", p, typeof(ToolboxIcon)).GetComponent<ToolboxIcon>();
@@ -168,7 +169,8 @@ public static partial class Scenes
 		zoomer.runOnlyOnAwake = false;
 		zoomer.maxOrthoSize = 2.5f;
 		cam.gameObject.AddComponent<BlurOptimized>().enabled = false;
-		Shaken(cam.gameObject, 1);
+		// The second shaker is the move bonus's (UIColorCounters shakes it by index).
+		Shaken(cam.gameObject, 2);
 		// The developer's wheel zoom and middle-button pan, left on in this scene.
 		var drag = cam.gameObject.AddComponent<CameraDrag2D>();
 		drag.enableOnlyInEditor = false;

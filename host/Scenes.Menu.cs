@@ -94,7 +94,7 @@ public static partial class Scenes
 		notifier.slot = AchievementSlot("Slot", notifier.toast.transform);
 		notifier.slot.gameObject.SetActive(true);
 
-		var doubler = El("Double Tickets", overlays.transform, 0, 600, 900, 300, typeof(Animator)).AddComponent<UIDoubleTicketsNotifier>();
+		var doubler = El("Double Tickets", overlays.transform, 0, 600, 900, 300, typeof(Animator), typeof(BoolClip)).AddComponent<UIDoubleTicketsNotifier>();
 		doubler.timer = El("Timer", doubler.transform, 0, -120, 800, 20, typeof(Image)).GetComponent<RectTransform>();
 		doubler.paramsMessage = Loc("Message", doubler.transform, "Game/DoubleTickets", 0, 40).gameObject.AddComponent<LocalizationParamsManager>();
 		doubler.rewardAd = Resources.Load<AdPlacement>("AdPlacements/RewardDoubleTickets");

@@ -81,3 +81,16 @@ public static partial class Scenes
 		animator.AddEvent("Exit", 1.0f, "DestroyIntroScene");
 	}
 }
+
+/// An animation clip that shows its object's parts while one Animator bool is on, as the clip slides or
+/// fades them in and out: the double-tickets notice ("show") and the hint pointer's hand ("active").
+public class BoolClip : MonoBehaviour
+{
+	public string parameter = "show";
+
+	void LateUpdate()
+	{
+		bool on = GetComponent<Animator>().GetBool(parameter);
+		foreach (Transform part in transform) if (part.gameObject.activeSelf != on) part.gameObject.SetActive(on);
+	}
+}

@@ -142,6 +142,19 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	}
 
 	[Fact]
+	public void EveryTenBeadsOfOneColourGiveFiveMoves()
+	{
+		// 28 of the procedural level's 30 moves (pixels as the camera zooms in after the first match):
+		// purple matches of three, three and five send ten purple beads; the tenth adds five moves.
+		const string taps = "706 811, 456 1126, 706 811, wait, 510 850, 732 848, 484 1128, 484 1128, 621 647, 47 879, 615 632, 385 594, 912 754, "
+			+ "949 913, 367 599, wait, 848 1047, 851 1218, 365 1317, 617 1395, 339 604, 855 1195, 383 1322, 383 1334, 747 1328, 823 675, 666 1142, "
+			+ "386 1328, 663 1134, 655 1128";
+		string output = GameProcess.Run("Game", "wait 3; " + string.Join("; ", taps.Split(", ").Select(t => t == "wait" ? "wait 3" : "tap " + t + "; wait 3"))
+			+ "; foam; wait 16; foam; show HUD Portrait/Counters");
+		InOrder(output, "moves 2, next tool MixColor red", "moves 7, next tool MixColor red", "Counter 6", "Text \"10\"");
+	}
+
+	[Fact]
 	public void ToolsComeInTheDecksOrderOneAMoveAndRunOut()
 	{
 		// Tutorial_2 deals yellow, yellow, red; filling a bubble with its own colour still uses the move.
@@ -211,10 +224,13 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void HintsUnlockOnTutorialRetriesAndTheOfferSellsHintsAndBonuses()
 	{
-		// Tutorial_1: two warnings before any move unlock a hint; the retry then points at the hand.
-		string tutorial = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; show HUD Portrait/Header/Fader/Tip; tap 540 1500; wait 2.5; tap 540 1500; wait 2.5; "
-			+ "click HUD Portrait/Restart; wait 4; show HUD Portrait/Header/Fader/Tip");
-		InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Tip \"Tap where the hand shows\"");
+		// Tutorial_1: two warnings before any move unlock a hint; the retry then points at the hand, which shows.
+		const string hand = "show Game Controller/Hints";
+		string tutorial = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand + "; tap 540 1500; wait 2.5; "
+			+ "tap 540 1500; wait 2.5; click HUD Portrait/Restart; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand);
+		InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Hints\nTouch Pointer(Clone)\n", "Tip \"Tap where the hand shows\"",
+			"Hints\nTouch Pointer(Clone)\nhand\nfinger\ncontact");
+		Assert.Single(Regex.Matches(tutorial, @"\(Clone\)\n +hand"));
 
 		// Arcade_2 has three hints: five tickets buy the first, a rewarded video the second; each restarts the level.
 		string hints = GameProcess.Run("Intro", Play + "; wait 4; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; "
@@ -225,10 +241,14 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		Assert.Equal(new[] { 0, 5, 5 }, counts.Select(m => int.Parse(counts[0].Groups[1].Value) - int.Parse(m.Groups[1].Value)).ToArray());
 
 		// Arcade_3 has none: its bonus, bought with tickets, starts the level again with a wild move on top.
-		string bonus = GameProcess.Run("Intro", Play + "; wait 4; foam; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; foam",
-			Copy(journey.Blowfish));
+		// Three more (after restarts) leave 3 of the 23 tickets: the ticket button is disabled and refuses.
+		const string again = "; click HUD Portrait/Restart; wait 4; " + Offer;
+		string bonus = GameProcess.Run("Intro", Play + "; wait 4; foam; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; foam"
+			+ string.Concat(Enumerable.Repeat(again + "; click Game Screens/Offer/Use Tickets; wait 1", 3))
+			+ again + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 1; foam", Copy(journey.Blowfish));
 		InOrder(bonus, "moves 15, next tool MixColor red", "Title \"Bonus\"", "ticket.consume level=Arcade_3 amount=5 reward=StartWild",
-			"moves 16, next tool MixColor wild");
+			"moves 16, next tool MixColor wild", "Use Tickets (image Use Tickets) (disabled)", "moves 15, next tool MixColor red");
+		Assert.Equal(4, Regex.Matches(bonus, "ticket.consume").Count);
 	}
 
 	[Fact]

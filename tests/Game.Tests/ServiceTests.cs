@@ -23,8 +23,9 @@ public class ServiceTests
 	const string Worlds = "Menu/Canvas Map/Metaverse/Content/Worlds";
 	// The tutorial gate's count of won levels.
 	const string TutorialStatus = Worlds + "/World 0/Gates/Gate 0/Status";
-	const string AskForHint = "click HUD Portrait/Attributes/Bar/Open; wait 1; click HUD Portrait/Attributes/Bar/Badges/Offer; wait 1; "
-		+ "click HUD Portrait/Popups/Popup Offer; wait 2; show Game Screens/Offer/Hint Progress";
+	const string OpenOffer = "click HUD Portrait/Attributes/Bar/Open; wait 1; click HUD Portrait/Attributes/Bar/Badges/Offer; wait 1; "
+		+ "click HUD Portrait/Popups/Popup Offer; wait 2";
+	const string AskForHint = OpenOffer + "; show Game Screens/Offer/Hint Progress";
 
 	static string Copy(string data)
 	{
@@ -93,7 +94,7 @@ public class ServiceTests
 	}
 
 	[Fact]
-	public void InterstitialsWaitTheirIntervalThenOfferTheFullGameAndARewardedVideoGivesAHint()
+	public void InterstitialsWaitTheirIntervalThenOfferTheFullGameAndRewardedVideosGiveHintBonusAndDoubleTickets()
 	{
 		// One ad seen and 165 s played: the next waits for 180 s of play (between tutorial ads).
 		string data = Prefs("{\"ints\":{\"AdManager_CountWatched\":1},\"floats\":{\"AdManager_TimeGamePlayed\":165,\"AdManager_TimeOfLast\":0},\"strings\":{}}");
@@ -108,7 +109,14 @@ public class ServiceTests
 			+ "click " + Worlds + "/World 0/Gates/Gate 0/Unlock; wait 9; tap 540 960; wait 1; click Menu/Canvas Map/Concept Popup/Play; wait 4; "
 			+ "tap 454 1010; wait 1; tap 378 844; wait 1; tap 633 1010; wait 7; tap 540 300; wait 2; click Game Screens/Infinity Notice/OK; wait 6; "
 			+ "click Menu/Canvas Map/Review Prompt/Enjoying Foam?/Happy; wait 1; click Menu/Canvas Map/Review Prompt/Rate us?/Later; wait 3; "
-			+ "tap 540 960; wait 4; " + AskForHint + "; click Game Screens/Offer/Watch Video; wait 3; " + AskForHint, data);
+			+ "tap 540 960; wait 4; " + AskForHint + "; click Game Screens/Offer/Watch Video; wait 3; " + AskForHint + "; "
+			// win it; on the blowfish's level two red ticket bubbles and a red fill joining them pay two tickets, home doubles them by video
+			+ "click Game Screens/Offer/Close; wait 1; tap 540 1124; wait 0.7; tap 767 1068; wait 0.7; tap 454 777; wait 5; tap 540 300; wait 8; "
+			+ "tap 540 960; wait 4; tap 421 1007; wait 0.3; tap 661 854; wait 6; tap 490 837; wait 11; click HUD Portrait/Pause; wait 1; "
+			+ "click Game Screens/Pause Menu/Panel/Home; wait 3; show Menu/Canvas Map/Ticket Counter/Count; show Canvas Overlays/Double Tickets; "
+			+ "click Canvas Overlays/Double Tickets/Accept; wait 1; show Menu/Canvas Map/Ticket Counter/Count; show Canvas Overlays/Double Tickets; "
+			// and the level again, its bonus (no hints there) by video
+			+ "tap 540 960; wait 8; " + OpenOffer + "; show Game Screens/Offer/Title; click Game Screens/Offer/Watch Video; wait 3; foam", data);
 		string ad = second.Substring(second.IndexOf("name=Tutorial_3 group=0 number=2 wins=1"));
 		Assert.Contains("Title \"Blowing bubbles...\"", ad);
 		Assert.Contains("AdDisplayEvent 'show' for tag 'BetweenGames'", ad);
@@ -116,6 +124,14 @@ public class ServiceTests
 		string hint = second.Substring(second.IndexOf("Hint Progress \"0 of "));
 		Assert.Contains("AdDisplayEvent 'incentivized_result_complete' for tag 'RewardOffer'", hint);
 		Assert.Contains("Hint Progress \"1 of ", hint);
+		string tickets = second.Substring(second.IndexOf("name=Arcade_3 group=1 number=2 wins=0 tries=1"));
+		string doubled = tickets.Substring(tickets.IndexOf("AdDisplayEvent 'incentivized_result_complete' for tag 'RewardDoubleTickets'"));
+		Assert.Contains("Count \"25\"", tickets.Substring(0, tickets.Length - doubled.Length));
+		Assert.Contains("Message \"Watch a video to get 4 tickets\"", tickets);
+		Assert.Matches("Count \"27\"\nDouble Tickets\n(?! )", doubled);
+		string bonus = doubled.Substring(doubled.IndexOf("Title \"Bonus\""));
+		Assert.Contains("ad.complete level=Arcade_3 reward=StartWild", bonus);
+		Assert.Contains("moves 16, next tool MixColor wild", bonus);
 	}
 
 	[Fact]
