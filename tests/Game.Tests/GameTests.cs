@@ -29,16 +29,16 @@ public class GameTests : IClassFixture<GameTests.Journey>
 			T2 = GameProcess.NewDataFolder();
 			Assert.Contains("name=Tutorial_1 group=0 number=0 wins=1",
 				GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; " + FillT1 + "; wait 7; tap 540 300; wait 6", T2));
-			T3 = Copy(T2);
+			T3 = GameProcess.Copy(T2);
 			Assert.Contains("name=Tutorial_2 group=0 number=1 wins=1",
 				GameProcess.Run("Intro", Play + "; " + FillT1 + "; wait 7; tap 540 300; wait 2; click Game Screens/Vision Prompt/normal/Good; wait 6", T3));
-			Crab = Copy(T3);
+			Crab = GameProcess.Copy(T3);
 			Assert.Contains("name=Tutorial_3 group=0 number=2 wins=1", GameProcess.Run("Intro", Play + "; tap 473 923; wait 8; tap 540 960; wait 8", Crab));
 			Assert.Contains("name=Arcade_1 group=1 number=0 wins=1",
 				GameProcess.Run("Intro", "wait 6; click Canvas Map/Metaverse/Content/Worlds/World 0/Gates/Gate 0/Unlock; wait 4; tap 540 960; wait 1; "
 				+ "click Canvas Map/Concept Popup/Play; wait 4; tap 454 1010; wait 1; tap 378 844; wait 1; tap 633 1010; wait 7; tap 540 300; wait 2; "
 				+ "click Game Screens/Infinity Notice/OK; wait 8", Crab));
-			Blowfish = Copy(Crab);
+			Blowfish = GameProcess.Copy(Crab);
 			Assert.Contains("name=Arcade_2 group=1 number=1 wins=1",
 				GameProcess.Run("Intro", Play + "; tap 540 1124; wait 0.7; tap 767 1068; wait 0.7; tap 454 777; wait 5; tap 540 300; wait 8", Blowfish));
 		}
@@ -46,28 +46,6 @@ public class GameTests : IClassFixture<GameTests.Journey>
 
 	readonly Journey journey;
 	public GameTests(Journey journey) { this.journey = journey; }
-
-	static string Copy(string data)
-	{
-		string copy = GameProcess.NewDataFolder();
-		foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) {
-			string to = Path.Combine(copy, Path.GetRelativePath(data, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
-		return copy;
-	}
-
-	static void InOrder(string output, params string[] parts)
-	{
-		output = Regex.Replace(output, @"^ +", "", RegexOptions.Multiline);
-		int at = 0;
-		foreach (string part in parts) {
-			int found = output.IndexOf(part, at, StringComparison.Ordinal);
-			Assert.True(found >= 0, "missing, in order: " + part + "\n" + output);
-			at = found + part.Length;
-		}
-	}
 
 	/// The cell lines of each `foam` in the output, in order.
 	static string[][] Foams(string output)
@@ -81,8 +59,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	{
 		// Tutorial_2: red, red, yellow and a black bubble below; the first tool is yellow.
 		string output = GameProcess.Run("Intro", Play + "; foam; tap 540 729; wait 0.5; " + Help + "; wait 1; tap 540 1400; wait 0.5; " + Help
-			+ "; foam; wait 1; tap 540 1005; wait 2; foam", Copy(journey.T2));
-		InOrder(output, "black mix black", "moves 3, next tool MixColor yellow", "Help \"Shadow bubbles cannot be filled\"",
+			+ "; foam; wait 1; tap 540 1005; wait 2; foam", GameProcess.Copy(journey.T2));
+		GameProcess.InOrder(output, "black mix black", "moves 3, next tool MixColor yellow", "Help \"Shadow bubbles cannot be filled\"",
 			"Help \"Tap inside a bubble to fill it with", "moves 3, next tool MixColor yellow", "moves 2, next tool MixColor yellow");
 		string[][] foams = Foams(output);
 		Assert.Contains(foams[1], c => c.StartsWith("cell 0 red mix red") && c.EndsWith("at (-0.00, 0.38)"));
@@ -115,7 +93,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	{
 		// The red drop on the purple bubble at (0.26, -0.70) keeps it purple.
 		string output = GameProcess.Run("Game", "wait 3; show HUD Portrait/Header/Fader/Mix Help; hold 596 772 1.2; show HUD Portrait/Header/Fader/Mix Help");
-		InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help",
+		GameProcess.InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help",
 			"Formula \"<sprite name=\"drop_os\" color=#EB383D>+<sprite name=\"ball_os\" color=#9959CC>=<sprite name=\"ball_os\" color=#9959CC>\"");
 	}
 
@@ -131,11 +109,11 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		Assert.Equal(5, foams[1].Count(c => c.EndsWith("matched")));
 		Assert.Contains(foams[1], c => c.Contains("mix wild"));
 		Assert.DoesNotContain(foams[2], c => c.Contains("purple") || c.Contains("wild"));
-		InOrder(output, "Counters\ncell", "Counters\nCounter 6");
+		GameProcess.InOrder(output, "Counters\ncell", "Counters\nCounter 6");
 
 		// Arcade_3's blowfish blows red ticket bubbles first: one joins two red bubbles and its ticket is paid.
 		string tickets = GameProcess.Run("Intro", "wait 6; " + Tickets + "; tap 540 960; wait 4; tap 421 1007; wait 0.6; tap 490 837; wait 14; "
-			+ Pause + "Home; wait 6; " + Tickets, Copy(journey.Blowfish));
+			+ Pause + "Home; wait 6; " + Tickets, GameProcess.Copy(journey.Blowfish));
 		MatchCollection counts = Regex.Matches(tickets, "Count \"(\\d+)\"");
 		Assert.Equal(2, counts.Count);
 		Assert.Equal(int.Parse(counts[0].Groups[1].Value) + 1, int.Parse(counts[1].Groups[1].Value));
@@ -151,7 +129,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 			+ "386 1328, 663 1134, 655 1128";
 		string output = GameProcess.Run("Game", "wait 3; " + string.Join("; ", taps.Split(", ").Select(t => t == "wait" ? "wait 3" : "tap " + t + "; wait 3"))
 			+ "; foam; wait 16; foam; show HUD Portrait/Counters");
-		InOrder(output, "moves 2, next tool MixColor red", "moves 7, next tool MixColor red", "Counter 6", "Text \"10\"");
+		GameProcess.InOrder(output, "moves 2, next tool MixColor red", "moves 7, next tool MixColor red", "Counter 6", "Text \"10\"");
 	}
 
 	[Fact]
@@ -159,8 +137,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	{
 		// Tutorial_2 deals yellow, yellow, red; filling a bubble with its own colour still uses the move.
 		string output = GameProcess.Run("Intro", Play + "; foam; tap 642 867; wait 0.6; foam; tap 642 867; wait 0.6; foam; tap 540 1005; wait 0.6; foam; "
-			+ "tap 438 867; wait 0.5; " + Help + "; wait 4; show Game Screens", Copy(journey.T2));
-		InOrder(output, "moves 3, next tool MixColor yellow", "moves 2, next tool MixColor yellow", "moves 1, next tool MixColor red",
+			+ "tap 438 867; wait 0.5; " + Help + "; wait 4; show Game Screens", GameProcess.Copy(journey.T2));
+		GameProcess.InOrder(output, "moves 3, next tool MixColor yellow", "moves 2, next tool MixColor yellow", "moves 1, next tool MixColor red",
 			"moves 0, next tool none", "Help \"No moves left\"", "Game Screens\n");
 		Assert.DoesNotContain("level.win", output);
 	}
@@ -171,7 +149,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string data = GameProcess.NewDataFolder();
 		string output = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; " + FillT1 + "; wait 7; show Game Screens/Level Solved; tap 540 300; wait 6; "
 			+ "foam; show Canvas Map/Metaverse/Content/Worlds/World 0", data);
-		InOrder(output, "Praise \"Well done!\"", "level.win", "name=Tutorial_1", "wins=1 tries=1 time=", "no foam", "Status \"1/3\"",
+		GameProcess.InOrder(output, "Praise \"Well done!\"", "level.win", "name=Tutorial_1", "wins=1 tries=1 time=", "no foam", "Status \"1/3\"",
 			"Tutorial_2\n", "Selector(Clone)", "Tutorial_3");
 		Assert.Matches("level.win .* time=[1-9][0-9.]* moves=0", output);
 		// The win was saved: the next start plays Tutorial_2.
@@ -187,9 +165,9 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	{
 		// Tutorial_3: the star's bubble popped. Arcade_2: the crab let into the star's bubble. Arcade_3: the
 		// blowfish's bubbles and the pumped one push the foam past its tight ring, and the urchins come.
-		string data = Copy((string)typeof(Journey).GetField(profile).GetValue(journey));
+		string data = GameProcess.Copy((string)typeof(Journey).GetField(profile).GetValue(journey));
 		string output = GameProcess.Run("Intro", Play + "; " + play + "; show Game Screens; click Game Screens/Fault Screen/Retry; wait 4; show Game Screens; foam", data);
-		InOrder(output, "Fault Screen", title, body, "Retry", "level.play", "name=" + level, "tries=2", "Game Screens\ncell 0 clear mix clear");
+		GameProcess.InOrder(output, "Fault Screen", title, body, "Retry", "level.play", "name=" + level, "tries=2", "Game Screens\ncell 0 clear mix clear");
 		Assert.Single(Regex.Matches(output, "Fault Screen"));
 	}
 
@@ -199,7 +177,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string output = GameProcess.Run("Game", "wait 3; tap 462 742; wait 1; foam; click HUD Portrait/Restart; wait 4; foam; "
 			+ "click HUD Portrait/Pause; wait 1; show Game Screens; foam; wait 3; foam; click Game Screens/Pause Menu/Panel/Resume; wait 1; show Game Screens");
 		string[][] foams = Foams(output);
-		InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "moves 30", "moves 30", "Game Screens\n");
+		GameProcess.InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "moves 30", "moves 30", "Game Screens\n");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 11 red"));
 		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.47"));
 		Assert.Equal(foams[2], foams[3]);
@@ -213,12 +191,12 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		const string map = "show Canvas Map/Metaverse/Content/Worlds/World 0";
 		string output = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; " + Pause + "Home; wait 5; foam; " + map + "; tap 540 960; wait 4; foam; "
 			+ Pause + "Skip; wait 6; foam", data);
-		InOrder(output, "name=Tutorial_1", "no foam", "Status \"0/3\"", "Tutorial_1\n", "Selector(Clone)", "Tutorial_2\n", "Tutorial_3",
+		GameProcess.InOrder(output, "name=Tutorial_1", "no foam", "Status \"0/3\"", "Tutorial_1\n", "Selector(Clone)", "Tutorial_2\n", "Tutorial_3",
 			"name=Tutorial_1", "tries=2", "moves 3", "level.skip", "name=Tutorial_1", "no foam");
 		Assert.Single(Regex.Matches(output, "Selector"));
 		// Skipped counts as passed: the map offers Tutorial_2 too.
 		string after = GameProcess.Run("Intro", "wait 6; " + map, data);
-		InOrder(after, "Status \"0/3\"", "Tutorial_2\n", "Selector(Clone)", "Tutorial_3");
+		GameProcess.InOrder(after, "Status \"0/3\"", "Tutorial_2\n", "Selector(Clone)", "Tutorial_3");
 	}
 
 	[Fact]
@@ -228,14 +206,14 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		const string hand = "show Game Controller/Hints";
 		string tutorial = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand + "; tap 540 1500; wait 2.5; "
 			+ "tap 540 1500; wait 2.5; click HUD Portrait/Restart; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand);
-		InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Hints\nTouch Pointer(Clone)\n", "Tip \"Tap where the hand shows\"",
+		GameProcess.InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Hints\nTouch Pointer(Clone)\n", "Tip \"Tap where the hand shows\"",
 			"Hints\nTouch Pointer(Clone)\nhand\nfinger\ncontact");
 		Assert.Single(Regex.Matches(tutorial, @"\(Clone\)\n +hand"));
 
 		// Arcade_2 has three hints: five tickets buy the first, a rewarded video the second; each restarts the level.
 		string hints = GameProcess.Run("Intro", Play + "; wait 4; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; "
-			+ Offer + "; show Game Screens/Offer; click Game Screens/Offer/Watch Video; wait 6; " + Offer + "; show Game Screens/Offer", Copy(journey.Crab));
-		InOrder(hints, "Title \"Hint\"", "Hint Progress \"0 of 3 hints used\"", "ticket.consume level=Arcade_2 amount=5", "tries=2",
+			+ Offer + "; show Game Screens/Offer; click Game Screens/Offer/Watch Video; wait 6; " + Offer + "; show Game Screens/Offer", GameProcess.Copy(journey.Crab));
+		GameProcess.InOrder(hints, "Title \"Hint\"", "Hint Progress \"0 of 3 hints used\"", "ticket.consume level=Arcade_2 amount=5", "tries=2",
 			"Hint Progress \"1 of 3 hints used\"", "ad.complete level=Arcade_2", "tries=3", "Hint Progress \"2 of 3 hints used\"");
 		MatchCollection counts = Regex.Matches(hints, "Count \"(\\d+)\"");
 		Assert.Equal(new[] { 0, 5, 5 }, counts.Select(m => int.Parse(counts[0].Groups[1].Value) - int.Parse(m.Groups[1].Value)).ToArray());
@@ -245,8 +223,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		const string again = "; click HUD Portrait/Restart; wait 4; " + Offer;
 		string bonus = GameProcess.Run("Intro", Play + "; wait 4; foam; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; foam"
 			+ string.Concat(Enumerable.Repeat(again + "; click Game Screens/Offer/Use Tickets; wait 1", 3))
-			+ again + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 1; foam", Copy(journey.Blowfish));
-		InOrder(bonus, "moves 15, next tool MixColor red", "Title \"Bonus\"", "ticket.consume level=Arcade_3 amount=5 reward=StartWild",
+			+ again + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 1; foam", GameProcess.Copy(journey.Blowfish));
+		GameProcess.InOrder(bonus, "moves 15, next tool MixColor red", "Title \"Bonus\"", "ticket.consume level=Arcade_3 amount=5 reward=StartWild",
 			"moves 16, next tool MixColor wild", "Use Tickets (image Use Tickets) (disabled)", "moves 15, next tool MixColor red");
 		Assert.Equal(4, Regex.Matches(bonus, "ticket.consume").Count);
 	}
@@ -254,14 +232,14 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void TheVisionPromptShowsTheNextSchemeOnBadAndKeepsTheOneOnGood()
 	{
-		string data = Copy(journey.T2);
+		string data = GameProcess.Copy(journey.T2);
 		string output = GameProcess.Run("Intro", Play + "; " + FillT1 + "; wait 7; tap 540 300; wait 2; show Game Screens/Vision Prompt; "
 			+ "click Game Screens/Vision Prompt/normal/Bad; wait 3; show Game Screens/Vision Prompt; click Game Screens/Vision Prompt/colorblind/Good; wait 6; foam", data);
-		InOrder(output, "level.win", "name=Tutorial_2", "Vision Prompt", "normal\nBad", "Vision Prompt", "colorblind\nBad", "no foam");
+		GameProcess.InOrder(output, "level.win", "name=Tutorial_2", "Vision Prompt", "normal\nBad", "Vision Prompt", "colorblind\nBad", "no foam");
 		Assert.DoesNotContain("normal\n", Regex.Replace(output.Substring(output.LastIndexOf("Vision Prompt", StringComparison.Ordinal)), @"^ +", "", RegexOptions.Multiline));
 		string settings = GameProcess.Run("Intro", "wait 6; click Canvas Map/Settings Buttons/Button Settings; wait 1; click Canvas Settings/Next; wait 1; "
 			+ "show Canvas Settings/Carousel/Menus/Settings", data);
-		InOrder(settings, "Vision normal [off]", "Vision colorblind [on]");
+		GameProcess.InOrder(settings, "Vision normal [off]", "Vision colorblind [on]");
 	}
 
 	[Fact]
@@ -280,7 +258,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		// Above the foam at first; halved by the wheel, the same pixel lands in the clear bubble at (0.16, 0.76).
 		string output = GameProcess.Run("Game", "wait 3; tap 540 1260; wait 0.5; " + Help + "; foam; wait 2; scroll 540 960 10; wait 1; tap 540 1260; wait 0.5; foam");
 		string[][] foams = Foams(output);
-		InOrder(output, "Help \"Tap inside a bubble", "moves 30", "moves 29");
+		GameProcess.InOrder(output, "Help \"Tap inside a bubble", "moves 30", "moves 29");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 10 clear mix clear"));
 		Assert.Contains(foams[1], c => c.StartsWith("cell 11 red mix red") && c.Contains("at (0.1"));
 	}
@@ -291,6 +269,6 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string output = GameProcess.Run("DebugSceneLoader", "wait 14; show; foam; wait 2; show");
 		int second = output.IndexOf("no foam", StringComparison.Ordinal);
 		Assert.DoesNotContain("Intro Loader", output.Substring(0, second));
-		InOrder(output.Substring(second), "DebugSceneLoader", "Loading \"Welcome\"", "Intro Loader");
+		GameProcess.InOrder(output.Substring(second), "DebugSceneLoader", "Loading \"Welcome\"", "Intro Loader");
 	}
 }

@@ -27,17 +27,6 @@ public class ServiceTests
 		+ "click HUD Portrait/Popups/Popup Offer; wait 2";
 	const string AskForHint = OpenOffer + "; show Game Screens/Offer/Hint Progress";
 
-	static string Copy(string data)
-	{
-		string copy = GameProcess.NewDataFolder();
-		foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) {
-			string to = Path.Combine(copy, Path.GetRelativePath(data, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
-		return copy;
-	}
-
 	static string Prefs(string json)
 	{
 		string data = GameProcess.NewDataFolder();
@@ -60,7 +49,7 @@ public class ServiceTests
 		Assert.Contains("Low Power [on]", second);
 
 		// Cut short, with no cloud copy to fall back on: the file is skipped and a new profile begins.
-		string damaged = Copy(data);
+		string damaged = GameProcess.Copy(data);
 		Directory.Delete(Path.Combine(damaged, "cloud"), true);
 		string file = Path.Combine(damaged, "UPup13374rMy_" + id);
 		byte[] half = File.ReadAllBytes(file)[..200];
@@ -81,7 +70,7 @@ public class ServiceTests
 		Assert.Equal(id, File.ReadAllText(Path.Combine(data, "cloud", "CATALOG")));
 
 		// The same player on another device wins the next level there.
-		string other = Copy(data);
+		string other = GameProcess.Copy(data);
 		GameProcess.Run("Intro", Intro + "; " + WinT2, other);
 
 		using var game = new LiveGame(data);
