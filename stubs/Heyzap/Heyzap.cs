@@ -1,4 +1,4 @@
-// Stand-in for Heyzap (Fyber FairBid) ads: every placement has an ad ready; a shown ad reports a completed view on the next frame through the display listeners.
+// Stand-in for Heyzap (Fyber FairBid) ads: every placement has an ad ready unless a test sets no fill; a shown ad reports a completed view on the next frame through the display listeners.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -7,6 +7,9 @@ namespace Heyzap
 {
 	public static class HeyzapAds
 	{
+		// For tests only: while set, no placement has an ad (no fill).
+		public static bool NoFillForTest;
+
 		public static void Start(string publisherId, int options)
 		{
 		}
@@ -54,7 +57,7 @@ namespace Heyzap
 
 		public static void SetDisplayListener(AdDisplayListener displayListener) { listener = displayListener; }
 		public static void Fetch(string tag) { }
-		public static bool IsAvailable(string tag) { return true; }
+		public static bool IsAvailable(string tag) { return !HeyzapAds.NoFillForTest; }
 
 		protected static void Show(HZShowOptions options, bool incentivized)
 		{

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using CodeStage.AntiCheat.Detectors;
+using Heyzap;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
@@ -260,6 +261,37 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 		Assert.True(Singleton<AdManager>.Instance.Request(AdPlacement.GetById("RewardOffer")));
 		game.Run("click " + Gate + "; wait 3");
 		Assert.True(World.FindByGroupID(4).unlocked);
+	}
+
+	[Fact]
+	public void WithNoFillTheDoubleTicketsVideoShowsTheLoadingOverlayThenTheErrorAlertAndTheOfferGoesOn()
+	{
+		const string Doubler = "Canvas Overlays/Double Tickets";
+		HeyzapAds.NoFillForTest = true;
+		try
+		{
+			// Two tickets collected when a level ends, as GameController leaves it.
+			Profile.current.ticketsCollected = 2;
+			UIDoubleTicketsNotifier.PossiblyShow(true);
+			int tickets = Profile.current.tickets;
+			string loading = game.Run("wait 1; click " + Doubler + "/Accept; wait 1; show Canvas Overlays/Ad Loading; wait 12; show " + Alert);
+			Assert.Contains("Ad Overlay", loading);
+			Assert.Contains("no object at " + Alert, loading);
+			// Past the overlay's 15 s the load fails and the alert shows.
+			string failed = game.Run("wait 2; show " + Alert);
+			Assert.Contains("Title \"No video\"", failed);
+			Assert.Contains("Body \"The video could not be loaded. Try again later\"", failed);
+			// Closed, the offer's countdown goes on until it times out, with no tickets added.
+			string closed = game.Run("click " + Alert + "/Close; wait 1; show Canvas Overlays/Ad Loading; show " + Alert + "; show " + Doubler + "; wait 11; show " + Doubler);
+			Assert.DoesNotContain("Ad Overlay", closed);
+			Assert.Contains("no object at " + Alert, closed);
+			Assert.Matches("Label \"Accept\"\nDouble Tickets\n(?! )", closed);
+			Assert.Equal(tickets, (int)Profile.current.tickets);
+		}
+		finally
+		{
+			HeyzapAds.NoFillForTest = false;
+		}
 	}
 
 	[Fact]
