@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
+using I2.Loc;
 
 public static class Build
 {
@@ -69,11 +70,60 @@ public static class Build
 		return t;
 	}
 
-	public static Button Button(string name, Transform parent, UnityAction onClick = null)
+	/// Places a UI element: size w x h, its centre at x,y from the anchor point ax,ay of its parent.
+	public static RectTransform At(GameObject go, float ax, float ay, float x, float y, float w, float h)
+	{
+		var rt = (RectTransform)go.transform;
+		rt.anchorMin = rt.anchorMax = new Vector2(ax, ay);
+		rt.anchoredPosition = new Vector2(x, y);
+		rt.sizeDelta = new Vector2(w, h);
+		return rt;
+	}
+
+	/// A text that lets taps through.
+	public static TextMeshProUGUI Label(string name, Transform parent, string text = "")
+	{
+		var t = Text(name, parent, text);
+		t.raycastTarget = false;
+		return t;
+	}
+
+	/// A label that shows its term's translation.
+	public static Localize Term(string name, Transform parent, string term = "")
+	{
+		var loc = Label(name, parent).gameObject.AddComponent<Localize>();
+		loc.mTerm = term;
+		return loc;
+	}
+
+	/// persistent: the click calls onClick as a scene-wired listener, as the inspector holds it.
+	public static Button Button(string name, Transform parent, UnityAction onClick = null, bool persistent = false)
 	{
 		var b = Ui(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
-		if (onClick != null) b.onClick.AddListener(onClick);
+		if (onClick != null) {
+			if (persistent) b.onClick.AddPersistentListener(onClick);
+			else b.onClick.AddListener(onClick);
+		}
 		return b;
+	}
+
+	/// A button placed as At places it, its name on a label child of the given name.
+	public static Button Button(string name, Transform parent, UnityAction onClick, bool persistent, string label, float ax, float ay, float x, float y, float w, float h)
+	{
+		var b = Button(name, parent, onClick, persistent);
+		At(b.gameObject, ax, ay, x, y, w, h);
+		Label(label, b.transform, name);
+		return b;
+	}
+
+	/// The four animation events of a UIPopupMessage's open and close clips.
+	public static Animator PopupEvents(Animator anim)
+	{
+		anim.AddEvent("open", 0f, "animEvent_OnPopupOpening");
+		anim.AddEvent("open", 0.3f, "animEvent_OnPopupOpen");
+		anim.AddEvent("close", 0f, "animEvent_OnPopupStartClose");
+		anim.AddEvent("close", 0.25f, "animEvent_OnPopupClosed");
+		return anim;
 	}
 
 	public static Sprite Sprite(string name)

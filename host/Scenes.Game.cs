@@ -17,18 +17,6 @@ public static partial class Scenes
 	static void Game()
 	{
 		// ---- small makers ----
-		RectTransform At(GameObject go, float ax, float ay, float x, float y, float w, float h) {
-			var rt = (RectTransform)go.transform;
-			rt.anchorMin = rt.anchorMax = new Vector2(ax, ay);
-			rt.anchoredPosition = new Vector2(x, y);
-			rt.sizeDelta = new Vector2(w, h);
-			return rt;
-		}
-		TextMeshProUGUI Label(string name, Transform parent, string text = "") {
-			var t = Text(name, parent, text);
-			t.raycastTarget = false;
-			return t;
-		}
 		Image Pic(string name, Transform parent) {
 			var i = Ui<Image>(name, parent);
 			i.sprite = Sprite(name);
@@ -36,16 +24,9 @@ public static partial class Scenes
 			return i;
 		}
 		Button Btn(string name, Transform parent, UnityAction onClick, float ax, float ay, float x, float y, float w = 240, float h = 120) {
-			var b = Button(name, parent, onClick);
+			var b = Button(name, parent, onClick, false, "Text", ax, ay, x, y, w, h);
 			b.GetComponent<Image>().sprite = Sprite(name);
-			At(b.gameObject, ax, ay, x, y, w, h);
-			Label("Text", b.transform, name);
 			return b;
-		}
-		Localize Term(string name, Transform parent, string term = "") {
-			var loc = Label(name, parent).gameObject.AddComponent<Localize>();
-			loc.mTerm = term;
-			return loc;
 		}
 		// A screen: faded in and out by UIFader, blocking the game beneath while shown.
 		GameObject Page(string name, Transform parent, params Type[] components) {
@@ -483,11 +464,7 @@ public static partial class Scenes
 				popup.text = Label("Text", popup.transform);
 				var loc = popup.text.gameObject.AddComponent<Localize>();
 				loc.LocalizeEvent.AddListener(popup.OnLocalize);
-				var anim = Anim(popup.gameObject, "Closed");
-				anim.AddEvent("open", 0f, "animEvent_OnPopupOpening");
-				anim.AddEvent("open", 0.3f, "animEvent_OnPopupOpen");
-				anim.AddEvent("close", 0f, "animEvent_OnPopupStartClose");
-				anim.AddEvent("close", 0.25f, "animEvent_OnPopupClosed");
+				PopupEvents(Anim(popup.gameObject, "Closed"));
 				// A tap on a popup closes it; the offer's opens the offer screen.
 				var button = popup.gameObject.AddComponent<Button>();
 				button.onClick.AddListener(popup.OnButtonClosePopup);

@@ -288,11 +288,7 @@ public static partial class Scenes
 			conceptMessage.badge = El("Badge", conceptMessage.transform, -350, 0, 150, 150, typeof(Image)).GetComponent<Image>();
 			conceptMessage.text = Text("Text", El("Text", conceptMessage.transform, 80, 0, 700, 250).transform);
 			conceptMessage.text.gameObject.AddComponent<Localize>().LocalizeEvent.AddListener(conceptMessage.OnLocalize);
-			Animator clips = conceptMessage.GetComponent<Animator>();
-			clips.AddEvent("open", 0f, "animEvent_OnPopupOpening");
-			clips.AddEvent("open", 0.3f, "animEvent_OnPopupOpen");
-			clips.AddEvent("close", 0f, "animEvent_OnPopupStartClose");
-			clips.AddEvent("close", 0.25f, "animEvent_OnPopupClosed");
+			PopupEvents(conceptMessage.GetComponent<Animator>());
 			conceptScreen.popup = conceptMessage;
 			Btn("Play", conceptScreen.transform, conceptScreen.OnClickPlay, 150, -450);
 			Back(Btn("Dismiss", conceptScreen.transform, conceptScreen.OnClickDismiss, -150, -450));
@@ -445,12 +441,8 @@ static class MenuKit
 	/// A UI element of size w x h whose centre sits at x,y from its parent's centre.
 	public static GameObject El(string name, Transform parent, float x, float y, float w, float h, params Type[] components)
 	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent, false);
-		var rt = (RectTransform)go.transform;
-		rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
-		rt.anchoredPosition = new Vector2(x, y);
-		rt.sizeDelta = new Vector2(w, h);
+		var go = Build.Ui(name, parent);
+		Build.At(go, 0.5f, 0.5f, x, y, w, h);
 		foreach (Type t in components) go.AddComponent(t);
 		return go;
 	}
@@ -458,10 +450,7 @@ static class MenuKit
 	/// A button whose click calls the target's method as a scene-wired (persistent) listener.
 	public static Button Btn(string name, Transform parent, UnityAction onClick, float x = 0, float y = 0, float w = 250, float h = 120)
 	{
-		var b = El(name, parent, x, y, w, h, typeof(Image), typeof(Button)).GetComponent<Button>();
-		if (onClick != null) b.onClick.AddPersistentListener(onClick);
-		Build.Text("Label", b.transform, name).raycastTarget = false;
-		return b;
+		return Build.Button(name, parent, onClick, true, "Label", 0.5f, 0.5f, x, y, w, h);
 	}
 
 	/// Marks a button as the one the Cancel key (Android back) clicks.
@@ -471,11 +460,11 @@ static class MenuKit
 		return b;
 	}
 
+	/// A term's label of 900 x 120 centred at x,y; a term given shows its translation at once.
 	public static Localize Loc(string name, Transform parent, string term, float x = 0, float y = 0)
 	{
-		var go = El(name, parent, x, y, 900, 120, typeof(TextMeshProUGUI));
-		go.GetComponent<TextMeshProUGUI>().raycastTarget = false;
-		var loc = go.AddComponent<Localize>();
+		var loc = Build.Term(name, parent);
+		Build.At(loc.gameObject, 0.5f, 0.5f, x, y, 900, 120);
 		if (!string.IsNullOrEmpty(term)) loc.Term = term;
 		return loc;
 	}
@@ -539,7 +528,7 @@ static class MenuKit
 		gate.gradientBrightness = new Gradient();
 		gate.childLocked = El("Locked", go.transform, 0, 0, 120, 120, typeof(Image));
 		gate.childReady = El("Ready", go.transform, 0, 0, 120, 120, typeof(Image));
-		gate.burstOnUnlock = Go("Burst", go.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		gate.burstOnUnlock = Build.Go("Burst", go.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
 		if (!toNextWorld) return gate;
 		Animator animator = go.GetComponent<Animator>();
 		animator.AddEvent("Unlock", 0.5f, "OnUnlockAnimationMiddle");
@@ -551,8 +540,6 @@ static class MenuKit
 		});
 		return gate;
 	}
-
-	static GameObject Go(string name, Transform parent, params Type[] components) { return Build.Go(name, parent, components); }
 
 	/// A horizontal carousel: a ScrollRectEx whose content holds the menus.
 	public static UICarouselMenu Carousel(string name, Transform parent, float x, float y, float w, float h)
