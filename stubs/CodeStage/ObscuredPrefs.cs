@@ -24,16 +24,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return defaultValue;
 		}
 
-		public static void SetLong(string key, long value) { PlayerPrefs.SetString(key, value.ToString(CultureInfo.InvariantCulture)); }
-
-		public static bool GetBool(string key, bool defaultValue = false)
-		{
-			return PlayerPrefs.HasKey(key) ? PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0 : defaultValue;
-		}
-
-		public static void SetBool(string key, bool value) { PlayerPrefs.SetInt(key, value ? 1 : 0); }
-
-		public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
 		public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
 		public static void Save() { PlayerPrefs.Save(); }
 	}

@@ -40,8 +40,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredLong(long value) { return new ObscuredLong(value); }
 		public static implicit operator long(ObscuredLong value) { return value.hiddenValue; }
-		public static ObscuredLong operator ++(ObscuredLong input) { return new ObscuredLong(input.hiddenValue + 1); }
-		public static ObscuredLong operator --(ObscuredLong input) { return new ObscuredLong(input.hiddenValue - 1); }
 
 		public bool Equals(ObscuredLong other) { return hiddenValue == other.hiddenValue; }
 		public override bool Equals(object obj) { return obj is ObscuredLong && Equals((ObscuredLong)obj); }

@@ -25,7 +25,6 @@ namespace GooglePlayGames
 		}
 
 		public ISavedGameClient SavedGame { get; private set; }
-		public ILocalUser localUser { get { return Social.localUser; } }
 
 		private PlayGamesPlatform()
 		{

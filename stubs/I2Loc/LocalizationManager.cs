@@ -61,12 +61,6 @@ namespace I2.Loc
 			}
 		}
 
-		public static List<string> GetAllLanguages()
-		{
-			EnsureLoaded();
-			return new List<string>(languageNames);
-		}
-
 		public static string GetLanguageFromCode(string Code, bool exactMatch = true)
 		{
 			EnsureLoaded();

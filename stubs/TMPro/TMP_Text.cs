@@ -45,15 +45,8 @@ namespace TMPro
 			}
 		}
 
-		public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; SetAllDirty(); } }
 		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; SetVerticesDirty(); } }
-		public float fontSizeMin { get { return m_fontSizeMin; } set { m_fontSizeMin = value; SetVerticesDirty(); } }
-		public float fontSizeMax { get { return m_fontSizeMax; } set { m_fontSizeMax = value; SetVerticesDirty(); } }
 		public bool enableAutoSizing { get { return m_enableAutoSizing; } set { m_enableAutoSizing = value; SetVerticesDirty(); } }
-		public bool enableWordWrapping { get { return m_enableWordWrapping; } set { m_enableWordWrapping = value; SetVerticesDirty(); } }
-		public bool richText { get { return m_isRichText; } set { m_isRichText = value; SetVerticesDirty(); } }
-		public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; SetVerticesDirty(); } }
-		public Vector4 margin { get { return m_margin; } set { m_margin = value; SetVerticesDirty(); } }
 		public TextRenderFlags renderMode { get { return m_renderMode; } set { m_renderMode = value; } }
 		public bool ignoreRectMaskCulling { get { return m_ignoreRectMaskCulling; } set { m_ignoreRectMaskCulling = value; } }
 		// Set by changes and cleared only by ForceMeshUpdate, so a LateUpdate that checks it sees every change.
@@ -92,9 +85,6 @@ namespace TMPro
 		}
 		public Bounds textBounds { get { return bounds; } }
 
-		public float preferredWidth { get { return GetPreferredValues().x; } }
-		public float preferredHeight { get { return GetPreferredValues().y; } }
-
 		public override void SetVerticesDirty()
 		{
 			m_havePropertiesChanged = true;
@@ -107,11 +97,6 @@ namespace TMPro
 			this.text = text;
 		}
 
-		public void SetText(StringBuilder text)
-		{
-			this.text = text == null ? string.Empty : text.ToString();
-		}
-
 		public void SetText(string text, float arg0)
 		{
 			this.text = Format(text, arg0, 0, 0);
@@ -120,11 +105,6 @@ namespace TMPro
 		public void SetText(string text, float arg0, float arg1)
 		{
 			this.text = Format(text, arg0, arg1, 0);
-		}
-
-		public void SetText(string text, float arg0, float arg1, float arg2)
-		{
-			this.text = Format(text, arg0, arg1, arg2);
 		}
 
 		// TMP placeholders: {n} is argument n with no decimals, {n:d} with d decimals.
@@ -164,11 +144,6 @@ namespace TMPro
 			m_havePropertiesChanged = false;
 		}
 
-		public void UpdateVertexData()
-		{
-			UpdateVertexData(TMP_VertexDataUpdateFlags.All);
-		}
-
 		// Uploads the (possibly edited) meshInfo arrays to the mesh.
 		public void UpdateVertexData(TMP_VertexDataUpdateFlags flags)
 		{
@@ -201,16 +176,6 @@ namespace TMPro
 		public Vector2 GetPreferredValues()
 		{
 			return GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity);
-		}
-
-		public Vector2 GetPreferredValues(string text)
-		{
-			return GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
-		}
-
-		public Vector2 GetPreferredValues(float width, float height)
-		{
-			return GetPreferredValues(m_text, width, height);
 		}
 
 		public Vector2 GetPreferredValues(string text, float width, float height)
@@ -525,6 +490,5 @@ namespace TMPro
 	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMeshPro : TMP_Text
 	{
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 	}
 }

@@ -5,7 +5,5 @@ namespace UnityEngine
 	{
 		public static float GetFloat(string key, float defaultValue = 0f) { return defaultValue; }
 		public static int GetInt(string key, int defaultValue = 0) { return defaultValue; }
-		public static bool GetBool(string key, bool defaultValue = false) { return defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return defaultValue; }
 	}
 }

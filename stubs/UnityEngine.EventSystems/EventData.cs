@@ -7,8 +7,6 @@ namespace UnityEngine.EventSystems
 	{
 		protected bool m_Used;
 
-		public virtual bool used { get { return m_Used; } }
-		public virtual void Use() { m_Used = true; }
 		public virtual void Reset() { m_Used = false; }
 	}
 
@@ -84,7 +82,6 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public Camera enterEventCamera { get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; } }
 		public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
 
 		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
@@ -103,9 +100,5 @@ namespace UnityEngine.EventSystems
 		public Vector3 worldPosition;
 		public Vector3 worldNormal;
 		public Vector2 screenPosition;
-
-		public bool isValid { get { return module != null && gameObject != null; } }
-
-		public void Clear() { this = default(RaycastResult); }
 	}
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
 		[SerializeField] internal List<Delegate> m_PersistentCalls = new List<Delegate>();
 		[NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
 
-		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		protected void AddCall(Delegate d) { if (d != null) m_Calls.Add(d); }
@@ -38,7 +37,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		public void AddPersistentListener(UnityAction call) { AddPersistentCall(call); }
 		public void Invoke() { foreach (UnityAction a in Calls()) a(); }
 	}
@@ -47,7 +45,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 		public void AddPersistentListener(UnityAction<T0> call) { AddPersistentCall(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Calls()) a(arg0); }
 	}
@@ -55,18 +52,11 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-		public void AddPersistentListener(UnityAction<T0, T1> call) { AddPersistentCall(call); }
 		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in Calls()) a(arg0, arg1); }
 	}
 
 	[Serializable]
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-		public void AddPersistentListener(UnityAction<T0, T1, T2> call) { AddPersistentCall(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> a in Calls()) a(arg0, arg1, arg2); }
 	}
 }

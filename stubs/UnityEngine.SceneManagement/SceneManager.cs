@@ -12,13 +12,9 @@ namespace UnityEngine.SceneManagement
 		internal readonly int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
 
-		public int handle { get { return m_Handle; } }
 		public string name { get { var d = SceneManager.Data(m_Handle); return d != null ? d.name : null; } }
-		public string path { get { var d = SceneManager.Data(m_Handle); return d != null ? d.name : ""; } }
-		public int buildIndex { get { return -1; } }
 		public bool isLoaded { get { var d = SceneManager.Data(m_Handle); return d != null && d.loaded; } }
 		public bool IsValid() { return SceneManager.Data(m_Handle) != null; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 
 		public GameObject[] GetRootGameObjects() {
 			var list = new List<GameObject>();
@@ -31,8 +27,6 @@ namespace UnityEngine.SceneManagement
 				if (go.m_Scene == m_Handle && !go.m_Destroyed && go.m_Transform.m_Parent == null) rootGameObjects.Add(go);
 		}
 
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
 		public override bool Equals(object other) { return other is Scene && ((Scene)other).m_Handle == m_Handle; }
 		public override int GetHashCode() { return m_Handle; }
 	}
@@ -83,15 +77,6 @@ namespace UnityEngine.SceneManagement
 
 		public static int sceneCount { get { return s_Scenes.Count; } }
 		public static Scene GetSceneAt(int index) { return new Scene(s_Scenes[index].handle); }
-		public static Scene GetActiveScene() { SceneForNewObject(); return new Scene(s_Active); }
-		public static bool SetActiveScene(Scene scene) {
-			var d = Data(scene.m_Handle);
-			if (d == null || !d.loaded || d == s_DontDestroy) return false;
-			var old = new Scene(s_Active);
-			s_Active = d.handle;
-			if (activeSceneChanged != null) activeSceneChanged(old, scene);
-			return true;
-		}
 		public static Scene GetSceneByName(string name) {
 			foreach (var s in s_Scenes) if (s.name == name) return new Scene(s.handle);
 			return new Scene(0);
@@ -103,7 +88,6 @@ namespace UnityEngine.SceneManagement
 			Activate(NewScene(sceneName), mode);
 		}
 
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
 			if (!Check(sceneName)) return null;
 			var d = NewScene(sceneName);
@@ -117,7 +101,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return null; }
 		public static AsyncOperation UnloadSceneAsync(Scene scene) {
 			var d = Data(scene.m_Handle);
 			if (d == null || d == s_DontDestroy || !d.loaded) return null;

@@ -147,7 +147,6 @@ namespace UnityEngine
 			m_Materials[index] = material;
 		}
 
-		public Material GetMaterial(int index) { return index < m_Materials.Length ? m_Materials[index] : null; }
 		public void SetTexture(Texture texture) { m_Texture = texture; }
 		public void SetMesh(Mesh mesh) { m_Mesh = mesh; }
 

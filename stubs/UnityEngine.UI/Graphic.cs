@@ -283,16 +283,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] bool m_Maskable = true;
 		[SerializeField] CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
-		public bool maskable {
-			get { return m_Maskable; }
-			set { m_Maskable = value; }
-		}
-
-		public CullStateChangedEvent onCullStateChanged {
-			get { return m_OnCullStateChanged; }
-			set { m_OnCullStateChanged = value; }
-		}
 	}
 
 	public class VertexHelper : IDisposable
@@ -307,19 +297,7 @@ namespace UnityEngine.UI
 
 		public VertexHelper() {}
 
-		public VertexHelper(Mesh m)
-		{
-			m_Positions.AddRange(m.vertices);
-			m_Colors.AddRange(m.colors32);
-			m_Uv0S.AddRange(m.uv);
-			m_Uv1S.AddRange(m.uv2);
-			m_Normals.AddRange(m.normals);
-			m_Tangents.AddRange(m.tangents);
-			m_Indices.AddRange(m.GetIndices(0));
-		}
-
 		public int currentVertCount { get { return m_Positions.Count; } }
-		public int currentIndexCount { get { return m_Indices.Count; } }
 
 		public void Clear()
 		{
@@ -330,26 +308,6 @@ namespace UnityEngine.UI
 			m_Normals.Clear();
 			m_Tangents.Clear();
 			m_Indices.Clear();
-		}
-
-		public void PopulateUIVertex(ref UIVertex vertex, int i)
-		{
-			vertex.position = m_Positions[i];
-			vertex.color = m_Colors[i];
-			vertex.uv0 = m_Uv0S[i];
-			vertex.uv1 = m_Uv1S[i];
-			vertex.normal = m_Normals[i];
-			vertex.tangent = m_Tangents[i];
-		}
-
-		public void SetUIVertex(UIVertex vertex, int i)
-		{
-			m_Positions[i] = vertex.position;
-			m_Colors[i] = vertex.color;
-			m_Uv0S[i] = vertex.uv0;
-			m_Uv1S[i] = vertex.uv1;
-			m_Normals[i] = vertex.normal;
-			m_Tangents[i] = vertex.tangent;
 		}
 
 		public void AddVert(Vector3 position, Color32 color, Vector2 uv0, Vector2 uv1, Vector3 normal, Vector4 tangent)
@@ -377,15 +335,6 @@ namespace UnityEngine.UI
 			m_Indices.Add(idx0);
 			m_Indices.Add(idx1);
 			m_Indices.Add(idx2);
-		}
-
-		public void AddUIVertexQuad(UIVertex[] verts)
-		{
-			int start = currentVertCount;
-			for (int i = 0; i < 4; i++)
-				AddVert(verts[i]);
-			AddTriangle(start, start + 1, start + 2);
-			AddTriangle(start + 2, start + 3, start);
 		}
 
 		public void FillMesh(Mesh mesh)

@@ -24,9 +24,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Type type { get { return m_Type; } set { m_Type = value; SetVerticesDirty(); } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; SetVerticesDirty(); } }
-		public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; SetVerticesDirty(); } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
 
 		public override Texture mainTexture {
@@ -49,14 +46,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Rect uvRect {
-			get { return m_UVRect; }
-			set {
-				m_UVRect = value;
-				SetVerticesDirty();
-			}
-		}
-
 		public override Texture mainTexture { get { return m_Texture; } }
 	}
 
@@ -75,8 +64,5 @@ namespace UnityEngine.UI
 				SetVerticesDirty();
 			}
 		}
-
-		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; SetVerticesDirty(); } }
-		public bool supportRichText { get { return m_SupportRichText; } set { m_SupportRichText = value; SetVerticesDirty(); } }
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 	[DisallowMultipleComponent]
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -85,7 +84,6 @@ namespace UnityEngine.UI
 		public bool showMaskGraphic = true;
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Graphic graphic { get { return GetComponent<Graphic>(); } }
 
 		public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
 		{

@@ -71,13 +71,6 @@ namespace UnityEngine.UI
 			return true;
 		}
 
-		public virtual void Select()
-		{
-			if (EventSystem.current == null || EventSystem.current.alreadySelecting)
-				return;
-			EventSystem.current.SetSelectedGameObject(gameObject);
-		}
-
 		public virtual void OnMove(AxisEventData eventData) {}
 
 		public virtual void OnPointerDown(PointerEventData eventData)
@@ -152,20 +145,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] ToggleGroup m_Group;
 		[SerializeField] bool m_IsOn;
-
-		public ToggleGroup group {
-			get { return m_Group; }
-			set {
-				if (m_Group != null)
-					m_Group.UnregisterToggle(this);
-				m_Group = value;
-				if (m_Group != null && IsActive()) {
-					m_Group.RegisterToggle(this);
-					if (m_IsOn)
-						m_Group.NotifyToggleOn(this);
-				}
-			}
-		}
 
 		public bool isOn {
 			get { return m_IsOn; }
@@ -263,20 +242,6 @@ namespace UnityEngine.UI
 		{
 			return m_Toggles.Exists(t => t != null && t.isOn);
 		}
-
-		public IEnumerable<Toggle> ActiveToggles()
-		{
-			return m_Toggles.FindAll(t => t != null && t.isOn);
-		}
-
-		public void SetAllTogglesOff()
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray())
-				t.isOn = false;
-			m_AllowSwitchOff = old;
-		}
 	}
 
 	public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
@@ -296,11 +261,6 @@ namespace UnityEngine.UI
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; UpdateVisuals(); } }
-		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; UpdateVisuals(); } }
-		public Direction direction { get { return m_Direction; } set { m_Direction = value; UpdateVisuals(); } }
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		public virtual float value {

@@ -72,18 +72,9 @@ namespace VoxelBusters.NativePlugins
 			return id;
 		}
 
-		public void CancelLocalNotification(string notificationID)
-		{
-			scheduled.RemoveAll(n => ids[n] == notificationID);
-		}
-
 		public void CancelAllLocalNotification()
 		{
 			scheduled.Clear();
-		}
-
-		public void ClearNotifications()
-		{
 		}
 
 		// Removes the scheduled notification that fires first and raises the launch event (app started

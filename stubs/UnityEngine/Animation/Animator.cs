@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		public bool IsName(string name) { return name == m_Name || name == "Base Layer." + m_Name; }
 		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
-		public int fullPathHash { get { return Animator.StringToHash("Base Layer." + m_Name); } }
 	}
 
 	public struct AnimatorClipInfo
@@ -26,7 +25,6 @@ namespace UnityEngine
 		internal AnimatorClipInfo(AnimationClip clip) { m_Clip = clip; }
 
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return 1f; } }
 	}
 
 	public class Animator : Behaviour
@@ -206,12 +204,6 @@ namespace UnityEngine
 
 		public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
 
-		public float GetLayerWeight(int layerIndex)
-		{
-			float w;
-			return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : (layerIndex == 0 ? 1f : 0f);
-		}
-
 		T Get<T>(string name)
 		{
 			object v;
@@ -223,8 +215,6 @@ namespace UnityEngine
 			m_Parameters[name] = true;
 			if (HasEventState(name)) Play(name, 0, 0f);
 		}
-
-		public void ResetTrigger(string name) { m_Parameters.Remove(name); }
 
 		// A bool turning true enters the state of that name; setting it true again leaves the state playing.
 		public void SetBool(string name, bool value)

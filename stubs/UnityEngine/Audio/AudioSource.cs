@@ -32,17 +32,7 @@ namespace UnityEngine
 		List<OneShot> m_OneShots = new List<OneShot>();
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
-		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
-		public bool isPlaying { get { return m_Playing; } }
-
-		// What PlayOneShot was given, oldest first.
-		public List<OneShot> oneShots { get { return m_OneShots; } }
-
-		public void Play() { m_Playing = m_Clip != null; }
-		public void Stop() { m_Playing = false; }
-
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
@@ -55,6 +45,5 @@ namespace UnityEngine
 		static float s_Volume = 1f;
 
 		public static bool pause { get; set; }
-		public static float volume { get { return s_Volume; } set { s_Volume = value; } }
 	}
 }

@@ -64,6 +64,5 @@ namespace UnityEngine.Assertions
 {
 	public class AssertionException : Exception
 	{
-		public AssertionException(string message, string userMessage) : base(userMessage != null ? userMessage + "\n" + message : message) { }
 	}
 }

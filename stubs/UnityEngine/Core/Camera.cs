@@ -37,20 +37,16 @@ namespace UnityEngine
 			}
 		}
 		public static Camera[] allCameras { get { return s_Enabled.ToArray(); } }
-		public static int allCamerasCount { get { return s_Enabled.Count; } }
 
 		int TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		int TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 		public Rect pixelRect {
 			get { return new Rect(rect.x * TargetWidth, rect.y * TargetHeight, rect.width * TargetWidth, rect.height * TargetHeight); }
 		}
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 		public float aspect {
 			get { if (m_Aspect > 0f) return m_Aspect; var r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
 			set { m_Aspect = value; }
 		}
-		public void ResetAspect() { m_Aspect = -1f; }
 
 		// Points in the camera's own frame: x,y on the view plane, z the distance along forward.
 		public Vector3 ViewportToWorldPoint(Vector3 v) {
@@ -71,8 +67,6 @@ namespace UnityEngine
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ScreenToViewportPoint(s)); }
 		public Vector3 WorldToScreenPoint(Vector3 w) { return ViewportToScreenPoint(WorldToViewportPoint(w)); }
-		public Ray ScreenPointToRay(Vector3 s) { return new Ray(ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane)), transform.forward); }
-		public Ray ViewportPointToRay(Vector3 v) { return new Ray(ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane)), transform.forward); }
 
 		public Matrix4x4 projectionMatrix {
 			get {
@@ -82,12 +76,10 @@ namespace UnityEngine
 			}
 			set { m_Projection = value; m_ProjectionSet = true; }
 		}
-		public void ResetProjectionMatrix() { m_ProjectionSet = false; }
 		// Camera space looks down -z, as in Unity.
 		public Matrix4x4 worldToCameraMatrix {
 			get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
 		}
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
 		public void Render() { }
 	}

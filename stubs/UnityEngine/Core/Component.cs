@@ -14,21 +14,15 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject != null ? m_GameObject.m_Transform : null; } }
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 
 		internal virtual bool IsEnabledFlag { get { return true; } }
 
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-		public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
 		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_GameObject.GetComponentsInChildren(includeInactive, results); }
 		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 	}
 
 	public class Behaviour : Component
@@ -45,10 +39,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
-
-		public bool useGUILayout { get; set; }
-
-		public static void print(object message) { Debug.Log(message); }
 
 		// Coroutines ------------------------------------------------------------------------------
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
@@ -84,11 +74,7 @@ namespace UnityEngine
 
 		// Invoke ----------------------------------------------------------------------------------
 		public void Invoke(string methodName, float time) { Invoker.Add(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Invoker.Add(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Invoker.Cancel(this, null); }
 		public void CancelInvoke(string methodName) { Invoker.Cancel(this, methodName); }
-		public bool IsInvoking() { return Invoker.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Invoker.IsInvoking(this, methodName); }
 
 		internal static MethodInfo FindMethod(Type t, string name, int paramCount) {
 			for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType)

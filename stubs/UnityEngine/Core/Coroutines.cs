@@ -58,14 +58,12 @@ namespace UnityEngine
 	public class WaitWhile : CustomYieldInstruction
 	{
 		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
 		public override bool keepWaiting { get { return m_Predicate(); } }
 	}
 
 	public class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
 		public override bool keepWaiting { get { return !m_Predicate(); } }
 	}
 

@@ -35,7 +35,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public string tag { get { return m_Tag; } set { m_Tag = value; } }
 		public bool CompareTag(string tag) { return m_Tag == tag; }
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(m_Scene); } }
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 		public bool activeInHierarchy {
@@ -105,22 +104,11 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
 			return null;
 		}
-		public Component GetComponent(string type) {
-			foreach (var c in m_Components)
-				if (c.GetType().Name == type && !c.m_Destroyed) return c;
-			return null;
-		}
 		public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
 		public void GetComponents<T>(List<T> results) {
 			results.Clear();
 			foreach (var c in m_Components)
 				if (c is T && !c.m_Destroyed) results.Add((T)(object)c);
-		}
-		public Component[] GetComponents(Type type) {
-			var l = new List<Object>();
-			foreach (var c in m_Components)
-				if (type.IsInstanceOfType(c) && !c.m_Destroyed) l.Add(c);
-			return (Component[])ToTypedArray(l, type.IsInterface ? typeof(Component) : type);
 		}
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
@@ -181,12 +169,6 @@ namespace UnityEngine
 				var found = slash < 0 ? go.m_Transform : go.m_Transform.Find(path.Substring(slash + 1));
 				if (found != null && found.m_GameObject.activeInHierarchy) return found.m_GameObject;
 			}
-			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) {
-			foreach (var go in s_All)
-				if (!go.m_Destroyed && !go.m_IsAsset && go.m_Tag == tag && go.activeInHierarchy) return go;
 			return null;
 		}
 

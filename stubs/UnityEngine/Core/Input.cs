@@ -10,15 +10,10 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 		public float pressure { get; set; }
 		public float maximumPossiblePressure { get; set; }
-		public TouchType type { get; set; }
-		public float radius { get; set; }
 	}
 
 	public enum KeyCode
@@ -73,7 +68,6 @@ namespace UnityEngine
 		// Game side ---------------------------------------------------------------------------------
 		public static Vector3 mousePosition { get { return new Vector3(s_MousePos.x, s_MousePos.y, 0f); } }
 		public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
-		public static bool mousePresent { get { return true; } }
 		public static bool GetMouseButton(int button) { return button >= 0 && button < 3 && s_MouseNow[button]; }
 		public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && s_MouseNow[button] && !s_MousePrev[button]; }
 		public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && !s_MouseNow[button] && s_MousePrev[button]; }
@@ -82,8 +76,6 @@ namespace UnityEngine
 		public static int touchCount { get { return s_Touches.Length; } }
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
 		public static bool touchSupported { get { return true; } }
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
 		public static bool backButtonLeavesApp { get; set; }
 
 		public static bool GetKey(KeyCode key) { return s_KeysNow.Contains(key); }
@@ -97,10 +89,6 @@ namespace UnityEngine
 			if (name == "Submit") return keys.Contains(KeyCode.Return) || keys.Contains(KeyCode.KeypadEnter) || keys.Contains(KeyCode.Space);
 			return false;
 		}
-		public static bool GetButton(string buttonName) { return Button(s_ButtonsNow, s_KeysNow, buttonName); }
 		public static bool GetButtonDown(string buttonName) { return Button(s_ButtonsNow, s_KeysNow, buttonName) && !Button(s_ButtonsPrev, s_KeysPrev, buttonName); }
-		public static bool GetButtonUp(string buttonName) { return !Button(s_ButtonsNow, s_KeysNow, buttonName) && Button(s_ButtonsPrev, s_KeysPrev, buttonName); }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static float GetAxisRaw(string axisName) { return 0f; }
 	}
 }

@@ -98,9 +98,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object {
 			return (T)Cloner.Clone(original, null, Cloner.Place.KeepWorld, Vector3.zero, Quaternion.identity);
 		}
-		public static T Instantiate<T>(T original, Transform parent) where T : Object {
-			return Instantiate(original, parent, false);
-		}
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
 			return (T)Cloner.Clone(original, parent, worldPositionStays ? Cloner.Place.KeepWorld : Cloner.Place.KeepLocal, Vector3.zero, Quaternion.identity);
 		}
@@ -131,7 +128,6 @@ namespace UnityEngine
 			for (int i = 0; i < arr.Length; i++) arr[i] = (T)all[i];
 			return arr;
 		}
-		public static Object[] FindObjectsOfType(Type type) { return ToTypedArray(FindObjects(type, false), type); }
 
 		internal static Object[] ToTypedArray(List<Object> list, Type type) {
 			var arr = (Object[])Array.CreateInstance(type, list.Count);

@@ -33,10 +33,6 @@ namespace UnityEngine
 		public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
 		public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 		public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
-		public Vector3 anchoredPosition3D {
-			get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-			set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; }
-		}
 
 		Rect ParentRect() {
 			var p = m_Parent as RectTransform;
@@ -139,18 +135,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) {
 			Vector2 local;
 			if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local)) return false;
 			var r = rect.rect;
 			return local.x >= r.x && local.x <= r.x + r.width && local.y >= r.y && local.y <= r.y + r.height;
-		}
-
-		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) {
-			if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
-			var s = cam.WorldToScreenPoint(worldPoint);
-			return new Vector2(s.x, s.y);
 		}
 	}
 }

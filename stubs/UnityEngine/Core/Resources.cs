@@ -19,10 +19,6 @@ namespace UnityEngine
 			so.Enable();
 			return so;
 		}
-		public static ScriptableObject CreateInstance(string className) {
-			var t = Resources.FindType(className);
-			return t != null ? CreateInstance(t) : null;
-		}
 
 		internal void Register() { s_All.Add(this); Enable(); }
 		internal void Enable() {
@@ -39,7 +35,6 @@ namespace UnityEngine
 		string m_Text;
 
 		public TextAsset() { }
-		public TextAsset(string text) { m_Text = text; }
 
 		public string text { get { return m_Text ?? (m_Text = Encoding.UTF8.GetString(bytes)); } }
 		public byte[] bytes { get { return m_Bytes ?? (m_Bytes = m_File != null ? File.ReadAllBytes(m_File) : Encoding.UTF8.GetBytes(m_Text ?? "")); } }
@@ -59,11 +54,6 @@ namespace UnityEngine
 		public bool isDone { get { return m_IsDone; } }
 		public float progress { get { return m_Progress; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed {
-			add { if (m_IsDone) value(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
 
 		internal void Complete() {
 			m_IsDone = true;
@@ -103,14 +93,6 @@ namespace UnityEngine
 			var go = new GameObject(name) { m_IsAsset = true, m_Scene = 0 };
 			s_Prefabs.Add(go);
 			return go;
-		}
-
-		// The folder the assets are read from (default: Resources/ beside the program).
-		public static void SetRoot(string folder) {
-			s_Root = folder;
-			s_Loaded = false;
-			s_Entries.Clear();
-			s_Placeholders.Clear();
 		}
 
 		internal static Type FindType(string name) {
@@ -188,11 +170,8 @@ namespace UnityEngine
 		}
 
 		public static T Load<T>(string path) where T : Object { return (T)Lookup(path, typeof(T)); }
-		public static Object Load(string path) { return Lookup(path, typeof(Object)); }
-		public static Object Load(string path, Type systemTypeInstance) { return Lookup(path, systemTypeInstance); }
 
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest(Lookup(path, typeof(T))); }
-		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest(Lookup(path, typeof(Object))); }
 
 		public static T[] LoadAll<T>(string path) where T : Object {
 			var list = LoadAllList(path, typeof(T));
@@ -200,7 +179,6 @@ namespace UnityEngine
 			for (int i = 0; i < arr.Length; i++) arr[i] = (T)list[i];
 			return arr;
 		}
-		public static Object[] LoadAll(string path, Type systemTypeInstance) { return Object.ToTypedArray(LoadAllList(path, systemTypeInstance), systemTypeInstance); }
 
 		static List<Object> LoadAllList(string path, Type type) {
 			EnsureLoaded();
@@ -222,9 +200,6 @@ namespace UnityEngine
 			return arr;
 		}
 		public static Object[] FindObjectsOfTypeAll(Type type) { return Object.ToTypedArray(Object.FindObjects(type, true), type); }
-
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(op => true); }
-		public static void UnloadAsset(Object assetToUnload) { }
 
 		internal static IEnumerable<Object> AllAssets() {
 			EnsureLoaded();

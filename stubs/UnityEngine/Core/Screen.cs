@@ -29,12 +29,6 @@ namespace UnityEngine
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 		public static Resolution currentResolution { get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; } }
 		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-
-		public static void SetResolution(int width, int height, bool fullscreen) {
-			s_Width = width;
-			s_Height = height;
-			fullScreen = fullscreen;
-		}
 	}
 
 	public class Cursor

@@ -13,14 +13,9 @@ namespace UnityEngine
 		public static float unscaledTime { get { return (float)s_Unscaled; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
 		public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-		public static float fixedTime { get { return (float)s_FixedTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
 		public static float smoothDeltaTime { get { return s_Smooth; } }
-		public static float timeSinceLevelLoad { get { return (float)s_Time; } }
-		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static int frameCount { get; internal set; }
-		public static bool inFixedTimeStep { get { return s_InFixed; } }
 		public static float timeScale {
 			get { return s_TimeScale; }
 			set { s_TimeScale = value < 0f ? 0f : value; }

@@ -33,7 +33,6 @@ namespace UnityEngine
 			get { return m_Parent != null ? m_Parent.rotation * m_LocalRotation : m_LocalRotation; }
 			set { localRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.rotation) * value : value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale; } }
 
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
@@ -46,7 +45,6 @@ namespace UnityEngine
 				return m_Parent != null ? m_Parent.localToWorldMatrix * m : m;
 			}
 		}
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
 		public Vector3 TransformPoint(Vector3 p) {
 			p = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + localPosition;
@@ -57,7 +55,6 @@ namespace UnityEngine
 			if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
 			return Unscale(Quaternion.Inverse(m_LocalRotation) * (p - localPosition));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 		public Vector3 TransformVector(Vector3 v) {
 			v = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
 			return m_Parent != null ? m_Parent.TransformVector(v) : v;
@@ -67,7 +64,6 @@ namespace UnityEngine
 			return Unscale(Quaternion.Inverse(m_LocalRotation) * v);
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		Vector3 Unscale(Vector3 v) {
 			var s = m_LocalScale;
@@ -91,11 +87,8 @@ namespace UnityEngine
 		}
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-
 		// Hierarchy --------------------------------------------------------------------------------
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-		public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
 		public int childCount { get { return m_Children.Count; } }
 		public Transform GetChild(int index) { return m_Children[index]; }
 
@@ -139,16 +132,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
-
-		public bool IsChildOf(Transform p) {
-			for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;
-			return false;
-		}
-
-		public void DetachChildren() {
-			foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
-		}
 
 		List<Transform> Siblings() {
 			if (m_Parent != null) return m_Parent.m_Children;
@@ -165,7 +148,6 @@ namespace UnityEngine
 			l.Insert(Mathf.Clamp(index, 0, l.Count), this);
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
 		public IEnumerator GetEnumerator() {
 			for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i];

@@ -42,12 +42,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return m_Keys.Length; } }
-
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
 		public int AddKey(Keyframe key)
 		{
 			for (int i = 0; i < m_Keys.Length; i++)

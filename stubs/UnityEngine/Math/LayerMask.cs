@@ -12,8 +12,6 @@ namespace UnityEngine
 		};
 		static int nextUserLayer = 8;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 
 		public static implicit operator LayerMask(int intVal)
@@ -33,13 +31,6 @@ namespace UnityEngine
 				layers[layerName] = layer;
 			}
 			return layer;
-		}
-
-		public static string LayerToName(int layer)
-		{
-			foreach (KeyValuePair<string, int> kv in layers)
-				if (kv.Value == layer) return kv.Key;
-			return "";
 		}
 
 		public static int GetMask(params string[] layerNames)

@@ -35,9 +35,6 @@ namespace UnityEngine
 			set { m_RandomSeed = value; m_Rng = null; }
 		}
 
-		public bool isPlaying { get { return m_Playing; } }
-		public int particleCount { get { return m_Particles.Count; } }
-
 		void OnEnable()
 		{
 			if (m_PlayOnAwake) m_Playing = true;
@@ -59,8 +56,6 @@ namespace UnityEngine
 		}
 
 		public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-
-		public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
@@ -100,8 +95,6 @@ namespace UnityEngine
 			return n;
 		}
 
-		public void SetParticles(Particle[] particles) { SetParticles(particles, particles.Length); }
-
 		public void SetParticles(Particle[] particles, int size)
 		{
 			size = System.Math.Min(System.Math.Min(size, particles.Length), m_MaxParticles);
@@ -120,7 +113,6 @@ namespace UnityEngine
 			public int maxParticles { get { return m_System.m_MaxParticles; } set { m_System.m_MaxParticles = value; } }
 			public ParticleSystemSimulationSpace simulationSpace { get { return m_System.m_SimulationSpace; } set { m_System.m_SimulationSpace = value; } }
 			public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
-			public MinMaxCurve startSize { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value; } }
 			public MinMaxGradient startColor { get { return m_System.m_StartColor; } set { m_System.m_StartColor = value; } }
 		}
 
@@ -172,25 +164,7 @@ namespace UnityEngine
 				m_Curve = null;
 			}
 
-			public MinMaxCurve(float min, float max) : this(max)
-			{
-				m_Mode = ParticleSystemCurveMode.TwoConstants;
-				m_ConstantMin = min;
-			}
-
-			public MinMaxCurve(float multiplier, AnimationCurve curve) : this(0f)
-			{
-				m_Mode = ParticleSystemCurveMode.Curve;
-				m_CurveMultiplier = multiplier;
-				m_Curve = curve;
-			}
-
-			public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
 			public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-			public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
-			public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-			public float curveMultiplier { get { return m_CurveMultiplier; } set { m_CurveMultiplier = value; } }
-			public AnimationCurve curve { get { return m_Curve; } set { m_Curve = value; } }
 
 			public float Evaluate(float time, float lerpFactor)
 			{
@@ -220,22 +194,10 @@ namespace UnityEngine
 				m_GradientMin = m_GradientMax = null;
 			}
 
-			public MinMaxGradient(Color min, Color max) : this(max)
-			{
-				m_Mode = ParticleSystemGradientMode.TwoColors;
-				m_ColorMin = min;
-			}
-
 			public MinMaxGradient(Gradient gradient) : this(Color.white)
 			{
 				m_Mode = ParticleSystemGradientMode.Gradient;
 				m_GradientMax = gradient;
-			}
-
-			public MinMaxGradient(Gradient min, Gradient max) : this(max)
-			{
-				m_Mode = ParticleSystemGradientMode.TwoGradients;
-				m_GradientMin = min;
 			}
 
 			public ParticleSystemGradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
@@ -243,10 +205,6 @@ namespace UnityEngine
 			public Color colorMin { get { return m_ColorMin; } set { m_ColorMin = value; } }
 			public Color colorMax { get { return m_ColorMax; } set { m_ColorMax = value; } }
 			public Gradient gradient { get { return m_GradientMax; } set { m_GradientMax = value; } }
-			public Gradient gradientMin { get { return m_GradientMin; } set { m_GradientMin = value; } }
-			public Gradient gradientMax { get { return m_GradientMax; } set { m_GradientMax = value; } }
-
-			public Color Evaluate(float time) { return Evaluate(time, 1f); }
 
 			public Color Evaluate(float time, float lerpFactor)
 			{
@@ -262,7 +220,6 @@ namespace UnityEngine
 			static Color Eval(Gradient g, float t) { return g != null ? g.Evaluate(t) : Color.white; }
 
 			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
-			public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
 		}
 	}
 }

@@ -5,9 +5,6 @@ namespace UnityEngine
 	{
 		bool m_Enabled = true;
 		bool m_IsTrigger;
-
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 	}
 
 	public sealed class CapsuleCollider : Collider

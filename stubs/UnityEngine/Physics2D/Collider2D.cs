@@ -9,7 +9,6 @@ namespace UnityEngine
 
 		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
 		public PhysicsMaterial2D sharedMaterial { get { return m_SharedMaterial; } set { m_SharedMaterial = value; } }
-		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 	}
 
 	public sealed class CircleCollider2D : Collider2D
@@ -35,8 +34,6 @@ namespace UnityEngine
 			get { return (Vector2[])m_Points.Clone(); }
 			set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
 		}
-
-		public int pointCount { get { return m_Points.Length; } }
 	}
 
 	// What a contact reports to OnCollisionEnter2D/Stay2D; the host or a test builds them.
@@ -54,7 +51,6 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject { get { return m_GameObject; } }
-		public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
 		public ContactPoint2D[] contacts { get { return m_Contacts; } }
 	}
 
@@ -66,6 +62,5 @@ namespace UnityEngine
 		public ContactPoint2D(Vector2 point, Vector2 normal) { m_Point = point; m_Normal = normal; }
 
 		public Vector2 point { get { return m_Point; } }
-		public Vector2 normal { get { return m_Normal; } }
 	}
 }

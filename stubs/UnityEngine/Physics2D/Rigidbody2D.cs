@@ -20,7 +20,6 @@ namespace UnityEngine
 		public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
 		public float mass { get { return m_Mass; } set { m_Mass = Mathf.Max(value, 0.0001f); } }
 		public float drag { get { return m_Drag; } set { m_Drag = Mathf.Max(value, 0f); } }
-		public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = Mathf.Max(value, 0f); } }
 		public RigidbodyType2D bodyType { get { return m_BodyType; } set { m_BodyType = value; } }
 
 		// The body's position is its transform's.
@@ -98,9 +97,5 @@ namespace UnityEngine
 	public class PhysicsMaterial2D : Object
 	{
 		public PhysicsMaterial2D() { }
-		public PhysicsMaterial2D(string name) { this.name = name; }
-
-		public float friction { get; set; } = 0.4f;
-		public float bounciness { get; set; }
 	}
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.Rendering
 		}
 
 		public static implicit operator RenderTargetIdentifier(Texture tex) { return new RenderTargetIdentifier(tex); }
-		public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) { return new RenderTargetIdentifier(type); }
 	}
 
 	// Nothing is drawn here: the commands are accepted and dropped.

@@ -14,8 +14,6 @@ namespace UnityEngine
 
 		internal Shader() {}
 
-		public bool isSupported { get { return true; } }
-
 		public static Shader Find(string name)
 		{
 			Shader s;
@@ -38,15 +36,7 @@ namespace UnityEngine
 			return id;
 		}
 
-		public static void SetGlobalFloat(string name, float value) { s_Globals[PropertyToID(name)] = value; }
 		public static void SetGlobalFloat(int nameID, float value) { s_Globals[nameID] = value; }
-		public static float GetGlobalFloat(int nameID) { object v; return s_Globals.TryGetValue(nameID, out v) ? (float)v : 0f; }
-		public static void SetGlobalColor(string name, Color value) { s_Globals[PropertyToID(name)] = value; }
-		public static void SetGlobalColor(int nameID, Color value) { s_Globals[nameID] = value; }
-		public static void SetGlobalVector(string name, Vector4 value) { s_Globals[PropertyToID(name)] = value; }
-		public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals[nameID] = value; }
-		public static void SetGlobalTexture(string name, Texture value) { s_Globals[PropertyToID(name)] = value; }
-		public static void SetGlobalTexture(int nameID, Texture value) { s_Globals[nameID] = value; }
 	}
 
 	public class Material : Object
@@ -99,40 +89,28 @@ namespace UnityEngine
 		public Vector2 mainTextureScale { get { return GetTextureScale(s_MainTex); } set { SetTextureScale(s_MainTex, value); } }
 
 		public bool HasProperty(string name) { return true; }
-		public bool HasProperty(int nameID) { return true; }
 
 		public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
 
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_Properties[nameID] = value; }
-		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int nameID) { return Get(nameID, nameID == s_Color ? Color.white : new Color(0, 0, 0, 0)); }
 
-		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_Properties[nameID] = value; }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
 		public float GetFloat(int nameID) { return Get(nameID, 0f); }
 
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_Properties[nameID] = value; }
-		public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
 		public Vector4 GetVector(int nameID) { return Get(nameID, Vector4.zero); }
 
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { m_Properties[nameID] = value; }
-		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
 		public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
 
-		public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
 		public void SetTextureOffset(int nameID, Vector2 value) { m_TexOffsets[nameID] = value; }
-		public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
 		public Vector2 GetTextureOffset(int nameID) { Vector2 v; return m_TexOffsets.TryGetValue(nameID, out v) ? v : Vector2.zero; }
 
-		public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
 		public void SetTextureScale(int nameID, Vector2 value) { m_TexScales[nameID] = value; }
-		public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
 		public Vector2 GetTextureScale(int nameID) { Vector2 v; return m_TexScales.TryGetValue(nameID, out v) ? v : Vector2.one; }
 	}
 }

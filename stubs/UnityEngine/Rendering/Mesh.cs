@@ -42,8 +42,6 @@ namespace UnityEngine
 			set { m_Colors32 = Copy(value); m_Colors = new Color[0]; }
 		}
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-
 		public int subMeshCount {
 			get { return m_Indices.Count; }
 			set {
@@ -77,7 +75,6 @@ namespace UnityEngine
 		public void SetVertices(List<Vector3> inVertices) { m_Vertices = inVertices.ToArray(); }
 		public void SetNormals(List<Vector3> inNormals) { m_Normals = inNormals.ToArray(); }
 		public void SetTangents(List<Vector4> inTangents) { m_Tangents = inTangents.ToArray(); }
-		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 		public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
 
 		public void SetUVs(int channel, List<Vector2> uvs)

@@ -16,8 +16,6 @@ namespace UnityEngine
 		public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
 		public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
 
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-
 		public Material sharedMaterial {
 			get { return m_SharedMaterials.Length > 0 ? m_SharedMaterials[0] : null; }
 			set {
@@ -44,17 +42,6 @@ namespace UnityEngine
 			}
 			set {
 				sharedMaterial = value;
-				m_MaterialsInstanced = true;
-			}
-		}
-
-		public Material[] materials {
-			get {
-				InstanceMaterials();
-				return sharedMaterials;
-			}
-			set {
-				sharedMaterials = value;
 				m_MaterialsInstanced = true;
 			}
 		}

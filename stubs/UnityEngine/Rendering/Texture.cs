@@ -60,36 +60,14 @@ namespace UnityEngine
 			m_Pixels[y * m_Width + x] = color;
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Pixels[y * m_Width + x];
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			SetPixels(colors, 0);
-		}
-
 		public void SetPixels(Color[] colors, int miplevel)
 		{
 			SetPixels32(Array.ConvertAll(colors, c => (Color32)c), miplevel);
 		}
 
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-		{
-			SetPixels32(x, y, blockWidth, blockHeight, Array.ConvertAll(colors, c => (Color32)c));
-		}
-
 		public Color[] GetPixels()
 		{
 			return Array.ConvertAll(m_Pixels, c => (Color)c);
-		}
-
-		public Color[] GetPixels(int miplevel)
-		{
-			return GetPixels();
 		}
 
 		public void SetPixels32(Color32[] colors)
@@ -150,7 +128,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() {}
-		public void Apply(bool updateMipmaps) {}
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {}
 
 		// Nothing is rendered here, so the active render target reads back as transparent black.
@@ -174,12 +151,6 @@ namespace UnityEngine
 		public byte[] EncodeToPNG()
 		{
 			return Png.Encode(m_Pixels, m_Width, m_Height);
-		}
-
-		// No JPEG codec here: the bytes are the same PNG.
-		public byte[] EncodeToJPG()
-		{
-			return EncodeToPNG();
 		}
 
 		public byte[] EncodeToJPG(int quality)
@@ -271,8 +242,6 @@ namespace UnityEngine
 		public int antiAliasing = 1;
 		public bool autoGenerateMips = true;
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) {}
-
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_Width = width;
@@ -285,17 +254,6 @@ namespace UnityEngine
 
 		public bool Create() { return true; }
 		public void DiscardContents() {}
-		public void DiscardContents(bool discardColor, bool discardDepth) {}
-
-		public static RenderTexture GetTemporary(int width, int height)
-		{
-			return GetTemporary(width, height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
-		}
-
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-		{
-			return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
-		}
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
