@@ -56,38 +56,10 @@ namespace Fabric
 		}
 	}
 
-	public class EventManager : MonoBehaviour
+	public class EventManager : FabricSingleton<EventManager>
 	{
 		// Every event posted since start, oldest first; the host shows and may clear it.
 		public static readonly List<PostedEvent> postedEvents = new List<PostedEvent>();
-
-		private static EventManager instance;
-
-		public static EventManager Instance
-		{
-			get
-			{
-				if (instance == null)
-				{
-					var go = new GameObject("EventManager");
-					DontDestroyOnLoad(go);
-					instance = go.AddComponent<EventManager>();
-				}
-				return instance;
-			}
-		}
-
-		void Awake()
-		{
-			if (instance == null)
-				instance = this;
-		}
-
-		void OnDestroy()
-		{
-			if (instance == this)
-				instance = null;
-		}
 
 		public bool PostEvent(string eventName)
 		{

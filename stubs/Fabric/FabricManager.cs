@@ -3,46 +3,50 @@ using UnityEngine;
 
 namespace Fabric
 {
-	public interface ICustomTimer
+	// Fabric's managers: one instance each, made on first use and kept across scene loads.
+	public abstract class FabricSingleton<T> : MonoBehaviour where T : FabricSingleton<T>
 	{
-		float Get();
-	}
+		private static T instance;
 
-	public class FabricManager : MonoBehaviour
-	{
-		private static FabricManager instance;
-
-		public ICustomTimer customTimer { get; private set; }
-
-		public static FabricManager Instance
+		public static T Instance
 		{
 			get
 			{
 				if (instance == null)
 				{
-					var go = new GameObject("FabricManager");
+					var go = new GameObject(typeof(T).Name);
 					DontDestroyOnLoad(go);
-					instance = go.AddComponent<FabricManager>();
+					instance = go.AddComponent<T>();
 				}
 				return instance;
 			}
 		}
 
-		public static bool IsInitialised()
-		{
-			return true;
-		}
-
 		void Awake()
 		{
 			if (instance == null)
-				instance = this;
+				instance = (T)this;
 		}
 
 		void OnDestroy()
 		{
 			if (instance == this)
 				instance = null;
+		}
+	}
+
+	public interface ICustomTimer
+	{
+		float Get();
+	}
+
+	public class FabricManager : FabricSingleton<FabricManager>
+	{
+		public ICustomTimer customTimer { get; private set; }
+
+		public static bool IsInitialised()
+		{
+			return true;
 		}
 
 		public void RegisterCustomTimer(ICustomTimer timer)
