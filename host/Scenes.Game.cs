@@ -259,7 +259,10 @@ public static partial class Scenes
 		game.menuPause = pause;
 		var panel = Ui("Panel", pause.transform, typeof(Animator));
 		Btn("Resume", panel.transform, () => game.showPauseMenu(false), 0.5f, 0.5f, 0, 300).gameObject.AddComponent<UIBackButton>();
-		Btn("Restart", panel.transform, game.OnButtonRestart, 0.5f, 0.5f, 0, 150);
+		var noRetry = panel.AddComponent<BoolClip>();
+		noRetry.parameter = "NoRetry";
+		noRetry.hides = true;
+		noRetry.only = Btn("Restart", panel.transform, game.OnButtonRestart, 0.5f, 0.5f, 0, 150).transform;
 		Btn("Home", panel.transform, () => game.gotoMainMenu(), 0.5f, 0.5f, 0, 0);
 		Btn("Skip", panel.transform, game.skipLevel, 0.5f, 0.5f, 0, -150);
 

@@ -389,9 +389,11 @@ public static partial class Scenes
 		foreach (string code in new[] { "en", "de" }) El(code, page.menuOfLanguages.container, 0, 0, 600, 140, typeof(TextMeshProUGUI), typeof(Localize));
 		Btn("Prev Language", page.transform, page.menuOfLanguages.GotoPrevMenu, -400, 250, 140, 140);
 		Btn("Next Language", page.transform, page.menuOfLanguages.GotoNextMenu, 400, 250, 140, 140);
+		var visionGroup = page.gameObject.AddComponent<ToggleGroup>();
 		page.visionToggles = new[] { ("normal", "Settings/Vision/Normal"), ("colorblind", "Settings/Vision/Colorblind"), ("night", "Settings/Vision/Night") }.Select((v, i) => {
 			var t = new UIScreenSettings.VisionToggle { colorset = Resources.Load<ColorSet>("ColorSets/" + v.Item1), termEnabledHelp = v.Item2 };
 			t.toggle = Toggle("Vision " + v.Item1, page.transform, 50 - i * 150, isOn => page.onVisionToggleChanged());
+			t.toggle.group = visionGroup;
 			t.helpSubtext = Loc("Help", t.toggle.transform, v.Item2, 300, 0);
 			if (v.Item1 == "night") { t.requireProduct = fullGame; t.termDisabledHelp = "Settings/Vision/Locked"; }
 			return t;

@@ -82,15 +82,18 @@ public static partial class Scenes
 	}
 }
 
-/// An animation clip that shows its object's parts while one Animator bool is on, as the clip slides or
-/// fades them in and out: the double-tickets notice ("show") and the hint pointer's hand ("active").
+/// An animation clip that shows its object's parts (or only one) while one Animator bool is on, or while
+/// it is off if the clip hides them, as the clip slides or fades them in and out: the double-tickets
+/// notice ("show"), the hint pointer's hand ("active") and the pause menu's Restart ("NoRetry" hides it).
 public class BoolClip : MonoBehaviour
 {
 	public string parameter = "show";
+	public bool hides;
+	public Transform only;
 
 	void LateUpdate()
 	{
-		bool on = GetComponent<Animator>().GetBool(parameter);
-		foreach (Transform part in transform) if (part.gameObject.activeSelf != on) part.gameObject.SetActive(on);
+		bool on = GetComponent<Animator>().GetBool(parameter) != hides;
+		foreach (Transform part in only != null ? new[] { only } : (System.Collections.IEnumerable)transform) if (part.gameObject.activeSelf != on) part.gameObject.SetActive(on);
 	}
 }

@@ -340,8 +340,7 @@ public class AdManager : Singleton<AdManager>, IAdManager
     {
         Failed,
         Skipped,
-        Finished,
-        NotFound
+        Finished
     }
     #endregion
 }

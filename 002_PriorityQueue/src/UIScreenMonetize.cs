@@ -126,12 +126,12 @@ public abstract class UIScreenMonetize : MonoBehaviour, UIFader.IFadeInEndHandle
     }
 
     /// <summary>
-    /// NotFound shows the warning and re-enables the buttons. Finished grants the reward and closes
-    /// the screen at once, without a fade. Any other result only re-enables the buttons.
+    /// Failed (no video could be had) shows the warning and re-enables the buttons. Finished grants
+    /// the reward and closes the screen at once, without a fade. Any other result only re-enables the buttons.
     /// </summary>
     public void OnVideoComplete(AdPlacement ad, AdManager.PlayResult status)
     {
-        if (status == AdManager.PlayResult.NotFound)
+        if (status == AdManager.PlayResult.Failed)
         {
             objVideoWarning.SetActive(true);
             enableButtons(true);

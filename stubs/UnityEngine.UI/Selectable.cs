@@ -146,25 +146,32 @@ namespace UnityEngine.UI
 		[SerializeField] ToggleGroup m_Group;
 		[SerializeField] bool m_IsOn;
 
-		public bool isOn {
-			get { return m_IsOn; }
-			set { Set(value, true); }
+		public ToggleGroup group {
+			get { return m_Group; }
+			set {
+				if (m_Group != null)
+					m_Group.members.Remove(this);
+				m_Group = value;
+				if (IsActive())
+					JoinGroup();
+			}
 		}
 
-		void Set(bool value, bool sendCallback)
-		{
-			if (m_IsOn == value)
-				return;
-			m_IsOn = value;
-			if (m_Group != null && IsActive()) {
-				if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)) {
-					m_IsOn = true;
-					m_Group.NotifyToggleOn(this);
-				}
-			}
-			PlayEffect();
-			if (sendCallback)
+		// In a group, turning one on turns the others off, and unless the group allows none on, the
+		// one that is on stays on.
+		public bool isOn {
+			get { return m_IsOn; }
+			set {
+				if (!value && m_Group != null && IsActive() && !m_Group.allowSwitchOff && !m_Group.members.Exists(t => t != this && t.m_IsOn))
+					return;
+				if (m_IsOn == value)
+					return;
+				m_IsOn = value;
+				if (m_IsOn && m_Group != null && IsActive())
+					m_Group.TurnOffAllBut(this);
+				PlayEffect();
 				onValueChanged.Invoke(m_IsOn);
+			}
 		}
 
 		void PlayEffect()
@@ -173,21 +180,27 @@ namespace UnityEngine.UI
 				graphic.canvasRenderer.SetAlpha(m_IsOn ? 1f : 0f);
 		}
 
+		void JoinGroup()
+		{
+			if (m_Group == null)
+				return;
+			if (!m_Group.members.Contains(this))
+				m_Group.members.Add(this);
+			if (m_IsOn)
+				m_Group.TurnOffAllBut(this);
+		}
+
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			if (m_Group != null) {
-				m_Group.RegisterToggle(this);
-				if (m_IsOn)
-					m_Group.NotifyToggleOn(this);
-			}
+			JoinGroup();
 			PlayEffect();
 		}
 
 		protected override void OnDisable()
 		{
 			if (m_Group != null)
-				m_Group.UnregisterToggle(this);
+				m_Group.members.Remove(this);
 			base.OnDisable();
 		}
 
@@ -214,33 +227,15 @@ namespace UnityEngine.UI
 	[DisallowMultipleComponent]
 	public class ToggleGroup : UIBehaviour
 	{
-		[SerializeField] bool m_AllowSwitchOff;
-		[NonSerialized] List<Toggle> m_Toggles = new List<Toggle>();
+		public bool allowSwitchOff;
+		[NonSerialized] internal List<Toggle> members = new List<Toggle>();
 
-		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
-
-		public void NotifyToggleOn(Toggle toggle)
+		internal void TurnOffAllBut(Toggle on)
 		{
-			foreach (Toggle t in m_Toggles.ToArray()) {
-				if (t != toggle && t != null)
+			foreach (Toggle t in members.ToArray()) {
+				if (t != on)
 					t.isOn = false;
 			}
-		}
-
-		public void UnregisterToggle(Toggle toggle)
-		{
-			m_Toggles.Remove(toggle);
-		}
-
-		public void RegisterToggle(Toggle toggle)
-		{
-			if (!m_Toggles.Contains(toggle))
-				m_Toggles.Add(toggle);
-		}
-
-		public bool AnyTogglesOn()
-		{
-			return m_Toggles.Exists(t => t != null && t.isOn);
 		}
 	}
 

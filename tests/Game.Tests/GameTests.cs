@@ -177,7 +177,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string output = GameProcess.Run("Game", "wait 3; tap 462 742; wait 1; foam; click HUD Portrait/Restart; wait 4; foam; "
 			+ "click HUD Portrait/Pause; wait 1; show Game Screens; foam; wait 3; foam; click Game Screens/Pause Menu/Panel/Resume; wait 1; show Game Screens");
 		string[][] foams = Foams(output);
-		GameProcess.InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "moves 30", "moves 30", "Game Screens\n");
+		GameProcess.InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "Restart", "moves 30", "moves 30", "Game Screens\n");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 11 red"));
 		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.47"));
 		Assert.Equal(foams[2], foams[3]);

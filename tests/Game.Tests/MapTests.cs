@@ -171,8 +171,11 @@ public class MapTests : IClassFixture<MapTests.Progress>
 		GameProcess.InOrder(first, "Title \"Einstellungen\"", "Music [0.25]", "Sounds [0.75]", "Vision normal [off]", "Help \"Standardfarben\"",
 			"Vision colorblind [on]", "Vision night [off]", "Help \"Nachtfarben gibt es mit der Vollversion\"", "Low Power [on]",
 			"Title \"Mitwirkende\"", "OpenURL: https://example.com/privacy");
-		string second = GameProcess.Run("Intro", "wait 5; " + Settings + "; click Canvas Settings/Next; wait 1; show " + Page + "; key Cancel; wait 1; tap 540 960; wait 4; show Floaters", data);
-		GameProcess.InOrder(second, "Music [0.25]", "Sounds [0.75]", "Vision colorblind [on]", "Low Power [on]", "no object at Floaters");
+		string second = GameProcess.Run("Intro", "wait 5; " + Settings + "; click Canvas Settings/Next; wait 1; show " + Page + "; click " + Page + "/Vision normal; click "
+			+ Page + "/Vision normal; wait 0.5; show " + Page + "; key Cancel; wait 1; tap 540 960; wait 4; show Floaters", data);
+		GameProcess.InOrder(second, "Music [0.25]", "Sounds [0.75]", "Vision colorblind [on]", "Low Power [on]", "Vision normal [on]", "Vision colorblind [off]", "no object at Floaters");
+		string third = GameProcess.Run("Intro", "wait 5; " + Settings + "; click Canvas Settings/Next; wait 1; show " + Page + "/Vision normal", data);
+		Assert.Contains("Vision normal [on]", third);
 	}
 
 	[Fact]
@@ -202,10 +205,11 @@ public class MapTests : IClassFixture<MapTests.Progress>
 			+ "; show Canvas Map/Infinity Counter", data);
 		GameProcess.InOrder(first, "moves 20", "Count \"18\"");
 		Assert.Matches("Timer \"(9:00|8:5[0-9])\"", first);
-		string second = GameProcess.Run("Intro", "wait 5; click Canvas Map/Infinity Counter; wait 5; foam", data);
+		string second = GameProcess.Run("Intro", "wait 5; click Canvas Map/Infinity Counter; wait 5; foam; click HUD Portrait/Pause; wait 1; show Game Screens/Pause Menu", data);
 		Assert.Matches("cell \\d blue mix blue", second);
 		Assert.Matches("cell \\d red mix red", second);
-		Assert.Contains("moves 18", second);
+		GameProcess.InOrder(second, "moves 18", "Pause Menu", "Resume", "Home");
+		Assert.DoesNotContain("Restart", second);
 	}
 
 	[Fact]

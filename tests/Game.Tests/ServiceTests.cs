@@ -264,7 +264,7 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 	}
 
 	[Fact]
-	public void WithNoFillTheDoubleTicketsVideoShowsTheLoadingOverlayThenTheErrorAlertAndTheOfferGoesOn()
+	public void WithNoFillTheOfferScreenWarnsAndTheDoubleTicketsVideoShowsTheLoadingOverlayThenTheErrorAlert()
 	{
 		const string Doubler = "Canvas Overlays/Double Tickets";
 		HeyzapAds.NoFillForTest = true;
@@ -278,7 +278,7 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 			Assert.Contains("Ad Overlay", loading);
 			Assert.Contains("no object at " + Alert, loading);
 			// Past the overlay's 15 s the load fails and the alert shows.
-			string failed = game.Run("wait 2; show " + Alert);
+			string failed = game.Run("wait 3; show " + Alert);
 			Assert.Contains("Title \"No video\"", failed);
 			Assert.Contains("Body \"The video could not be loaded. Try again later\"", failed);
 			// Closed, the offer's countdown goes on until it times out, with no tickets added.
@@ -287,6 +287,15 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 			Assert.Contains("no object at " + Alert, closed);
 			Assert.Matches("Label \"Accept\"\nDouble Tickets\n(?! )", closed);
 			Assert.Equal(tickets, (int)Profile.current.tickets);
+
+			// A level's offer screen: Watch Video with no fill ends with the warning, its buttons back and no tickets spent.
+			tickets = Profile.current.tickets;
+			LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_3"));
+			string offer = game.Run("wait 8; click HUD Portrait/Attributes/Bar/Open; wait 1; click HUD Portrait/Attributes/Bar/Badges/Offer; wait 1; "
+				+ "click HUD Portrait/Popups/Popup Offer; wait 2; click Game Screens/Offer/Watch Video; wait 16; show Game Screens/Offer");
+			GameProcess.InOrder(offer, "Video Warning \"No video available\"", "Use Tickets (image Use Tickets)\n", "Watch Video (image Watch Video)\n", "Title \"Bonus\"");
+			Assert.Equal(tickets, (int)Profile.current.tickets);
+			game.Run("click Game Screens/Offer/Close; wait 1; click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
 		}
 		finally
 		{

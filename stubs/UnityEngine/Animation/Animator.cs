@@ -166,10 +166,19 @@ namespace UnityEngine
 			return null;
 		}
 
+		// A normalized time starts the state that far into its clip, whose length is its last event's time;
+		// the events before that point are passed over.
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
-			if (float.IsNegativeInfinity(normalizedTime) && stateName == m_State) return;
-			Enter(stateName, 0f, float.NegativeInfinity);
+			if (float.IsNegativeInfinity(normalizedTime)) {
+				if (stateName == m_State) return;
+				normalizedTime = 0f;
+			}
+			float length = 0f;
+			foreach (EventEntry e in m_Events)
+				if (e.state == stateName) length = Math.Max(length, e.time);
+			float time = normalizedTime * length;
+			Enter(stateName, time, time > 0f ? time : float.NegativeInfinity);
 		}
 
 		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
