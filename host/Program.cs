@@ -43,6 +43,12 @@ public static class Program
 	{
 		string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		if (w.Length == 0) return true;
+		// tap, hold and drag press the right or middle mouse button instead when their last word says so.
+		int button = 0;
+		if (w[0] is "tap" or "hold" or "drag" && w[^1] is "right" or "middle") {
+			button = w[^1] == "right" ? 1 : 2;
+			Array.Resize(ref w, w.Length - 1);
+		}
 		float[] n = new float[w.Length - 1];
 		bool numeric = true;
 		for (int i = 1; i < w.Length; i++)
@@ -55,13 +61,13 @@ public static class Program
 			EngineLoop.Run(n[0], frame);
 			break;
 		case "tap" when numeric && n.Length == 2:
-			Press(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), 0);
+			Press(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), 0, button);
 			break;
 		case "hold" when numeric && n.Length == 3:
-			Press(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), n[2]);
+			Press(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), n[2], button);
 			break;
 		case "drag" when numeric && n.Length == 4:
-			Press(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), 0.5f);
+			Press(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), 0.5f, button);
 			break;
 		case "scroll" when numeric && n.Length == 3:
 			Input.SetMouse(new Vector2(n[0], n[1]), false);
@@ -98,28 +104,29 @@ public static class Program
 		return true;
 	}
 
-	/// A touch (and the mouse the engine derives from it) from a to b, held for the given seconds.
-	static void Press(Vector2 a, Vector2 b, float seconds)
+	/// A touch (and the mouse the engine derives from it), or another mouse button alone, from a to b,
+	/// held for the given seconds.
+	static void Press(Vector2 a, Vector2 b, float seconds, int button)
 	{
 		int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / frame));
-		Touch(a, TouchPhase.Began, true);
+		Touch(a, TouchPhase.Began, true, button);
 		EngineLoop.Step(frame);
 		for (int i = 1; i <= steps; i++) {
 			Vector2 p = Vector2.Lerp(a, b, (float)i / steps);
-			Touch(p, a == b ? TouchPhase.Stationary : TouchPhase.Moved, true);
+			Touch(p, a == b ? TouchPhase.Stationary : TouchPhase.Moved, true, button);
 			EngineLoop.Step(frame);
 		}
-		Touch(b, TouchPhase.Ended, false);
+		Touch(b, TouchPhase.Ended, false, button);
 		EngineLoop.Step(frame);
 		Input.SetTouches(new UnityEngine.Touch[0]);
 		EngineLoop.Step(frame);
 	}
 
-	static void Touch(Vector2 p, TouchPhase phase, bool held)
+	static void Touch(Vector2 p, TouchPhase phase, bool held, int button)
 	{
 		var t = new UnityEngine.Touch { position = p, phase = phase, fingerId = 0, pressure = 1, maximumPossiblePressure = 1 };
-		Input.SetTouches(new[] { t });
-		Input.SetMouse(p, held);
+		if (button == 0) Input.SetTouches(new[] { t });
+		Input.SetMouse(p, held, button);
 	}
 
 	/// Presses the keys or buttons of NAME (several joined with +, e.g. LeftCommand+S) together, then releases them.

@@ -192,15 +192,19 @@ namespace UnityEngine.EventSystems
 			p.delta = position - p.position;
 			p.position = position;
 			p.scrollDelta = Input.mouseScrollDelta;
-			p.button = PointerEventData.InputButton.Left;
+			// The button that is held or was just let go (the host presses one at a time), else the left one.
+			int button = 2;
+			while (button > 0 && !Input.GetMouseButton(button) && !Input.GetMouseButtonUp(button))
+				button--;
+			p.button = (PointerEventData.InputButton)button;
 
 			RaycastAll(p, m_Results);
 			RaycastResult hit = m_Results.Count > 0 ? m_Results[0] : default(RaycastResult);
 			p.pointerCurrentRaycast = hit;
 			GameObject over = hit.gameObject;
 
-			bool pressed = Input.GetMouseButtonDown(0);
-			bool released = Input.GetMouseButtonUp(0);
+			bool pressed = Input.GetMouseButtonDown(button);
+			bool released = Input.GetMouseButtonUp(button);
 
 			if (pressed) {
 				p.eligibleForClick = true;
@@ -248,7 +252,7 @@ namespace UnityEngine.EventSystems
 
 			HandlePointerExitAndEnter(p, over);
 
-			if (!released && p.pointerDrag != null && Input.GetMouseButton(0) && p.IsPointerMoving()) {
+			if (!released && p.pointerDrag != null && Input.GetMouseButton(button) && p.IsPointerMoving()) {
 				if (!p.dragging && (!p.useDragThreshold || (p.pressPosition - p.position).sqrMagnitude >= pixelDragThreshold * pixelDragThreshold)) {
 					ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.beginDragHandler);
 					p.dragging = true;

@@ -1,6 +1,5 @@
-// Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms): one local user, signed in by Google Play Games; reported scores and progress are recorded and answered true.
+// Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms): one local user, signed in by Google Play Games; each reported score and progress is logged and answered true.
 using System;
-using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -26,21 +25,18 @@ namespace UnityEngine
 	{
 		internal static readonly LocalUser user = new LocalUser();
 
-		// Each report as "score <leaderboard> <value>" or "progress <achievement> <percent>", oldest first.
-		public static readonly List<string> reports = new List<string>();
-
 		public static ILocalUser localUser { get { return user; } }
 
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{
-			reports.Add("score " + board + " " + score);
+			Debug.Log("Social: score " + board + " " + score);
 			if (callback != null)
 				callback(true);
 		}
 
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
-			reports.Add("progress " + achievementID + " " + progress);
+			Debug.Log("Social: progress " + achievementID + " " + progress);
 			if (callback != null)
 				callback(true);
 		}

@@ -45,12 +45,12 @@ public class DevToolTests
 	[Theory]
 	[InlineData("Test_CellSimplification", "wait 2; show Debug Canvas", "Simplification")]
 	[InlineData("Test_PhysicsPool", "wait 2; show Debug Canvas", "Move Capsules")]
-	[InlineData("Test_CirclePacker", "wait 2", "Time to prepump packer")]
-	[InlineData("Test_ListPerformance", "wait 11; show Debug Canvas", "\\nfull\"")]
+	[InlineData("Test_CirclePacker", "wait 2; tap 540 960 right", "prepump packer(.|\\n)*prepump packer")]
+	[InlineData("Test_ListPerformance", "wait 11; show Debug Canvas", "\\\\nfull\"")]
 	public void TimedToolsReportTheirTimings(string scene, string commands, string expected)
 	{
 		string output = GameProcess.Run(scene, commands);
-		Assert.Contains(expected, output);
+		Assert.Matches(expected, output);
 		Assert.DoesNotContain("[Exception]", output);
 	}
 }

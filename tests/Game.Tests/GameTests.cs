@@ -91,9 +91,10 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void HoldingABubbleShowsTheMixTheCurrentToolWouldMake()
 	{
-		// The red drop on the purple bubble at (0.26, -0.70) keeps it purple.
-		string output = GameProcess.Run("Game", "wait 3; show HUD Portrait/Header/Fader/Mix Help; hold 596 772 1.2; show HUD Portrait/Header/Fader/Mix Help");
-		GameProcess.InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help",
+		// A right click on the green bubble at (0.31, 0.05) makes it brown; the red drop held on the purple one at (0.26, -0.70) keeps it purple.
+		string output = GameProcess.Run("Game", "wait 3; show HUD Portrait/Header/Fader/Mix Help; tap 607 934 right; wait 0.3; show HUD Portrait/Header/Fader/Mix Help; "
+			+ "hold 596 772 1.2; show HUD Portrait/Header/Fader/Mix Help");
+		GameProcess.InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help", "color=#59C74C>=<sprite name=\"ball_os\" color=#A66D42>", "Mix Help",
 			"Formula \"<sprite name=\"drop_os\" color=#EB383D>+<sprite name=\"ball_os\" color=#9959CC>=<sprite name=\"ball_os\" color=#9959CC>\"");
 	}
 
@@ -253,7 +254,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	}
 
 	[Fact]
-	public void CameraDrag2DZoomsTheGameCameraWithTheWheel()
+	public void CameraDrag2DZoomsTheGameCameraWithTheWheelAndPansItWithTheMiddleButton()
 	{
 		// Above the foam at first; halved by the wheel, the same pixel lands in the clear bubble at (0.16, 0.76).
 		string output = GameProcess.Run("Game", "wait 3; tap 540 1260; wait 0.5; " + Help + "; foam; wait 2; scroll 540 960 10; wait 1; tap 540 1260; wait 0.5; foam");
@@ -261,6 +262,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		GameProcess.InOrder(output, "Help \"Tap inside a bubble", "moves 30", "moves 29");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 10 clear mix clear"));
 		Assert.Contains(foams[1], c => c.StartsWith("cell 11 red mix red") && c.Contains("at (0.1"));
+		// Dragged up 300 pixels with the middle button, the pixel above the foam lands in the green bubble at (0.31, 0.05).
+		Assert.Contains(Foams(GameProcess.Run("Game", "wait 3; drag 540 960 540 1260 middle; wait 0.5; tap 540 1260; wait 0.5; foam"))[0], c => c.Contains("brown mix brown"));
 	}
 
 	[Fact]

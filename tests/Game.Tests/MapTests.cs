@@ -98,7 +98,7 @@ public class MapTests : IClassFixture<MapTests.Progress>
 	public void TheMapPansAndZoomsByButtonTapAndWheel()
 	{
 		const string icon = "; show Canvas Map/Button Zoom/Icon";
-		string output = GameProcess.Run("Intro", "wait 5; hold 540 960 0.5; show " + Stats + "/Title; drag 540 960 720 1120; wait 2; hold 540 960 0.5; show " + Stats
+		string output = GameProcess.Run("Intro", "wait 5; hold 540 960 0.5; show " + Stats + "/Title; drag 540 960 720 1120; wait 2; tap 540 960 right; show " + Stats
 			+ "; click Canvas Map/Button Zoom; wait 4" + icon + "; tap 540 960; wait 4" + icon
 			+ "; scroll 540 960 -3; wait 4" + icon + "; scroll 540 960 3; wait 4" + icon, GameProcess.Copy(progress.T1));
 		GameProcess.InOrder(output, "Title \"Mix It\"", "Title \"First Drops\"", "Time \"0:", "Moves \"0\"",
@@ -181,7 +181,7 @@ public class MapTests : IClassFixture<MapTests.Progress>
 	[Fact]
 	public void AchievementsPageListsEveryAchievementAndTheButtonPointsToItAfterAToast()
 	{
-		GameProcess.InOrder(progress.WonT3, "Toast", "Name \"Graduate\"", "Progress \"3 / 3\"", "Settings Buttons", "Pointer Achievements",
+		GameProcess.InOrder(progress.WonT3, "Social: progress ach_completetutorial 100", "Toast", "Name \"Graduate\"", "Progress \"3 / 3\"", "Settings Buttons", "Pointer Achievements",
 			"Title \"Achievements\"", "Name \"Red Collector\"", "Progress \"3 / 30\"", "Name \"Graduate\"", "Progress \"3 / 3\"", "Done", "Progress \"1 / 12\"");
 		Assert.Equal(12, Regex.Matches(progress.WonT3, @"Slot (Normal|Hidden|Incremental)\(Clone\)").Count);
 	}

@@ -304,6 +304,24 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 	}
 
 	[Fact]
+	public void WinningTheLastOpenArcadeLevelReportsTheWorldsLeaderboardScores()
+	{
+		// Arcade_2 and Arcade_3 won before, 20 s and 2 moves left each; Arcade_1's win (6.4 s, 9 left) completes the world.
+		foreach (string name in new[] { "Arcade_2", "Arcade_3" }) {
+			var progress = Profile.current.GetProgressOrInitialize(Resources.Load<LevelAsset>("LevelAssets/" + name));
+			(progress.wins, progress.timeBest, progress.movesRemain) = (1, 20f, 2);
+		}
+		var log = new StringBuilder();
+		Application.LogCallback listen = (message, stack, type) => log.AppendLine(message);
+		Application.logMessageReceived += listen;
+		LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_1"));
+		game.Run("wait 4; tap 454 1010; wait 1; tap 378 844; wait 1; tap 633 1010; wait 10");
+		Application.logMessageReceived -= listen;
+		game.Run("click Game Screens/Infinity Notice/OK; wait 6");
+		GameProcess.InOrder(log.ToString(), "Social: score lb_arcade_time 46400", "Social: score lb_arcade_moves 13", "level.win", "name=Arcade_1");
+	}
+
+	[Fact]
 	public void AFiredCheatDetectionShowsTheProblemAndLevelsRefuseToStart()
 	{
 		const string node = "Menu/Canvas Map/Metaverse/Content/Worlds/World 0/Tutorial_1";

@@ -38,7 +38,7 @@ namespace UnityEngine
 		static Touch[] s_TouchesSet = new Touch[0], s_Touches = new Touch[0];
 
 		// Host side ---------------------------------------------------------------------------------
-		public static void SetMouse(Vector2 screenPos, bool held) { s_MousePos = screenPos; s_MouseHeld[0] = held; }
+		public static void SetMouse(Vector2 screenPos, bool held, int button = 0) { s_MousePos = screenPos; s_MouseHeld[button] = held; }
 		public static void SetScroll(Vector2 delta) { s_ScrollSet = delta; }
 		public static void SetKey(KeyCode key, bool held) { if (held) s_KeysHeld.Add(key); else s_KeysHeld.Remove(key); }
 		public static void SetButton(string name, bool held) { if (held) s_ButtonsHeld.Add(name); else s_ButtonsHeld.Remove(name); }
