@@ -106,53 +106,33 @@ public static class UIUtility
 	}
 
 	/// <summary>
-	/// The thumbnails are stored undecoded: square raw pixels, RGBA32 (4 bytes a pixel) or RGB24
-	/// (3 bytes a pixel), rows from the bottom, as Texture2D keeps them.
+	/// A sprite of the whole image in the PNG or JPEG file's bytes (as ScreenShotMaker writes
+	/// them).
 	/// </summary>
 	public static Sprite SpriteFromImage(byte[] image, bool mipChain, float pixelsPerUnit)
 	{
-		int side;
-		int stride = rawStride(image.Length, out side);
-		Color32[] pixels = new Color32[side * side];
-		for (int i = 0, b = 0; i < pixels.Length; i++, b += stride)
-			pixels[i] = new Color32(image[b], image[b + 1], image[b + 2], stride == 4 ? image[b + 3] : (byte)255);
-		return spriteFromPixels(pixels, side, mipChain, pixelsPerUnit);
+		Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, mipChain);
+		texture.LoadImage(image);
+		return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), pixelsPerUnit, 0, SpriteMeshType.FullRect);
 	}
 
 	/// <summary>
-	/// Colour from one raw image (as above), alpha from the first channel of another of the same
-	/// side (1, 3 or 4 bytes a pixel).
+	/// As above, the alpha taken from the first channel of a second image of the same size (the
+	/// "_A" file ScreenShotMaker writes beside a JPEG).
 	/// </summary>
 	public static Sprite SpriteFromImage(byte[] imageRGB, byte[] imageAlpha, bool mipChain, float pixelsPerUnit)
 	{
-		int side;
-		int stride = rawStride(imageRGB.Length, out side);
-		int strideAlpha = imageAlpha.Length / Mathf.Max(1, side * side);
-		Color32[] pixels = new Color32[side * side];
-		for (int i = 0, b = 0; i < pixels.Length; i++, b += stride)
-		{
-			int ia = i * strideAlpha;
-			byte a = ia < imageAlpha.Length ? imageAlpha[ia] : (byte)255;
-			pixels[i] = new Color32(imageRGB[b], imageRGB[b + 1], imageRGB[b + 2], a);
-		}
-		return spriteFromPixels(pixels, side, mipChain, pixelsPerUnit);
-	}
-
-	static int rawStride(int length, out int side)
-	{
-		side = Mathf.RoundToInt(Mathf.Sqrt(length / 4));
-		if (side * side * 4 == length)
-			return 4;
-		side = Mathf.FloorToInt(Mathf.Sqrt(length / 3));
-		return 3;
-	}
-
-	static Sprite spriteFromPixels(Color32[] pixels, int side, bool mipChain, float pixelsPerUnit)
-	{
-		Texture2D texture = new Texture2D(side, side, TextureFormat.RGBA32, mipChain);
-		texture.SetPixels32(pixels);
-		texture.Apply();
-		return Sprite.Create(texture, new Rect(0, 0, side, side), new Vector2(0.5f, 0.5f), pixelsPerUnit, 0, SpriteMeshType.FullRect);
+		Sprite sprite = SpriteFromImage(imageRGB, mipChain, pixelsPerUnit);
+		Texture2D alpha = new Texture2D(2, 2);
+		alpha.LoadImage(imageAlpha);
+		Color32[] pixels = sprite.texture.GetPixels32();
+		Color32[] alphas = alpha.GetPixels32();
+		for (int i = 0; i < pixels.Length; i++)
+			pixels[i].a = alphas[i].r;
+		sprite.texture.SetPixels32(pixels);
+		sprite.texture.Apply();
+		Object.Destroy(alpha);
+		return sprite;
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -6,7 +7,7 @@ using Xunit;
 [CollectionDefinition("Engine", DisableParallelization = true)]
 public class EngineCollection { }
 
-/// The developers' Test_* scenes, each started as `--scene <name>` starts it.
+/// The developers' Test_* scenes, each started as `--scene <name>` starts it, and the Game scene's screenshot maker.
 [Collection("Engine")]
 public class DevToolTests
 {
@@ -52,5 +53,32 @@ public class DevToolTests
 		string output = GameProcess.Run(scene, commands);
 		Assert.Contains(expected, output);
 		Assert.DoesNotContain("[Exception]", output);
+	}
+
+	[Fact]
+	public void ScreenShotMakerWritesJpegsInEveryColourSetThatLoadAsALevelThumbnail()
+	{
+		string data = GameProcess.NewDataFolder();
+		string output = GameProcess.Run("Game", "wait 3; key LeftCommand+S; wait 1; foam", data);
+		foreach (string name in new[] { "screenshot_normal.jpg", "screenshot_colorblind.jpg", "screenshot_night.jpg", "screenshot_A.jpg" })
+			Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(data, name)).Take(2));
+		Assert.Contains("moves 30", output);
+
+		// Put beside the data that Resources reads, the shot and its alpha are the first level's thumbnail
+		// (this collection runs alone, so no other test's game sees them).
+		string thumb = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Tutorial_1_");
+		File.Copy(Path.Combine(data, "screenshot_normal.jpg"), thumb + "normal.jpg", true);
+		File.Copy(Path.Combine(data, "screenshot_A.jpg"), thumb + "A.jpg", true);
+		try {
+			Sprite shown = null;
+			World.FindByGroupID(0).levels[0].thumbnail.loadAsync(new GameObject().AddComponent<UILevelThumbnail>(), s => shown = s);
+			EngineLoop.Run(0.1f);
+			Assert.Equal(new Rect(0, 0, 256, 256), shown.rect);
+			Assert.Equal("Tutorial_1_A", shown.name);
+		}
+		finally {
+			File.Delete(thumb + "normal.jpg");
+			File.Delete(thumb + "A.jpg");
+		}
 	}
 }

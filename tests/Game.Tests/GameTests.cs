@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -240,16 +239,6 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string settings = GameProcess.Run("Intro", "wait 6; click Canvas Map/Settings Buttons/Button Settings; wait 1; click Canvas Settings/Next; wait 1; "
 			+ "show Canvas Settings/Carousel/Menus/Settings", data);
 		GameProcess.InOrder(settings, "Vision normal [off]", "Vision colorblind [on]");
-	}
-
-	[Fact]
-	public void ScreenShotMakerWritesTheFoamInEveryColourSetIntoTheDataFolder()
-	{
-		string data = GameProcess.NewDataFolder();
-		string output = GameProcess.Run("Game", "wait 3; key LeftCommand+S; wait 1; foam", data);
-		foreach (string name in new[] { "screenshot_normal.jpg", "screenshot_colorblind.jpg", "screenshot_night.jpg", "screenshot_A.jpg" })
-			Assert.True(new FileInfo(Path.Combine(data, name)).Length > 0, name);
-		Assert.Contains("moves 30", output);
 	}
 
 	[Fact]

@@ -80,7 +80,7 @@ namespace UnityEngine
 	{
 		sealed class Entry { public string path, name, file, json; public Object asset; public TextAsset text; }
 
-		static string s_Root;
+		static readonly string s_Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 		static bool s_Loaded;
 		static readonly List<Entry> s_Entries = new List<Entry>();
 		static readonly Dictionary<string, Object> s_Placeholders = new Dictionary<string, Object>();
@@ -110,7 +110,7 @@ namespace UnityEngine
 		static void EnsureLoaded() {
 			if (s_Loaded) return;
 			s_Loaded = true;
-			string root = s_Root ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+			string root = s_Root;
 			if (!Directory.Exists(root)) return;
 			var files = new List<string>(Directory.GetFiles(root, "*", SearchOption.AllDirectories));
 			files.Sort(StringComparer.Ordinal);
@@ -159,13 +159,13 @@ namespace UnityEngine
 			EnsureLoaded();
 			var prefab = FindPrefab(path, type);
 			if (prefab != null) return prefab;
-			foreach (var e in s_Entries) {
-				if (!string.Equals(e.path, path, StringComparison.OrdinalIgnoreCase)) continue;
-				if (e.asset != null && type.IsInstanceOfType(e.asset)) return e.asset;
-				if (e.asset == null && type.IsAssignableFrom(typeof(TextAsset))) return TextOf(e);
-			}
 			foreach (var e in s_Entries)
-				if (string.Equals(e.path, path, StringComparison.OrdinalIgnoreCase) && type == typeof(TextAsset)) return TextOf(e);
+				if (e.asset != null && type.IsInstanceOfType(e.asset) && string.Equals(e.path, path, StringComparison.OrdinalIgnoreCase)) return e.asset;
+			// Any other file of that path is a TextAsset, looked for when asked for, so a thumbnail put beside the data later is found.
+			string file = Path.Combine(s_Root, path), dir = Path.GetDirectoryName(file);
+			if (!type.IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(dir)) return null;
+			foreach (var f in Directory.GetFiles(dir, Path.GetFileName(file) + ".*"))
+				return new TextAsset { m_File = f, m_Name = Path.GetFileName(file) };
 			return null;
 		}
 

@@ -1,16 +1,17 @@
-// Stand-in for UnityEngine rendering: textures keep their pixels in memory (PNG encoding is real), render textures are blank targets.
+// Stand-in for UnityEngine rendering: textures keep their pixels in memory (PNG and JPEG read and written by StbImageSharp and StbImageWriteSharp), render textures are blank targets.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
+using StbImageSharp;
+using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGBFloat = 11, R8 = 16 }
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
+	public enum TextureWrapMode { Clamp = 1 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+	public enum RenderTextureReadWrite { Linear = 1 }
 
 	public class Texture : Object
 	{
@@ -19,13 +20,12 @@ namespace UnityEngine
 
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public int anisoLevel = 1;
-		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-		public float mipMapBias;
+		public TextureWrapMode wrapMode;
 
 		protected Texture() {}
 
-		public virtual int width { get { return m_Width; } set { m_Width = value; } }
-		public virtual int height { get { return m_Height; } set { m_Height = value; } }
+		public int width { get { return m_Width; } }
+		public int height { get { return m_Height; } }
 
 		public static void SetGlobalAnisotropicFilteringLimits(int forcedMin, int globalMax) {}
 	}
@@ -34,24 +34,16 @@ namespace UnityEngine
 	{
 		Color32[] m_Pixels;
 
-		public TextureFormat format { get; private set; }
-
 		internal Texture2D() : this(2, 2) {}
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) {}
 
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) {}
-
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
 			m_Width = Math.Max(1, width);
 			m_Height = Math.Max(1, height);
-			format = textureFormat;
 			m_Pixels = new Color32[m_Width * m_Height];
 		}
-
-		public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D width is fixed; use Resize."); } }
-		public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D height is fixed; use Resize."); } }
 
 		public void SetPixel(int x, int y, Color color)
 		{
@@ -60,22 +52,7 @@ namespace UnityEngine
 			m_Pixels[y * m_Width + x] = color;
 		}
 
-		public void SetPixels(Color[] colors, int miplevel)
-		{
-			SetPixels32(Array.ConvertAll(colors, c => (Color32)c), miplevel);
-		}
-
-		public Color[] GetPixels()
-		{
-			return Array.ConvertAll(m_Pixels, c => (Color)c);
-		}
-
 		public void SetPixels32(Color32[] colors)
-		{
-			SetPixels32(colors, 0);
-		}
-
-		public void SetPixels32(Color32[] colors, int miplevel)
 		{
 			if (colors == null || colors.Length != m_Pixels.Length)
 				throw new ArgumentException("Texture2D.SetPixels32: array size does not match the texture.");
@@ -83,11 +60,6 @@ namespace UnityEngine
 		}
 
 		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-		{
-			SetPixels32(x, y, blockWidth, blockHeight, colors, 0);
-		}
-
-		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel)
 		{
 			if (colors == null || colors.Length < blockWidth * blockHeight)
 				throw new ArgumentException("Texture2D.SetPixels32: array is smaller than the block.");
@@ -148,86 +120,46 @@ namespace UnityEngine
 			}
 		}
 
+		// Size and pixels from a PNG or JPEG file's bytes.
+		public bool LoadImage(byte[] data)
+		{
+			ImageResult image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+			m_Width = image.Width;
+			m_Height = image.Height;
+			m_Pixels = new Color32[m_Width * m_Height];
+			for (int i = 0; i < m_Pixels.Length; i++) {
+				int o = 4 * ((m_Height - 1 - i / m_Width) * m_Width + i % m_Width);
+				m_Pixels[i] = new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]);
+			}
+			return true;
+		}
+
 		public byte[] EncodeToPNG()
 		{
-			return Png.Encode(m_Pixels, m_Width, m_Height);
+			var file = new MemoryStream();
+			new ImageWriter().WritePng(Rgba(), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, file);
+			return file.ToArray();
 		}
 
 		public byte[] EncodeToJPG(int quality)
 		{
-			return EncodeToPNG();
-		}
-	}
-
-	// A minimal PNG writer: 8-bit RGBA, no filtering, zlib-compressed, rows top first.
-	static class Png
-	{
-		static uint[] s_CrcTable;
-
-		public static byte[] Encode(Color32[] pixels, int width, int height)
-		{
-			var raw = new byte[(width * 4 + 1) * height];
-			int o = 0;
-			for (int y = height - 1; y >= 0; y--) {
-				raw[o++] = 0;
-				for (int x = 0; x < width; x++) {
-					Color32 c = pixels[y * width + x];
-					raw[o++] = c.r;
-					raw[o++] = c.g;
-					raw[o++] = c.b;
-					raw[o++] = c.a;
-				}
-			}
-			byte[] compressed;
-			using (var ms = new MemoryStream()) {
-				using (var z = new ZLibStream(ms, CompressionLevel.Optimal, true))
-					z.Write(raw, 0, raw.Length);
-				compressed = ms.ToArray();
-			}
-			using (var png = new MemoryStream()) {
-				png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-				var ihdr = new List<byte>();
-				ihdr.AddRange(BigEndian((uint)width));
-				ihdr.AddRange(BigEndian((uint)height));
-				ihdr.AddRange(new byte[] { 8, 6, 0, 0, 0 });
-				Chunk(png, "IHDR", ihdr.ToArray());
-				Chunk(png, "IDAT", compressed);
-				Chunk(png, "IEND", new byte[0]);
-				return png.ToArray();
-			}
+			var file = new MemoryStream();
+			new ImageWriter().WriteJpg(Rgba(), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, file, quality);
+			return file.ToArray();
 		}
 
-		static byte[] BigEndian(uint v)
+		// The pixels as image files hold them: top row first, four bytes a pixel.
+		byte[] Rgba()
 		{
-			return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
-		}
-
-		static void Chunk(Stream s, string type, byte[] data)
-		{
-			byte[] t = System.Text.Encoding.ASCII.GetBytes(type);
-			s.Write(BigEndian((uint)data.Length), 0, 4);
-			s.Write(t, 0, 4);
-			s.Write(data, 0, data.Length);
-			uint crc = Crc(0xFFFFFFFFu, t);
-			crc = Crc(crc, data) ^ 0xFFFFFFFFu;
-			s.Write(BigEndian(crc), 0, 4);
-		}
-
-		static uint Crc(uint crc, byte[] data)
-		{
-			if (s_CrcTable == null) {
-				var table = new uint[256];
-				for (uint n = 0; n < 256; n++) {
-					uint c = n;
-					for (int k = 0; k < 8; k++)
-						c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-					table[n] = c;
-				}
-				s_CrcTable = table;
+			var data = new byte[4 * m_Pixels.Length];
+			for (int i = 0; i < m_Pixels.Length; i++) {
+				Color32 c = m_Pixels[(m_Height - 1 - i / m_Width) * m_Width + i % m_Width];
+				data[4 * i] = c.r;
+				data[4 * i + 1] = c.g;
+				data[4 * i + 2] = c.b;
+				data[4 * i + 3] = c.a;
 			}
-			foreach (byte b in data)
-				crc = s_CrcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
-			return crc;
+			return data;
 		}
 	}
 
@@ -250,14 +182,11 @@ namespace UnityEngine
 			this.format = format;
 		}
 
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) {}
-
-		public bool Create() { return true; }
 		public void DiscardContents() {}
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
-			return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default);
+			return GetTemporary(width, height, depthBuffer, format, default);
 		}
 
 		// Reuses a released texture of the same size and format, as Unity's pool does.
@@ -270,9 +199,7 @@ namespace UnityEngine
 					return rt;
 				}
 			}
-			var t = new RenderTexture(width, height, depthBuffer, format, readWrite);
-			t.Create();
-			return t;
+			return new RenderTexture(width, height, depthBuffer, format);
 		}
 
 		public static void ReleaseTemporary(RenderTexture temp)
