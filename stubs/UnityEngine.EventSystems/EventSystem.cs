@@ -58,23 +58,16 @@ namespace UnityEngine.EventSystems
 			SetSelectedGameObject(selected, new BaseEventData(this));
 		}
 
+		// The old selection hears it lost focus, the new one that it has it; a change asked for from those handlers is dropped.
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
-			if (alreadySelecting) {
-				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+			if (alreadySelecting || selected == m_CurrentSelected)
 				return;
-			}
 			alreadySelecting = true;
-			try {
-				if (selected == m_CurrentSelected)
-					return;
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
-				m_CurrentSelected = selected;
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
-			}
-			finally {
-				alreadySelecting = false;
-			}
+			ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
+			m_CurrentSelected = selected;
+			ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+			alreadySelecting = false;
 		}
 
 		public bool IsPointerOverGameObject()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: ScrollRect moves its content with drags, scrolls and inertia, and reports normalized positions.
+// Stand-in for UnityEngine.UI: ScrollRect, a view whose content follows a drag and the wheel, glides on after a drag, and reports how far it is scrolled.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -9,27 +9,25 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
 	{
-		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
+		public enum MovementType { Unrestricted, Elastic }
 
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> {}
 
-		[SerializeField] RectTransform m_Content;
-		[SerializeField] bool m_Horizontal = true;
-		[SerializeField] bool m_Vertical = true;
-		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
-		[SerializeField] bool m_Inertia = true;
-		[SerializeField] float m_DecelerationRate = 0.135f;
-		[SerializeField] float m_ScrollSensitivity = 1f;
-		[SerializeField] RectTransform m_Viewport;
-		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+		RectTransform m_Content;
+		bool m_Horizontal = true;
+		bool m_Vertical = true;
+		MovementType m_MovementType = MovementType.Elastic;
+		bool m_Inertia = true;
+		RectTransform m_Viewport;
+		ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-		// Drag start in the view's local space (ScrollRectMap shifts it by reflection) and the content's position then.
-		[NonSerialized] Vector2 m_PointerStartLocalCursor = Vector2.zero;
-		[NonSerialized] protected Vector2 m_ContentStartPosition = Vector2.zero;
+		// Where the pointer took hold, in the view's space (ScrollRectMap moves it by reflection), and where the content was then.
+		[NonSerialized] Vector2 m_PointerStartLocalCursor;
+		[NonSerialized] Vector2 m_HeldFrom;
+		[NonSerialized] bool m_Held;
 		[NonSerialized] Vector2 m_Velocity;
-		[NonSerialized] bool m_Dragging;
-		[NonSerialized] Vector2 m_PrevPosition = Vector2.zero;
+		[NonSerialized] Vector2 m_LastSeen;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
@@ -37,111 +35,73 @@ namespace UnityEngine.UI
 		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
 		public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
-		protected RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
+		RectTransform view { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 
-		public virtual void StopMovement()
-		{
-			m_Velocity = Vector2.zero;
-		}
+		public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 
+		// The wheel moves the content; a view that scrolls along one axis takes the larger turn of either wheel along it.
 		public virtual void OnScroll(PointerEventData data)
 		{
 			if (!IsActive() || m_Content == null)
 				return;
-			Vector2 delta = data.scrollDelta;
-			delta.y *= -1;
-			if (m_Vertical && !m_Horizontal) {
-				if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y))
-					delta.y = delta.x;
-				delta.x = 0;
+			var turn = new Vector2(data.scrollDelta.x, -data.scrollDelta.y);
+			if (m_Horizontal != m_Vertical) {
+				float along = Mathf.Abs(turn.x) > Mathf.Abs(turn.y) ? turn.x : turn.y;
+				turn = m_Horizontal ? new Vector2(along, 0) : new Vector2(0, along);
 			}
-			if (m_Horizontal && !m_Vertical) {
-				if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x))
-					delta.x = delta.y;
-				delta.y = 0;
-			}
-			SetContentAnchoredPosition(m_Content.anchoredPosition + delta * m_ScrollSensitivity);
+			MoveTo(m_Content.anchoredPosition + turn);
 		}
 
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left)
-				return;
-			m_Velocity = Vector2.zero;
-		}
+		// A press stops the glide.
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { StopMovement(); }
 
+		// Only the left button (a finger) takes hold.
 		public virtual void OnBeginDrag(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null)
-				return;
-			m_PointerStartLocalCursor = Vector2.zero;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out m_PointerStartLocalCursor);
-			m_ContentStartPosition = m_Content.anchoredPosition;
-			m_Dragging = true;
+			m_Held = eventData.button == PointerEventData.InputButton.Left && IsActive() && m_Content != null;
+			if (m_Held) {
+				RectTransformUtility.ScreenPointToLocalPointInRectangle(view, eventData.position, eventData.pressEventCamera, out m_PointerStartLocalCursor);
+				m_HeldFrom = m_Content.anchoredPosition;
+			}
 		}
 
-		public virtual void OnEndDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left)
-				return;
-			m_Dragging = false;
-		}
+		public virtual void OnEndDrag(PointerEventData eventData) { m_Held = false; }
 
-		// A plain drag: the content follows the pointer, without elastic limits.
+		// While held, the content keeps the offset it had from the pointer.
 		public virtual void OnDrag(PointerEventData eventData)
 		{
-			if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null)
-				return;
-			Vector2 localCursor;
-			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out localCursor))
-				return;
-			Vector2 pointerDelta = localCursor - m_PointerStartLocalCursor;
-			SetContentAnchoredPosition(m_ContentStartPosition + pointerDelta);
+			Vector2 pointer;
+			if (m_Held && RectTransformUtility.ScreenPointToLocalPointInRectangle(view, eventData.position, eventData.pressEventCamera, out pointer))
+				MoveTo(m_HeldFrom + pointer - m_PointerStartLocalCursor);
 		}
 
-		protected virtual void SetContentAnchoredPosition(Vector2 position)
+		// Moves the content along the axes the view scrolls.
+		void MoveTo(Vector2 position)
 		{
-			if (!m_Horizontal)
-				position.x = m_Content.anchoredPosition.x;
-			if (!m_Vertical)
-				position.y = m_Content.anchoredPosition.y;
-			if (position != m_Content.anchoredPosition)
-				m_Content.anchoredPosition = position;
+			Vector2 now = m_Content.anchoredPosition;
+			m_Content.anchoredPosition = new Vector2(m_Horizontal ? position.x : now.x, m_Vertical ? position.y : now.y);
 		}
 
-		// Inertia after a drag (velocity decays by decelerationRate a second), drag velocity, and onValueChanged.
+		// Held, the content's speed is what it moved this frame; let go (with inertia), it glides on at that speed,
+		// keeping an eighth of it after a second, and stops below a pixel a second. A move tells onValueChanged.
 		protected virtual void LateUpdate()
 		{
-			if (m_Content == null)
-				return;
 			float dt = Time.unscaledDeltaTime;
-			if (dt <= 0f)
+			if (m_Content == null || dt <= 0f)
 				return;
-			Vector2 position = m_Content.anchoredPosition;
-			if (!m_Dragging && m_Velocity != Vector2.zero) {
-				if (m_Inertia) {
-					m_Velocity *= Mathf.Pow(m_DecelerationRate, dt);
-					if (Mathf.Abs(m_Velocity.x) < 1)
-						m_Velocity.x = 0;
-					if (Mathf.Abs(m_Velocity.y) < 1)
-						m_Velocity.y = 0;
-					position += m_Velocity * dt;
-				}
-				else {
-					m_Velocity = Vector2.zero;
-				}
-				SetContentAnchoredPosition(position);
+			Vector2 at = m_Content.anchoredPosition;
+			if (m_Held)
+				m_Velocity = m_Inertia ? (at - m_LastSeen) / dt : Vector2.zero;
+			else if (m_Velocity != Vector2.zero) {
+				m_Velocity = m_Inertia && m_Velocity.magnitude >= 1f ? m_Velocity * Mathf.Pow(0.125f, dt) : Vector2.zero;
+				MoveTo(at + m_Velocity * dt);
 			}
-			if (m_Dragging && m_Inertia) {
-				Vector2 newVelocity = (m_Content.anchoredPosition - m_PrevPosition) / dt;
-				m_Velocity = Vector2.Lerp(m_Velocity, newVelocity, dt * 10);
-			}
-			if (m_Content.anchoredPosition != m_PrevPosition) {
-				m_PrevPosition = m_Content.anchoredPosition;
-				m_OnValueChanged.Invoke(normalizedPosition);
+			if (m_Content.anchoredPosition != m_LastSeen) {
+				m_LastSeen = m_Content.anchoredPosition;
+				m_OnValueChanged.Invoke(new Vector2(Scrolled(0), Scrolled(1)));
 			}
 		}
 
@@ -149,88 +109,50 @@ namespace UnityEngine.UI
 		{
 			base.OnEnable();
 			if (m_Content != null)
-				m_PrevPosition = m_Content.anchoredPosition;
+				m_LastSeen = m_Content.anchoredPosition;
 		}
 
 		protected override void OnDisable()
 		{
-			m_Dragging = false;
-			m_Velocity = Vector2.zero;
+			m_Held = false;
+			StopMovement();
 			base.OnDisable();
 		}
 
-		public Vector2 normalizedPosition {
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-			set {
-				SetNormalizedPosition(value.x, 0);
-				SetNormalizedPosition(value.y, 1);
-			}
-		}
-
-		public float horizontalNormalizedPosition {
-			get { return GetNormalizedPosition(0); }
-			set { SetNormalizedPosition(value, 0); }
-		}
-
+		// 0 shows the content's bottom end, 1 its top end; setting it moves the content there.
 		public float verticalNormalizedPosition {
-			get { return GetNormalizedPosition(1); }
-			set { SetNormalizedPosition(value, 1); }
-		}
-
-		// The content's and the view's extent on an axis, in the view's local space.
-		void GetBounds(int axis, out float viewMin, out float viewSize, out float contentMin, out float contentSize)
-		{
-			Rect vr = viewRect.rect;
-			viewMin = axis == 0 ? vr.xMin : vr.yMin;
-			viewSize = axis == 0 ? vr.width : vr.height;
-			contentMin = 0;
-			contentSize = 0;
-			if (m_Content == null)
-				return;
-			var corners = new Vector3[4];
-			m_Content.GetWorldCorners(corners);
-			float min = float.MaxValue, max = float.MinValue;
-			for (int i = 0; i < 4; i++) {
-				Vector3 p = viewRect.InverseTransformPoint(corners[i]);
-				float v = axis == 0 ? p.x : p.y;
-				min = Mathf.Min(min, v);
-				max = Mathf.Max(max, v);
-			}
-			contentMin = min;
-			contentSize = max - min;
-		}
-
-		float GetNormalizedPosition(int axis)
-		{
-			float viewMin, viewSize, contentMin, contentSize;
-			GetBounds(axis, out viewMin, out viewSize, out contentMin, out contentSize);
-			if (contentSize <= viewSize || Mathf.Approximately(contentSize, viewSize))
-				return viewMin > contentMin ? 1 : 0;
-			return (viewMin - contentMin) / (contentSize - viewSize);
-		}
-
-		protected virtual void SetNormalizedPosition(float value, int axis)
-		{
-			if (m_Content == null)
-				return;
-			float viewMin, viewSize, contentMin, contentSize;
-			GetBounds(axis, out viewMin, out viewSize, out contentMin, out contentSize);
-			float hiddenLength = contentSize - viewSize;
-			float contentBoundsMinPosition = viewMin - value * hiddenLength;
-			Vector3 localPosition = m_Content.localPosition;
-			float current = axis == 0 ? localPosition.x : localPosition.y;
-			float newLocalPosition = current + contentBoundsMinPosition - contentMin;
-			if (Mathf.Abs(current - newLocalPosition) > 0.01f) {
-				if (axis == 0) {
-					localPosition.x = newLocalPosition;
-					m_Velocity.x = 0;
-				}
-				else {
-					localPosition.y = newLocalPosition;
+			get { return Scrolled(1); }
+			set {
+				Vector4 e = Extents(1);
+				float shift = e.x - value * (e.w - e.y) - e.z;
+				if (Mathf.Abs(shift) > 0.01f) {
+					m_Content.localPosition += new Vector3(0, shift);
 					m_Velocity.y = 0;
 				}
-				m_Content.localPosition = localPosition;
 			}
+		}
+
+		// The low edge and the size, on an axis in the view's space, of the view (x, y) and of the content (z, w).
+		Vector4 Extents(int axis)
+		{
+			Rect v = view.rect;
+			var corners = new Vector3[4];
+			m_Content.GetWorldCorners(corners);
+			float low = float.MaxValue, high = float.MinValue;
+			foreach (Vector3 c in corners) {
+				Vector3 p = view.InverseTransformPoint(c);
+				low = Mathf.Min(low, axis == 0 ? p.x : p.y);
+				high = Mathf.Max(high, axis == 0 ? p.x : p.y);
+			}
+			return new Vector4(axis == 0 ? v.xMin : v.yMin, axis == 0 ? v.width : v.height, low, high - low);
+		}
+
+		// The share of the content's hidden length that lies below (left of) the view; a content that fits gives 0 or 1.
+		float Scrolled(int axis)
+		{
+			Vector4 e = Extents(axis);
+			float hidden = e.w - e.y;
+			return hidden <= 0f || Mathf.Approximately(hidden, 0f) ? (e.x > e.z ? 1 : 0) : (e.x - e.z) / hidden;
 		}
 	}
 }
