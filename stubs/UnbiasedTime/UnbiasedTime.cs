@@ -1,19 +1,9 @@
-// Stand-in for the UnbiasedTime plug-in (clock the player cannot set back): here the system's UTC time.
+// Stand-in for the UnbiasedTime plug-in: answers the system's UTC time.
 using System;
 
 public class UnbiasedTime
 {
-	private static UnbiasedTime instance;
-
-	public static UnbiasedTime Instance
-	{
-		get
-		{
-			if (instance == null)
-				instance = new UnbiasedTime();
-			return instance;
-		}
-	}
+	public static readonly UnbiasedTime Instance = new UnbiasedTime();
 
 	public DateTime UtcNow { get { return DateTime.UtcNow; } }
 }
