@@ -16,14 +16,12 @@ namespace TMPro
 		const float kLineHeight = 1f;
 
 		[SerializeField] protected string m_text = string.Empty;
-		[SerializeField] protected TMP_FontAsset m_fontAsset;
 		[SerializeField] protected float m_fontSize = 36;
 		[SerializeField] protected float m_fontSizeMin = 18;
 		[SerializeField] protected float m_fontSizeMax = 72;
 		[SerializeField] protected bool m_enableAutoSizing;
 		[SerializeField] protected bool m_enableWordWrapping = true;
 		[SerializeField] protected bool m_isRichText = true;
-		[SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
 		[SerializeField] protected Vector4 m_margin = Vector4.zero;
 		[SerializeField] protected TextRenderFlags m_renderMode = TextRenderFlags.Render;
 		[SerializeField] protected bool m_ignoreRectMaskCulling;
@@ -144,19 +142,11 @@ namespace TMPro
 			m_havePropertiesChanged = false;
 		}
 
-		// Uploads the (possibly edited) meshInfo arrays to the mesh.
+		// Uploads the (possibly edited) meshInfo vertices to the mesh: the game passes no other flag.
 		public void UpdateVertexData(TMP_VertexDataUpdateFlags flags)
 		{
-			TMP_MeshInfo info = textInfo.meshInfo[0];
 			Mesh m = mesh;
-			if ((flags & TMP_VertexDataUpdateFlags.Vertices) != 0)
-				m.vertices = info.vertices;
-			if ((flags & TMP_VertexDataUpdateFlags.Uv0) != 0)
-				m.uv = info.uvs0;
-			if ((flags & TMP_VertexDataUpdateFlags.Uv2) != 0)
-				m.uv2 = info.uvs2;
-			if ((flags & TMP_VertexDataUpdateFlags.Colors32) != 0)
-				m.colors32 = info.colors32;
+			m.vertices = textInfo.meshInfo[0].vertices;
 			m.RecalculateBounds();
 			canvasRenderer.SetMesh(m);
 		}
@@ -173,29 +163,9 @@ namespace TMPro
 			}
 		}
 
-		public Vector2 GetPreferredValues()
-		{
-			return GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity);
-		}
-
-		public Vector2 GetPreferredValues(string text, float width, float height)
-		{
-			float size = m_enableAutoSizing ? m_fontSizeMax : m_fontSize;
-			float wrapWidth = m_enableWordWrapping ? width - m_margin.x - m_margin.z : float.PositiveInfinity;
-			int lines;
-			List<Glyph> glyphs = Layout(text ?? string.Empty, size, wrapWidth, out lines);
-			float longest = 0;
-			foreach (Glyph g in glyphs) {
-				if (g.visible)
-					longest = Mathf.Max(longest, g.x + size * kAdvance);
-			}
-			return new Vector2(longest + m_margin.x + m_margin.z, lines * size * kLineHeight + m_margin.y + m_margin.w);
-		}
-
 		struct Glyph
 		{
 			public char c;
-			public int index;
 			public int line;
 			public float x;
 			public bool visible;
@@ -225,7 +195,7 @@ namespace TMPro
 					}
 				}
 				if (c == '\n') {
-					glyphs.Add(new Glyph { c = c, index = i, line = line, x = x, visible = false });
+					glyphs.Add(new Glyph { c = c, line = line, x = x, visible = false });
 					line++;
 					x = 0;
 					lineStart = glyphs.Count;
@@ -253,7 +223,7 @@ namespace TMPro
 					}
 					lastSpace = -1;
 				}
-				glyphs.Add(new Glyph { c = c, index = i, line = line, x = x, visible = visible });
+				glyphs.Add(new Glyph { c = c, line = line, x = x, visible = visible });
 				if (c == ' ' || c == '\t')
 					lastSpace = glyphs.Count - 1;
 				x += advance;
@@ -289,7 +259,7 @@ namespace TMPro
 		void GenerateTextMesh()
 		{
 			if (m_textInfo == null)
-				m_textInfo = new TMP_TextInfo(this);
+				m_textInfo = new TMP_TextInfo();
 			TMP_TextInfo info = m_textInfo;
 			Rect rect = CurrentRect();
 			m_layoutRect = rect;
@@ -317,166 +287,69 @@ namespace TMPro
 				glyphs = Layout(m_text, size, wrapWidth, out lineCount);
 			}
 
-			float advance = size * kAdvance;
-			float lineHeight = size * kLineHeight;
-			int horizontal = (int)m_textAlignment & 0xFF;
-			int vertical = (int)m_textAlignment & 0xFF00;
-			float firstTop = vertical == 0x400 ? bottom + lineCount * lineHeight
-				: vertical == 0x200 ? (top + bottom) * 0.5f + lineCount * lineHeight * 0.5f
-				: top;
-
-			// line lengths over their visible glyphs
-			var lineLength = new float[lineCount];
-			foreach (Glyph g in glyphs) {
-				if (g.visible)
-					lineLength[g.line] = Mathf.Max(lineLength[g.line], g.x + advance);
-			}
-			var lineOffset = new float[lineCount];
-			for (int l = 0; l < lineCount; l++) {
-				lineOffset[l] = horizontal == 4 ? right - lineLength[l]
-					: horizontal == 2 ? (left + right) * 0.5f - lineLength[l] * 0.5f
-					: left;
-			}
-
-			int count = glyphs.Count;
-			if (info.characterInfo.Length < count)
-				info.characterInfo = new TMP_CharacterInfo[Mathf.NextPowerOfTwo(count)];
-			if (info.lineInfo.Length < lineCount)
-				info.lineInfo = new TMP_LineInfo[Mathf.NextPowerOfTwo(lineCount)];
-			Array.Clear(info.characterInfo, 0, info.characterInfo.Length);
-			Array.Clear(info.lineInfo, 0, info.lineInfo.Length);
-
-			int visibleCount = 0;
+			// Top-left aligned: line l spans ascender top - l * lineHeight down one line height, glyphs from the left edge.
+			float advance = size * kAdvance, lineHeight = size * kLineHeight;
+			int count = glyphs.Count, visibleCount = 0;
 			foreach (Glyph g in glyphs) {
 				if (g.visible)
 					visibleCount++;
 			}
-			var vertices = new Vector3[visibleCount * 4];
-			var colors = new Color32[visibleCount * 4];
-			var uvs0 = new Vector2[visibleCount * 4];
-			var uvs2 = new Vector2[visibleCount * 4];
-			var triangles = new int[visibleCount * 6];
-			Color32 c32 = color;
-
-			Vector3 bmin = new Vector3(float.MaxValue, float.MaxValue), bmax = new Vector3(float.MinValue, float.MinValue);
-			int v = 0, spaces = 0, words = 0;
-			bool inWord = false;
-			for (int i = 0; i < count; i++) {
-				Glyph g = glyphs[i];
-				float ascender = firstTop - g.line * lineHeight;
-				float descender = ascender - lineHeight;
-				float baseline = ascender - size * kAscender;
-				float x0 = lineOffset[g.line] + g.x, x1 = x0 + (g.c == '\n' ? 0 : advance);
-				var ci = new TMP_CharacterInfo {
-					character = g.c,
-					index = g.index,
-					isVisible = g.visible,
-					lineNumber = g.line,
-					vertexIndex = v * 4,
-					materialReferenceIndex = 0,
-					bottomLeft = new Vector3(x0, descender),
-					topLeft = new Vector3(x0, ascender),
-					topRight = new Vector3(x1, ascender),
-					bottomRight = new Vector3(x1, descender),
-					origin = new Vector3(x0, baseline),
-					xAdvance = x1,
-					ascender = ascender,
-					baseLine = baseline,
-					descender = descender,
-					pointSize = size,
-					scale = 1f,
-					color = c32
-				};
-				info.characterInfo[i] = ci;
-
-				if (g.visible) {
-					int vi = v * 4;
-					vertices[vi] = ci.bottomLeft;
-					vertices[vi + 1] = ci.topLeft;
-					vertices[vi + 2] = ci.topRight;
-					vertices[vi + 3] = ci.bottomRight;
-					uvs0[vi] = new Vector2(0, 0);
-					uvs0[vi + 1] = new Vector2(0, 1);
-					uvs0[vi + 2] = new Vector2(1, 1);
-					uvs0[vi + 3] = new Vector2(1, 0);
-					for (int k = 0; k < 4; k++)
-						colors[vi + k] = c32;
-					int ti = v * 6;
-					triangles[ti] = vi;
-					triangles[ti + 1] = vi + 1;
-					triangles[ti + 2] = vi + 2;
-					triangles[ti + 3] = vi + 2;
-					triangles[ti + 4] = vi + 3;
-					triangles[ti + 5] = vi;
-					bmin = Vector3.Min(bmin, ci.bottomLeft);
-					bmax = Vector3.Max(bmax, ci.topRight);
-					v++;
-					if (!inWord)
-						words++;
-					inWord = true;
-				}
-				else {
-					inWord = false;
-					if (g.c == ' ')
-						spaces++;
-				}
-
-				TMP_LineInfo li = info.lineInfo[g.line];
-				if (li.characterCount == 0) {
-					li.firstCharacterIndex = i;
-					li.firstVisibleCharacterIndex = -1;
-					li.lastVisibleCharacterIndex = -1;
-					li.ascender = ascender;
-					li.baseline = baseline;
-					li.descender = descender;
-					li.lineHeight = lineHeight;
-					li.width = width;
-					li.length = lineLength[g.line];
-					li.alignment = m_textAlignment;
-					li.lineExtents = new Extents(new Vector2(lineOffset[g.line], descender), new Vector2(lineOffset[g.line], ascender));
-				}
-				li.characterCount++;
-				li.lastCharacterIndex = i;
-				if (g.c == ' ')
-					li.spaceCount++;
-				if (g.visible) {
-					if (li.visibleCharacterCount == 0) {
-						li.firstVisibleCharacterIndex = i;
-						li.lineExtents.min.x = x0;
-					}
-					li.visibleCharacterCount++;
-					li.lastVisibleCharacterIndex = i;
-					li.lineExtents.max.x = x1;
-				}
-				info.lineInfo[g.line] = li;
-			}
-
 			info.characterCount = count;
 			info.lineCount = lineCount;
-			info.pageCount = lineCount > 0 ? 1 : 0;
-			info.spaceCount = spaces;
-			info.wordCount = words;
-			info.materialCount = 1;
-			info.meshInfo[0] = new TMP_MeshInfo {
-				mesh = mesh,
-				vertexCount = visibleCount * 4,
-				vertices = vertices,
-				normals = new Vector3[visibleCount * 4],
-				tangents = new Vector4[visibleCount * 4],
-				uvs0 = uvs0,
-				uvs2 = uvs2,
-				colors32 = colors,
-				triangles = triangles,
-				material = m_fontAsset != null ? m_fontAsset.material : null
-			};
+			info.characterInfo = new TMP_CharacterInfo[count];
+			info.lineInfo = new TMP_LineInfo[lineCount];
+			for (int l = 0; l < lineCount; l++) {
+				float ascender = top - l * lineHeight;
+				info.lineInfo[l] = new TMP_LineInfo { ascender = ascender, baseline = ascender - size * kAscender,
+					lineExtents = new Extents(new Vector2(left, ascender - lineHeight), new Vector2(left, ascender)) };
+			}
+
+			var vertices = new Vector3[visibleCount * 4];
+			var colors = new Color32[visibleCount * 4];
+			var uvs = new Vector2[visibleCount * 4];
+			var triangles = new int[visibleCount * 6];
+			Color32 c32 = color;
+			var lineSeen = new bool[lineCount];
+			Vector3 bmin = new Vector3(float.MaxValue, float.MaxValue), bmax = new Vector3(float.MinValue, float.MinValue);
+			int v = 0;
+			for (int i = 0; i < count; i++) {
+				Glyph g = glyphs[i];
+				info.characterInfo[i] = new TMP_CharacterInfo { character = g.c, isVisible = g.visible, lineNumber = g.line, vertexIndex = v };
+				if (!g.visible)
+					continue;
+				Extents box = info.lineInfo[g.line].lineExtents;
+				float x0 = left + g.x, x1 = x0 + advance;
+				if (!lineSeen[g.line])
+					box.min.x = x0;
+				lineSeen[g.line] = true;
+				box.max.x = x1;
+				info.lineInfo[g.line].lineExtents = box;
+				vertices[v] = new Vector3(x0, box.min.y);
+				vertices[v + 1] = new Vector3(x0, box.max.y);
+				vertices[v + 2] = new Vector3(x1, box.max.y);
+				vertices[v + 3] = new Vector3(x1, box.min.y);
+				uvs[v + 1] = new Vector2(0, 1);
+				uvs[v + 2] = new Vector2(1, 1);
+				uvs[v + 3] = new Vector2(1, 0);
+				for (int k = 0; k < 4; k++)
+					colors[v + k] = c32;
+				int t = v / 4 * 6;
+				triangles[t] = triangles[t + 5] = v;
+				triangles[t + 1] = v + 1;
+				triangles[t + 2] = triangles[t + 3] = v + 2;
+				triangles[t + 4] = v + 3;
+				bmin = Vector3.Min(bmin, vertices[v]);
+				bmax = Vector3.Max(bmax, vertices[v + 2]);
+				v += 4;
+			}
+			info.meshInfo[0].vertices = vertices;
 			m_bounds = visibleCount > 0 ? new Bounds((bmin + bmax) * 0.5f, bmax - bmin) : new Bounds(Vector3.zero, Vector3.zero);
 
 			if (m_renderMode == TextRenderFlags.Render) {
 				Mesh m = mesh;
 				m.Clear();
 				m.vertices = vertices;
-				m.uv = uvs0;
-				m.uv2 = uvs2;
+				m.uv = uvs;
 				m.colors32 = colors;
 				m.triangles = triangles;
 				m.RecalculateBounds();
@@ -486,9 +359,4 @@ namespace TMPro
 	}
 
 	public class TextMeshProUGUI : TMP_Text {}
-
-	[RequireComponent(typeof(MeshRenderer))]
-	public class TextMeshPro : TMP_Text
-	{
-	}
 }

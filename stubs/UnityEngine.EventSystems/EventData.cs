@@ -3,14 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-	public abstract class AbstractEventData
-	{
-		protected bool m_Used;
-
-		public virtual void Reset() { m_Used = false; }
-	}
-
-	public class BaseEventData : AbstractEventData
+	public class BaseEventData
 	{
 		readonly EventSystem m_EventSystem;
 
@@ -25,18 +18,9 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public enum MoveDirection { Left, Up, Right, Down, None }
-
 	public class AxisEventData : BaseEventData
 	{
-		public Vector2 moveVector { get; set; }
-		public MoveDirection moveDir { get; set; }
-
-		public AxisEventData(EventSystem eventSystem) : base(eventSystem)
-		{
-			moveVector = Vector2.zero;
-			moveDir = MoveDirection.None;
-		}
+		public AxisEventData(EventSystem eventSystem) : base(eventSystem) {}
 	}
 
 	public class PointerEventData : BaseEventData
@@ -44,42 +28,23 @@ namespace UnityEngine.EventSystems
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
 		public GameObject pointerEnter { get; set; }
-		public GameObject lastPress { get; private set; }
-		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
 		public RaycastResult pointerPressRaycast { get; set; }
 		public List<GameObject> hovered = new List<GameObject>();
 		public bool eligibleForClick { get; set; }
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
-		public float clickTime { get; set; }
-		public int clickCount { get; set; }
 		public Vector2 scrollDelta { get; set; }
 		public bool useDragThreshold { get; set; }
 		public bool dragging { get; set; }
 		public InputButton button { get; set; }
 
-		GameObject m_PointerPress;
+		public GameObject pointerPress { get; set; }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
-			eligibleForClick = false;
-			pointerId = -1;
 			useDragThreshold = true;
-			button = InputButton.Left;
-		}
-
-		public GameObject pointerPress {
-			get { return m_PointerPress; }
-			set {
-				if (m_PointerPress == value)
-					return;
-				lastPress = m_PointerPress;
-				m_PointerPress = value;
-			}
 		}
 
 		public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
@@ -94,11 +59,6 @@ namespace UnityEngine.EventSystems
 		public BaseRaycaster module;
 		public float distance;
 		public float index;
-		public int depth;
-		public int sortingLayer;
 		public int sortingOrder;
-		public Vector3 worldPosition;
-		public Vector3 worldNormal;
-		public Vector2 screenPosition;
 	}
 }

@@ -86,7 +86,7 @@ namespace UnityEngine.EventSystems
 						position = t.position;
 				}
 			}
-			var data = new PointerEventData(this) { position = position, pointerId = pointerId };
+			var data = new PointerEventData(this) { position = position };
 			var results = new List<RaycastResult>();
 			RaycastAll(data, results);
 			return results.Count > 0;
@@ -181,7 +181,6 @@ namespace UnityEngine.EventSystems
 			if (m_Pointer == null)
 				m_Pointer = new PointerEventData(this) { position = position };
 			PointerEventData p = m_Pointer;
-			p.Reset();
 			p.delta = position - p.position;
 			p.position = position;
 			p.scrollDelta = Input.mouseScrollDelta;
@@ -189,7 +188,6 @@ namespace UnityEngine.EventSystems
 
 			RaycastAll(p, m_Results);
 			RaycastResult hit = m_Results.Count > 0 ? m_Results[0] : default(RaycastResult);
-			p.pointerCurrentRaycast = hit;
 			GameObject over = hit.gameObject;
 
 			bool pressed = Input.GetMouseButtonDown(0);
@@ -211,10 +209,7 @@ namespace UnityEngine.EventSystems
 				GameObject newPressed = ExecuteEvents.ExecuteHierarchy(over, p, ExecuteEvents.pointerDownHandler);
 				if (newPressed == null)
 					newPressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-				p.clickCount = newPressed == p.lastPress && Time.unscaledTime - p.clickTime < 0.3f ? p.clickCount + 1 : 1;
-				p.clickTime = Time.unscaledTime;
 				p.pointerPress = newPressed;
-				p.rawPointerPress = over;
 
 				p.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
 				if (p.pointerDrag != null)
@@ -231,7 +226,6 @@ namespace UnityEngine.EventSystems
 
 				p.eligibleForClick = false;
 				p.pointerPress = null;
-				p.rawPointerPress = null;
 
 				if (p.pointerDrag != null && p.dragging)
 					ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.endDragHandler);
@@ -251,7 +245,6 @@ namespace UnityEngine.EventSystems
 						ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerUpHandler);
 						p.eligibleForClick = false;
 						p.pointerPress = null;
-						p.rawPointerPress = null;
 					}
 					ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.dragHandler);
 				}

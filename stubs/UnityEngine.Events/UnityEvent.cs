@@ -7,7 +7,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	// Persistent listeners stand for the calls a scene wires in the inspector: they are copied by
 	// Instantiate and survive RemoveAllListeners. Runtime listeners come from AddListener.
@@ -21,10 +20,6 @@ namespace UnityEngine.Events
 
 		protected void AddCall(Delegate d) { if (d != null) m_Calls.Add(d); }
 		protected void AddPersistentCall(Delegate d) { if (d != null) m_PersistentCalls.Add(d); }
-		protected void RemoveCall(Delegate d) {
-			int i = m_Calls.LastIndexOf(d);
-			if (i >= 0) m_Calls.RemoveAt(i);
-		}
 		protected Delegate[] Calls() {
 			var all = new Delegate[m_PersistentCalls.Count + m_Calls.Count];
 			m_PersistentCalls.CopyTo(all, 0);
@@ -53,10 +48,5 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in Calls()) a(arg0, arg1); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
 	}
 }

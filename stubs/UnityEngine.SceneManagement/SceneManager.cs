@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: scenes built by host-registered builders; additive/single loads, async loads and unloads.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -42,10 +41,6 @@ namespace UnityEngine.SceneManagement
 		static readonly List<int> s_Building = new List<int>();
 		static int s_NextHandle = 1;
 		static int s_Active;
-
-		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static event UnityAction<Scene> sceneUnloaded;
-		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
 		// Host side: the code that builds a scene's objects when it is loaded by name.
 		public static void RegisterBuilder(string sceneName, Action build) { s_Builders[sceneName] = build; }
@@ -109,7 +104,7 @@ namespace UnityEngine.SceneManagement
 
 		static bool Check(string sceneName) {
 			if (sceneName != null && s_Builders.ContainsKey(sceneName)) return true;
-			Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+			Debug.LogError("No builder for a scene named " + sceneName);
 			return false;
 		}
 
@@ -134,7 +129,6 @@ namespace UnityEngine.SceneManagement
 				foreach (var r in root.GetComponentsInChildren<ISerializationCallbackReceiver>(true)) r.OnAfterDeserialize();
 			foreach (var root in roots)
 				if (!root.m_Destroyed) Lifecycle.RefreshTree(root);
-			if (sceneLoaded != null) sceneLoaded(scene, mode);
 		}
 
 		static void Unload(SceneData d) {
@@ -145,7 +139,6 @@ namespace UnityEngine.SceneManagement
 				s_Active = 0;
 				foreach (var s in s_Scenes) if (s.loaded) { s_Active = s.handle; break; }
 			}
-			if (sceneUnloaded != null) sceneUnloaded(new Scene(d.handle));
 		}
 	}
 }

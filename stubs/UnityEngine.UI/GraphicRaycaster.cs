@@ -7,11 +7,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
-		public bool ignoreReversedGraphics = true;
-		public BlockingObjects blockingObjects = BlockingObjects.None;
-
 		Canvas canvas { get { return GetComponent<Canvas>(); } }
 
 		public override Camera eventCamera {
@@ -75,12 +70,8 @@ namespace UnityEngine.UI
 				resultAppendList.Add(new RaycastResult {
 					gameObject = g.gameObject,
 					module = this,
-					distance = 0f,
 					index = resultAppendList.Count,
-					depth = hits.Count - i,
-					sortingLayer = gc.sortingLayerID,
-					sortingOrder = gc.overrideSorting ? gc.sortingOrder : gc.rootCanvas.sortingOrder,
-					screenPosition = sp
+					sortingOrder = gc.overrideSorting ? gc.sortingOrder : gc.rootCanvas.sortingOrder
 				});
 			}
 		}

@@ -1,35 +1,16 @@
-// Stand-in for the Unity engine: Application (an Android player), SystemInfo, QualitySettings, Handheld, Android Java calls, splash screen.
+// Stand-in for the Unity engine: Application (an Android player), SystemInfo, QualitySettings, Android Java calls, splash screen.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16,
-		WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32
-	}
+	public enum RuntimePlatform { OSXEditor, OSXPlayer, IPhonePlayer, Android, WSAPlayerX86, WSAPlayerX64, WSAPlayerARM, tvOS }
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
-	public enum SystemLanguage
-	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-	}
-
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
 	public sealed class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		public static event LogCallback logMessageReceived;
-
 		static string s_DataPath = Path.GetFullPath("save");
-		static readonly List<string> s_OpenedUrls = new List<string>();
 
 		// Host side: the data folder, the URLs opened, and whether the game asked to quit.
 		public static void SetPersistentDataPath(string path) { s_DataPath = Path.GetFullPath(path); }
@@ -48,16 +29,10 @@ namespace UnityEngine
 		public static bool genuineCheckAvailable { get { return true; } }
 
 		public static void OpenURL(string url) {
-			s_OpenedUrls.Add(url);
 			Debug.Log("OpenURL: " + url);
 		}
 
 		public static void Quit() { quitRequested = true; }
-
-		internal static void RaiseLog(string message, string stack, LogType type) {
-			var h = logMessageReceived;
-			if (h != null) h(message, stack, type);
-		}
 	}
 
 	public sealed class SystemInfo
@@ -72,16 +47,10 @@ namespace UnityEngine
 		public static void DecreaseLevel(bool applyExpensiveChanges = false) { if (s_Level > 0) s_Level--; }
 	}
 
-	public class Handheld
-	{
-		public static int vibrations { get; private set; }
-	}
-
 	// No Java here: calls answer default values (an object for object results) and do nothing.
 	public class AndroidJavaObject : IDisposable
 	{
-		public readonly string className;
-		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+		public AndroidJavaObject(string className, params object[] args) { }
 		public void Dispose() { }
 		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName); }

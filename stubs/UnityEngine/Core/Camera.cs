@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox, SolidColor, Depth }
 
 	public class Camera : Behaviour
 	{
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture;
-		public bool allowHDR, allowMSAA;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		float m_Aspect = -1f;
 		bool m_ProjectionSet;

@@ -45,14 +45,14 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value) {
 			var m = FindMethod(GetType(), methodName, value == null ? 0 : 1);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			if (m == null) { Debug.LogError("StartCoroutine: no method " + methodName); return null; }
 			var e = m.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
 			return e == null ? null : StartCoroutine(e, methodName);
 		}
 		Coroutine StartCoroutine(IEnumerator routine, string methodName) {
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (m_GameObject == null || !m_GameObject.activeInHierarchy) {
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("StartCoroutine on inactive " + name);
 				return null;
 			}
 			return CoroutineRunner.Start(this, routine, methodName);
@@ -96,16 +96,13 @@ namespace UnityEngine
 		public static void Cancel(MonoBehaviour mb, string method) {
 			s_Entries.RemoveAll(e => e.target == (object)mb && (method == null || e.method == method));
 		}
-		public static bool IsInvoking(MonoBehaviour mb, string method) {
-			return s_Entries.Exists(e => e.target == (object)mb && (method == null || e.method == method));
-		}
 		public static void Run() {
 			foreach (var e in s_Entries.ToArray()) {
 				if (e.time > Time.s_Time || !s_Entries.Contains(e)) continue;
 				if (Object.IsNull(e.target)) { s_Entries.Remove(e); continue; }
 				if (e.repeat > 0f) e.time += e.repeat; else s_Entries.Remove(e);
 				var m = MonoBehaviour.FindMethod(e.target.GetType(), e.method, 0);
-				if (m == null) { Debug.LogError("Trying to Invoke method: " + e.target.GetType().Name + "." + e.method + " couldn't be called."); continue; }
+				if (m == null) { Debug.LogError("Invoke: no method " + e.target.GetType().Name + "." + e.method); continue; }
 				Lifecycle.Call(e.target, m, null);
 			}
 		}

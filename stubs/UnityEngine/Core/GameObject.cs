@@ -4,8 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum PrimitiveType { Quad }
 
 	public sealed class GameObject : Object
 	{
@@ -146,14 +145,6 @@ namespace UnityEngine
 				if (c != null) return c;
 			}
 			return null;
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-			var l = new List<T>();
-			for (var t = m_Transform; t != null; t = t.m_Parent)
-				if (includeInactive || t.m_GameObject.activeInHierarchy)
-					foreach (var c in t.m_GameObject.m_Components)
-						if (c is T && !c.m_Destroyed) l.Add((T)(object)c);
-			return l.ToArray();
 		}
 
 		// Statics ---------------------------------------------------------------------------------

@@ -4,13 +4,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum TouchType { Direct, Indirect, Stylus }
 
 	public struct Touch
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 		public float pressure { get; set; }
 		public float maximumPossiblePressure { get; set; }
@@ -57,7 +55,6 @@ namespace UnityEngine
 				if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) continue;
 				var n = t;
 				n.phase = TouchPhase.Stationary;
-				n.deltaPosition = Vector2.zero;
 				next.Add(n);
 			}
 			s_TouchesSet = next.ToArray();

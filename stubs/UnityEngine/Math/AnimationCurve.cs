@@ -18,10 +18,10 @@ namespace UnityEngine
 			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
 		}
 
-		public float time { get { return m_Time; } set { m_Time = value; } }
-		public float value { get { return m_Value; } set { m_Value = value; } }
-		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+		public float time { get { return m_Time; } }
+		public float value { get { return m_Value; } }
+		public float inTangent { get { return m_InTangent; } }
+		public float outTangent { get { return m_OutTangent; } }
 	}
 
 	[Serializable]
@@ -29,29 +29,16 @@ namespace UnityEngine
 	{
 		Keyframe[] m_Keys;
 
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+		// The keys sorted by time.
+		public AnimationCurve(params Keyframe[] keys)
+		{
+			m_Keys = (Keyframe[])keys.Clone();
+			Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
+		}
 
 		public AnimationCurve() { m_Keys = new Keyframe[0]; }
 
-		// A copy, as Unity's; assigning sorts the keys by time.
-		public Keyframe[] keys {
-			get { return (Keyframe[])m_Keys.Clone(); }
-			set {
-				m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-				Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-			}
-		}
-
-		public int AddKey(Keyframe key)
-		{
-			for (int i = 0; i < m_Keys.Length; i++)
-				if (m_Keys[i].time == key.time) return -1;
-			Keyframe[] k = new Keyframe[m_Keys.Length + 1];
-			m_Keys.CopyTo(k, 0);
-			k[m_Keys.Length] = key;
-			keys = k;
-			return Array.IndexOf(m_Keys, key);
-		}
+		public Keyframe[] keys { get { return m_Keys; } }
 
 		public float Evaluate(float time)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine: Color, a float RGBA colour with Unity's constants, operators and HSV conversions.
+// Stand-in for UnityEngine: Color, a float RGBA colour with the named colours, blending and operators the game uses.
 using System;
 using System.Globalization;
 
@@ -26,41 +26,11 @@ namespace UnityEngine
 		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
-
-		public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-
-
 		public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
 		public static Color LerpUnclamped(Color a, Color b, float t)
 		{
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
-
-
-		public static Color HSVToRGB(float H, float S, float V, bool hdr)
-		{
-			Color c = new Color(V, V, V, 1f);
-			if (S == 0f) return c;
-			float h = (H - (float)Math.Floor(H)) * 6f;
-			int sector = (int)Math.Floor(h);
-			float f = h - sector;
-			float p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-			switch (sector) {
-			case 0: c = new Color(V, t, p); break;
-			case 1: c = new Color(q, V, p); break;
-			case 2: c = new Color(p, V, t); break;
-			case 3: c = new Color(p, q, V); break;
-			case 4: c = new Color(t, p, V); break;
-			default: c = new Color(V, p, q); break;
-			}
-			if (!hdr) {
-				c.r = Mathf.Clamp01(c.r);
-				c.g = Mathf.Clamp01(c.g);
-				c.b = Mathf.Clamp01(c.b);
-			}
-			return c;
 		}
 
 		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
