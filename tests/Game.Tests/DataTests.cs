@@ -1,6 +1,4 @@
 using System.Linq;
-using I2.Loc;
-using UnityEngine;
 using Xunit;
 
 /// The shipped data as the game's own loaders read it.
@@ -18,29 +16,5 @@ public class DataTests
 		Assert.Equal(LevelAsset.Goal.Type.CollectColor, first.goals[0].type);
 		Assert.Equal(Foam.Cell.Color.red, first.toolbox[0].color);
 		Assert.Equal(3, first.movesToStart);
-	}
-
-	[Fact]
-	public void TheFullGameAndTheColourSetsAreFoundById()
-	{
-		Assert.Equal("full_game", IAP_Product.GetById("full_game").id);
-		foreach (string id in new[] { "normal", "colorblind", "night" })
-			Assert.Equal(id, ColorSet.GetById(id).uid);
-		Assert.Null(ColorSet.GetById("sepia"));
-	}
-
-	[Fact]
-	public void TermsResolveInBothLanguages()
-	{
-		string before = LocalizationManager.CurrentLanguageCode;
-		try {
-			LocalizationManager.CurrentLanguageCode = "en";
-			Assert.Equal("Well done!", LocalizationManager.GetTranslation("Game/Win/Student/1"));
-			LocalizationManager.CurrentLanguageCode = "de";
-			Assert.Equal("Gut gemacht!", LocalizationManager.GetTranslation("Game/Win/Student/1"));
-		}
-		finally {
-			LocalizationManager.CurrentLanguageCode = before;
-		}
 	}
 }

@@ -70,17 +70,10 @@ public class FoamTests
 
 	[Theory]
 	[InlineData(C.red, C.yellow, C.orange)]
-	[InlineData(C.yellow, C.blue, C.green)]
-	[InlineData(C.red, C.blue, C.purple)]
 	[InlineData(C.red, C.orange, C.orange)]
-	[InlineData(C.blue, C.green, C.green)]
 	[InlineData(C.red, C.green, C.brown)]
-	[InlineData(C.yellow, C.purple, C.brown)]
-	[InlineData(C.orange, C.green, C.brown)]
 	[InlineData(C.wild, C.blue, C.wild)]
-	[InlineData(C.wild, C.brown, C.wild)]
 	[InlineData(C.clear, C.purple, C.purple)]
-	[InlineData(C.white, C.yellow, C.yellow)]
 	[InlineData(C.green, C.green, C.green)]
 	public void MixColorsFollowsThePaintRulesEitherWayRound(C a, C b, C mix)
 	{

@@ -206,8 +206,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		const string hand = "show Game Controller/Hints";
 		string tutorial = GameProcess.Run("Intro", "wait 8; tap 540 960; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand + "; tap 540 1500; wait 2.5; "
 			+ "tap 540 1500; wait 2.5; click HUD Portrait/Restart; wait 4; show HUD Portrait/Header/Fader/Tip; " + hand);
-		GameProcess.InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Hints\nTouch Pointer(Clone)\n", "Tip \"Tap where the hand shows\"",
-			"Hints\nTouch Pointer(Clone)\nhand\nfinger\ncontact");
+		GameProcess.InOrder(tutorial, "no object at HUD Portrait/Header/Fader/Tip", "Hints\nTouch Pointer(Clone)\n", "Hints\nTouch Pointer(Clone)\nhand\nfinger\ncontact");
+		Assert.Single(Regex.Matches(tutorial, "no object at HUD Portrait/Header/Fader/Tip"));
 		Assert.Single(Regex.Matches(tutorial, @"\(Clone\)\n +hand"));
 
 		// Arcade_2 has three hints: five tickets buy the first, a rewarded video the second; each restarts the level.

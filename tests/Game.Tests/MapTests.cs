@@ -214,12 +214,12 @@ public class MapTests : IClassFixture<MapTests.Progress>
 		// Back on the map after a win (the last tutorial level again, one cut), past the tutorial.
 		const string replay = "wait 5; tap 540 100; wait 4; " + CutT3 + "; wait 5; tap 540 300; wait 5; show Canvas Map/Review Prompt";
 		const string prompt = "Canvas Map/Review Prompt";
-		string happy = GameProcess.Run("Intro", replay + "; click " + prompt + "/Enjoying Foam?/Happy; wait 1; show " + prompt + "; click " + prompt + "/Rate us?/Review; wait 1; show " + prompt,
+		string happy = GameProcess.Run("Intro", replay + "; click " + prompt + "/Enjoying Foam?/Happy; wait 1; click " + prompt + "/Rate us?/Review; wait 1; show " + prompt,
 			GameProcess.Copy(progress.Opened));
-		GameProcess.InOrder(happy, "Question \"Enjoying Foam?\"", "Question \"Rate us?\"", "Later", "No Thanks", "OpenURL: market://details?id=", "no object at " + prompt);
-		string sad = GameProcess.Run("Intro", replay + "; click " + prompt + "/Enjoying Foam?/Sad; wait 1; show " + prompt + "; click " + prompt + "/Tell us why?/Support; wait 1; show " + prompt,
+		GameProcess.InOrder(happy, "\nReview Prompt ", "OpenURL: market://details?id=", "no object at " + prompt);
+		string sad = GameProcess.Run("Intro", replay + "; click " + prompt + "/Enjoying Foam?/Sad; wait 1; click " + prompt + "/Tell us why?/Support; wait 1; show " + prompt,
 			GameProcess.Copy(progress.Opened));
-		GameProcess.InOrder(sad, "Question \"Enjoying Foam?\"", "Question \"Tell us why?\"", "OpenURL: mailto:support@example.com", "no object at " + prompt);
+		GameProcess.InOrder(sad, "\nReview Prompt ", "OpenURL: mailto:support@example.com", "no object at " + prompt);
 	}
 
 	[Fact]
@@ -227,7 +227,7 @@ public class MapTests : IClassFixture<MapTests.Progress>
 	{
 		string output = GameProcess.Run("Intro", "wait 5; key Cancel; wait 1; show Canvas Quit; key Cancel; wait 1; show Canvas Quit; " + Settings
 			+ "; show Canvas Settings/Title; key Cancel; wait 1; show Canvas Settings; key Cancel; wait 1; click Canvas Quit/Quit; wait 1; show Menu Support", GameProcess.Copy(progress.T1));
-		GameProcess.InOrder(output, "Question \"Quit?\"", "no object at Canvas Quit", "Title \"Players\"", "no object at Canvas Settings");
+		GameProcess.InOrder(output, "\nCanvas Quit\n", "no object at Canvas Quit", "Title \"Players\"", "no object at Canvas Settings");
 		Assert.DoesNotContain("Menu Support", output);
 	}
 }

@@ -282,10 +282,12 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 			Assert.Contains("Title \"No video\"", failed);
 			Assert.Contains("Body \"The video could not be loaded. Try again later\"", failed);
 			// Closed, the offer's countdown goes on until it times out, with no tickets added.
-			string closed = game.Run("click " + Alert + "/Close; wait 1; show Canvas Overlays/Ad Loading; show " + Alert + "; show " + Doubler + "; wait 11; show " + Doubler);
+			string closed = game.Run("click " + Alert + "/Close; wait 1; show Canvas Overlays/Ad Loading; show " + Alert);
 			Assert.DoesNotContain("Ad Overlay", closed);
 			Assert.Contains("no object at " + Alert, closed);
-			Assert.Matches("Label \"Accept\"\nDouble Tickets\n(?! )", closed);
+			Assert.True(UIDoubleTicketsNotifier.isShowing);
+			game.Run("wait 11");
+			Assert.False(UIDoubleTicketsNotifier.isShowing);
 			Assert.Equal(tickets, (int)Profile.current.tickets);
 		}
 		finally
@@ -305,7 +307,8 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 		Assert.False(SceneManager.GetSceneByName("Game").isLoaded);
 
 		ObscuredCheatingDetector.FireDetection();
-		Assert.Contains("Problem \"Problem\"", game.Run("wait 1; show Menu/Canvas Map/Problem"));
+		game.Run("wait 1");
+		Assert.True(GameObject.Find("Menu/Canvas Map/Problem"));
 		game.Press(node);
 		game.Run("wait 4");
 		Assert.False(SceneManager.GetSceneByName("Game").isLoaded);
