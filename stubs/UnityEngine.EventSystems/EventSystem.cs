@@ -58,23 +58,16 @@ namespace UnityEngine.EventSystems
 			SetSelectedGameObject(selected, new BaseEventData(this));
 		}
 
+		// The old selection hears it lost focus, the new one that it has it; a change asked for from those handlers is dropped.
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
-			if (alreadySelecting) {
-				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+			if (alreadySelecting || selected == m_CurrentSelected)
 				return;
-			}
 			alreadySelecting = true;
-			try {
-				if (selected == m_CurrentSelected)
-					return;
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
-				m_CurrentSelected = selected;
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
-			}
-			finally {
-				alreadySelecting = false;
-			}
+			ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
+			m_CurrentSelected = selected;
+			ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+			alreadySelecting = false;
 		}
 
 		public bool IsPointerOverGameObject()
@@ -93,7 +86,7 @@ namespace UnityEngine.EventSystems
 						position = t.position;
 				}
 			}
-			var data = new PointerEventData(this) { position = position, pointerId = pointerId };
+			var data = new PointerEventData(this) { position = position };
 			var results = new List<RaycastResult>();
 			RaycastAll(data, results);
 			return results.Count > 0;
@@ -188,7 +181,6 @@ namespace UnityEngine.EventSystems
 			if (m_Pointer == null)
 				m_Pointer = new PointerEventData(this) { position = position };
 			PointerEventData p = m_Pointer;
-			p.Reset();
 			p.delta = position - p.position;
 			p.position = position;
 			p.scrollDelta = Input.mouseScrollDelta;
@@ -200,7 +192,6 @@ namespace UnityEngine.EventSystems
 
 			RaycastAll(p, m_Results);
 			RaycastResult hit = m_Results.Count > 0 ? m_Results[0] : default(RaycastResult);
-			p.pointerCurrentRaycast = hit;
 			GameObject over = hit.gameObject;
 
 			bool pressed = Input.GetMouseButtonDown(button);
@@ -222,10 +213,7 @@ namespace UnityEngine.EventSystems
 				GameObject newPressed = ExecuteEvents.ExecuteHierarchy(over, p, ExecuteEvents.pointerDownHandler);
 				if (newPressed == null)
 					newPressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-				p.clickCount = newPressed == p.lastPress && Time.unscaledTime - p.clickTime < 0.3f ? p.clickCount + 1 : 1;
-				p.clickTime = Time.unscaledTime;
 				p.pointerPress = newPressed;
-				p.rawPointerPress = over;
 
 				p.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
 				if (p.pointerDrag != null)
@@ -242,7 +230,6 @@ namespace UnityEngine.EventSystems
 
 				p.eligibleForClick = false;
 				p.pointerPress = null;
-				p.rawPointerPress = null;
 
 				if (p.pointerDrag != null && p.dragging)
 					ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.endDragHandler);
@@ -262,7 +249,6 @@ namespace UnityEngine.EventSystems
 						ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerUpHandler);
 						p.eligibleForClick = false;
 						p.pointerPress = null;
-						p.rawPointerPress = null;
 					}
 					ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.dragHandler);
 				}
