@@ -313,12 +313,13 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 			var progress = Profile.current.GetProgressOrInitialize(Resources.Load<LevelAsset>("LevelAssets/" + name));
 			(progress.wins, progress.timeBest, progress.movesRemain) = (1, 20f, 2);
 		}
-		var log = new StringBuilder();
-		Application.LogCallback listen = (message, stack, type) => log.AppendLine(message);
-		Application.logMessageReceived += listen;
+		// The game's log, as the start prints it.
+		var log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
 		LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_1"));
 		game.Run("wait 4; tap 454 1010; wait 1; tap 378 844; wait 1; tap 633 1010; wait 10");
-		Application.logMessageReceived -= listen;
+		Console.SetOut(console);
 		game.Run("click Game Screens/Infinity Notice/OK; wait 6");
 		GameProcess.InOrder(log.ToString(), "Social: score lb_arcade_time 46400", "Social: score lb_arcade_moves 13", "level.win", "name=Arcade_1");
 	}
