@@ -70,46 +70,46 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void CutMergesTheBubblesOfAnInnerWallAndPopsTheBubbleOfAnOuterOne()
 	{
-		// The procedural level's deck: red, yellow, blue, blue, cut, yellow, yellow, blue, cut. The fifth move
-		// cuts the outer wall of the blue bubble at the left; the ninth the wall between green and red.
-		string output = GameProcess.Run("Game", "wait 3; tap 693 1053; wait 0.6; tap 456 1166; wait 0.6; tap 462 742; wait 0.6; tap 706 851; wait 0.6; foam; "
-			+ "tap 246 971; wait 0.6; foam; tap 456 1166; wait 0.6; tap 456 1166; wait 0.6; tap 706 851; wait 0.6; foam; tap 551 902; wait 0.6; foam");
-		// (The blowfish blows a small new bubble meanwhile.)
+		// The procedural level's deck: cut, yellow, yellow, red, cut. The first move cuts the outer wall of the
+		// yellow bubble at the right; the fifth the wall between yellow and purple.
+		string output = GameProcess.Run("Game", "wait 3; foam; tap 845 1002; wait 0.6; foam; tap 689 907; wait 0.6; tap 627 784; wait 0.6; tap 495 752; wait 0.6; "
+			+ "foam; tap 623 915; wait 0.6; foam");
 		string[][] foams = Foams(output);
-		Assert.Contains(foams[0], c => c.Contains("blue mix blue area 0.25 at (-1.04"));
-		Assert.Equal(3, foams[0].Count(c => c.Contains("blue mix blue")));
-		Assert.Equal(2, foams[1].Count(c => c.Contains("blue mix blue")));
-		Assert.DoesNotContain(foams[1], c => c.Contains("at (-1.0"));
-		Assert.Contains(foams[2], c => c.Contains("green mix green area 0.5"));
-		Assert.Contains(foams[2], c => c.Contains("red mix red area 0.3"));
+		Assert.Contains(foams[0], c => c.Contains("yellow mix yellow area 0.36 at (1.08"));
+		Assert.Single(foams[0], c => c.Contains("yellow mix yellow"));
+		Assert.Equal(foams[0].Length - 1, foams[1].Length);
+		Assert.DoesNotContain(foams[1], c => c.Contains("yellow") || c.Contains("at (1.0"));
+		Assert.Contains(foams[2], c => c.Contains("yellow mix yellow area 0.3"));
+		Assert.Contains(foams[2], c => c.Contains("purple mix purple area 0.5"));
 		Assert.Equal(foams[2].Length - 1, foams[3].Length);
-		Assert.DoesNotContain(foams[3], c => c.Contains("green") || c.Contains(" red mix"));
+		Assert.DoesNotContain(foams[3], c => c.Contains("yellow") || c.Contains("purple"));
 		Assert.Contains(foams[3], c => c.Contains("brown mix brown area 1."));
 	}
 
 	[Fact]
 	public void HoldingABubbleShowsTheMixTheCurrentToolWouldMake()
 	{
-		// A right click on the green bubble at (0.31, 0.05) makes it brown; the red drop held on the purple one at (0.26, -0.70) keeps it purple.
-		string output = GameProcess.Run("Game", "wait 3; show HUD Portrait/Header/Fader/Mix Help; tap 607 934 right; wait 0.3; show HUD Portrait/Header/Fader/Mix Help; "
-			+ "hold 596 772 1.2; show HUD Portrait/Header/Fader/Mix Help");
-		GameProcess.InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help", "color=#59C74C>=<sprite name=\"ball_os\" color=#A66D42>", "Mix Help",
-			"Formula \"<sprite name=\"drop_os\" color=#EB383D>+<sprite name=\"ball_os\" color=#9959CC>=<sprite name=\"ball_os\" color=#9959CC>\"");
+		// After a cut at the bottom and a yellow drop that makes the blue bubble at (-0.52, -0.26) green, a right click on the
+		// purple bubble at (0.01, 0.06) shows the yellow drop would make it brown; the next yellow drop held on the green one keeps it green.
+		string output = GameProcess.Run("Game", "wait 3; tap 554 762; wait 0.6; tap 426 867; wait 0.6; show HUD Portrait/Header/Fader/Mix Help; tap 540 934 right; wait 0.3; "
+			+ "show HUD Portrait/Header/Fader/Mix Help; hold 426 867 1.2; show HUD Portrait/Header/Fader/Mix Help");
+		GameProcess.InOrder(output, "no object at HUD Portrait/Header/Fader/Mix Help", "Mix Help", "color=#9959CC>=<sprite name=\"ball_os\" color=#A66D42>", "Mix Help",
+			"Formula \"<sprite name=\"drop_os\" color=#FFD633>+<sprite name=\"ball_os\" color=#59C74C>=<sprite name=\"ball_os\" color=#59C74C>\"");
 	}
 
 	[Fact]
 	public void MatchesAreFoundDeflateAndPayFiveMakeAWildAndTicketBubblesAddTickets()
 	{
-		// Two purple pairs and a bubble between them: the last move joins five purples at once.
-		string output = GameProcess.Run("Game", "wait 3; tap 693 1053; wait 0.6; tap 456 1166; wait 0.6; tap 462 742; wait 0.6; tap 706 851; wait 0.6; "
-			+ "tap 246 971; wait 0.6; tap 456 1166; wait 0.6; tap 456 1166; wait 0.6; tap 706 851; wait 0.6; tap 551 902; wait 0.6; tap 462 742; wait 0.6; "
-			+ "foam; show HUD Portrait/Counters; tap 706 851; wait 1.5; foam; wait 12; foam; show HUD Portrait/Counters");
+		// Two blue pairs and a clear bubble between them: the last move joins five blues at once.
+		string output = GameProcess.Run("Game", "wait 3; tap 845 1002; wait 0.6; tap 689 907; wait 0.6; tap 627 784; wait 0.6; tap 495 752; wait 0.6; "
+			+ "tap 623 915; wait 0.6; tap 312 900; wait 0.6; tap 643 754; wait 0.6; tap 345 765; wait 0.6; tap 316 841; wait 0.6; tap 620 1108; wait 0.6; "
+			+ "tap 755 1114; wait 0.6; foam; show HUD Portrait/Counters; tap 468 1093; wait 1.5; foam; wait 12; foam; show HUD Portrait/Counters");
 		string[][] foams = Foams(output);
 		Assert.DoesNotContain(foams[0], c => c.EndsWith("matched"));
 		Assert.Equal(5, foams[1].Count(c => c.EndsWith("matched")));
 		Assert.Contains(foams[1], c => c.Contains("mix wild"));
-		Assert.DoesNotContain(foams[2], c => c.Contains("purple") || c.Contains("wild"));
-		GameProcess.InOrder(output, "Counters\ncell", "Counters\nCounter 6");
+		Assert.DoesNotContain(foams[2], c => c.Contains("blue") || c.Contains("wild"));
+		GameProcess.InOrder(output, "Counters\ncell", "Counters\nCounter 5");
 
 		// Arcade_3's blowfish blows red ticket bubbles first: one joins two red bubbles and its ticket is paid.
 		string tickets = GameProcess.Run("Intro", "wait 6; " + Tickets + "; tap 540 960; wait 4; tap 421 1007; wait 0.6; tap 490 837; wait 14; "
@@ -122,14 +122,13 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void EveryTenBeadsOfOneColourGiveFiveMoves()
 	{
-		// 28 of the procedural level's 30 moves (pixels as the camera zooms in after the first match):
-		// purple matches of three, three and five send ten purple beads; the tenth adds five moves.
-		const string taps = "706 811, 456 1126, 706 811, wait, 510 850, 732 848, 484 1128, 484 1128, 621 647, 47 879, 615 632, 385 594, 912 754, "
-			+ "949 913, 367 599, wait, 848 1047, 851 1218, 365 1317, 617 1395, 339 604, 855 1195, 383 1322, 383 1334, 747 1328, 823 675, 666 1142, "
-			+ "386 1328, 663 1134, 655 1128";
+		// 21 of the procedural level's 30 moves (pixels as the camera zooms in): purple matches of four, three (a cut
+		// merges a red and a blue bubble into a purple one between two) and three send ten purple beads; the tenth adds five moves.
+		const string taps = "429 742, 774 984, 792 977, 406 898, 654 1219, 307 1030, wait, 251 904, 890 980, 991 1144, 628 1087, 227 899, 444 782, "
+			+ "577 667, wait, 1004 1081, 1018 1117, 978 1237, 309 889, 543 802, 551 669, 475 795, 1151 1039";
 		string output = GameProcess.Run("Game", "wait 3; " + string.Join("; ", taps.Split(", ").Select(t => t == "wait" ? "wait 3" : "tap " + t + "; wait 3"))
 			+ "; foam; wait 16; foam; show HUD Portrait/Counters");
-		GameProcess.InOrder(output, "moves 2, next tool MixColor red", "moves 7, next tool MixColor red", "Counter 6", "Text \"10\"");
+		GameProcess.InOrder(output, "moves 9, next tool MixColor yellow", "moves 14, next tool MixColor yellow", "Counter 6", "Text \"10\"");
 	}
 
 	[Fact]
@@ -174,12 +173,12 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void RestartDealsTheLevelAgainAndPauseStopsItUntilResumed()
 	{
-		string output = GameProcess.Run("Game", "wait 3; tap 462 742; wait 1; foam; click HUD Portrait/Restart; wait 4; foam; "
+		string output = GameProcess.Run("Game", "wait 3; tap 554 762; wait 1; foam; click HUD Portrait/Restart; wait 4; foam; "
 			+ "click HUD Portrait/Pause; wait 1; show Game Screens; foam; wait 3; foam; click Game Screens/Pause Menu/Panel/Resume; wait 1; show Game Screens");
 		string[][] foams = Foams(output);
 		GameProcess.InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "Restart", "moves 30", "moves 30", "Game Screens\n");
-		Assert.Contains(foams[0], c => c.StartsWith("cell 11 red"));
-		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.47"));
+		Assert.Contains(foams[0], c => c.StartsWith("cell 10 red"));
+		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.37"));
 		Assert.Equal(foams[2], foams[3]);
 		Assert.DoesNotContain("Pause Menu", output.Substring(output.LastIndexOf("Game Screens", StringComparison.Ordinal)));
 	}
@@ -218,14 +217,14 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		MatchCollection counts = Regex.Matches(hints, "Count \"(\\d+)\"");
 		Assert.Equal(new[] { 0, 5, 5 }, counts.Select(m => int.Parse(counts[0].Groups[1].Value) - int.Parse(m.Groups[1].Value)).ToArray());
 
-		// Arcade_3 has none: its bonus, bought with tickets, starts the level again with a wild move on top.
+		// Arcade_3 has none: its bonus, bought with tickets, adds ten moves.
 		// Three more (after restarts) leave 3 of the 23 tickets: the ticket button is disabled and refuses.
 		const string again = "; click HUD Portrait/Restart; wait 4; " + Offer;
 		string bonus = GameProcess.Run("Intro", Play + "; wait 4; foam; " + Offer + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 6; foam"
 			+ string.Concat(Enumerable.Repeat(again + "; click Game Screens/Offer/Use Tickets; wait 1", 3))
 			+ again + "; show Game Screens/Offer; click Game Screens/Offer/Use Tickets; wait 1; foam", GameProcess.Copy(journey.Blowfish));
-		GameProcess.InOrder(bonus, "moves 15, next tool MixColor red", "Title \"Bonus\"", "ticket.consume level=Arcade_3 amount=5 reward=StartWild",
-			"moves 16, next tool MixColor wild", "Use Tickets (image Use Tickets) (disabled)", "moves 15, next tool MixColor red");
+		GameProcess.InOrder(bonus, "moves 15, next tool MixColor red", "Title \"Bonus\"", "ticket.consume level=Arcade_3 amount=5 reward=ExtraMoves",
+			"moves 25, next tool MixColor red", "Use Tickets (image Use Tickets) (disabled)", "moves 15, next tool MixColor red");
 		Assert.Equal(4, Regex.Matches(bonus, "ticket.consume").Count);
 	}
 
@@ -245,14 +244,16 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void CameraDrag2DZoomsTheGameCameraWithTheWheelAndPansItWithTheMiddleButton()
 	{
-		// Above the foam at first; halved by the wheel, the same pixel lands in the clear bubble at (0.16, 0.76).
-		string output = GameProcess.Run("Game", "wait 3; tap 540 1260; wait 0.5; " + Help + "; foam; wait 2; scroll 540 960 10; wait 1; tap 540 1260; wait 0.5; foam");
+		// The first tool, a cut, is spent at the bottom; the yellow drop then misses above the foam at first; halved by
+		// the wheel, the same pixel lands in the clear bubble at (-0.27, 0.73).
+		const string cut = "wait 3; tap 554 762; wait 0.6; ";
+		string output = GameProcess.Run("Game", cut + "tap 540 1260; wait 0.5; " + Help + "; foam; wait 2; scroll 540 960 10; wait 1; tap 540 1260; wait 0.5; foam");
 		string[][] foams = Foams(output);
-		GameProcess.InOrder(output, "Help \"Tap inside a bubble", "moves 30", "moves 29");
-		Assert.Contains(foams[0], c => c.StartsWith("cell 10 clear mix clear"));
-		Assert.Contains(foams[1], c => c.StartsWith("cell 11 red mix red") && c.Contains("at (0.1"));
-		// Dragged up 300 pixels with the middle button, the pixel above the foam lands in the green bubble at (0.31, 0.05).
-		Assert.Contains(Foams(GameProcess.Run("Game", "wait 3; drag 540 960 540 1260 middle; wait 0.5; tap 540 1260; wait 0.5; foam"))[0], c => c.Contains("brown mix brown"));
+		GameProcess.InOrder(output, "Help \"Tap inside a bubble", "moves 29", "moves 28");
+		Assert.Contains(foams[0], c => c.StartsWith("cell 8 clear mix clear"));
+		Assert.Contains(foams[1], c => c.StartsWith("cell 11 yellow mix yellow") && c.Contains("at (-0.3"));
+		// Dragged up 300 pixels with the middle button, the pixel above the foam lands in the purple bubble at (0.00, 0.05).
+		Assert.Contains(Foams(GameProcess.Run("Game", cut + "drag 540 960 540 1260 middle; wait 0.5; tap 540 1260; wait 0.5; foam"))[0], c => c.Contains("brown mix brown"));
 	}
 
 	[Fact]

@@ -207,7 +207,7 @@ public class MapTests : IClassFixture<MapTests.Progress>
 		Assert.Matches("Timer \"(9:00|8:5[0-9])\"", first);
 		string second = GameProcess.Run("Intro", "wait 5; click Canvas Map/Infinity Counter; wait 5; foam; click HUD Portrait/Pause; wait 1; show Game Screens/Pause Menu", data);
 		Assert.Matches("cell \\d blue mix blue", second);
-		Assert.Matches("cell \\d red mix red", second);
+		Assert.Matches("cell \\d yellow mix yellow", second);
 		GameProcess.InOrder(second, "moves 18", "Pause Menu", "Resume", "Home");
 		Assert.DoesNotContain("Restart", second);
 	}

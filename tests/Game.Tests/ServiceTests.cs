@@ -120,8 +120,8 @@ public class ServiceTests
 		Assert.Contains("Message \"Watch a video to get 4 tickets\"", tickets);
 		Assert.Matches("Count \"27\"\nDouble Tickets\n(?! )", doubled);
 		string bonus = doubled.Substring(doubled.IndexOf("Title \"Bonus\""));
-		Assert.Contains("ad.complete level=Arcade_3 reward=StartWild", bonus);
-		Assert.Contains("moves 16, next tool MixColor wild", bonus);
+		Assert.Contains("ad.complete level=Arcade_3 reward=ExtraMoves", bonus);
+		Assert.Contains("moves 25, next tool MixColor red", bonus);
 	}
 
 	[Fact]
