@@ -179,7 +179,7 @@ public class LevelManager : MonoBehaviour, ISerializationCallbackReceiver {
     }
 
     /// <summary>
-    /// Past the last level it stays on the last level and still returns OK. Example: 5 levels at
+    /// Past the last level it stays on the last level and returns Finished. Example: 5 levels at
     /// index 4 stay at 4.
     /// </summary>
     public static Result AdvanceToNextLevel() {
@@ -193,7 +193,7 @@ public class LevelManager : MonoBehaviour, ISerializationCallbackReceiver {
         }
         int idx = currentIndex + 1;
         if (idx >= w.levels.Length) {
-            idx = w.levels.Length - 1;
+            return Result.Finished;
         }
         instance._level = w.levels[idx];
 		return Result.OK;

@@ -265,3 +265,24 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		GameProcess.InOrder(output.Substring(second), "DebugSceneLoader", "Loading \"Welcome\"", "Intro Loader");
 	}
 }
+
+/// A level of the data started in this process, for the call that no input reaches with a world.
+[Collection("Engine")]
+public class InProcessGameTests : IClassFixture<RunningGame>
+{
+	readonly RunningGame game;
+	public InProcessGameTests(RunningGame game) { this.game = game; }
+
+	[Fact]
+	public void AdvancingPastTheLastLevelOfAWorldReportsItFinished()
+	{
+		World tutorial = World.FindByGroupID(0);
+		LevelManager.StartGame(tutorial.levels[1]);
+		game.Run("wait 4");
+		Assert.Equal(LevelManager.Result.OK, LevelManager.AdvanceToNextLevel());
+		Assert.Same(tutorial.levels[2], LevelManager.level);
+		Assert.Equal(LevelManager.Result.Finished, LevelManager.AdvanceToNextLevel());
+		Assert.Same(tutorial.levels[2], LevelManager.level);
+		game.Run("click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
+	}
+}
