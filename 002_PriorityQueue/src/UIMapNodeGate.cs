@@ -260,7 +260,7 @@ public class UIMapNodeGate : UIMapNode, IPointerDownHandler, IPointerUpHandler, 
 
 		if (readyPartToColor)
 		{
-			Color colorParticle = (childReady || animReady) ? ColorUtils.SetAlpha(world.tokenColor * 0.8f, 1) : colorNotReady;
+			Color colorParticle = ((childReady && childReady.activeSelf) || animReady) ? ColorUtils.SetAlpha(world.tokenColor * 0.8f, 1) : colorNotReady;
 			UIUtility.setImageColor(readyPartToColor, colorParticle);
 		}
 
@@ -407,7 +407,8 @@ public class UIMapNodeGate : UIMapNode, IPointerDownHandler, IPointerUpHandler, 
 		worldNext.Unlock();
 		Profile.current.Save(true);
 
-		burstOnUnlock.gameObject.SetActive(true);
+		if (burstOnUnlock)
+			burstOnUnlock.gameObject.SetActive(true);
 		// The target moves to the node of the next world's first level.
 		metaverse.SetBlowfishTarget(metaverse.FindNodeFor(worldNext.levels[0]).transform);
 		nextArea.BeginReveal(this);
@@ -415,7 +416,8 @@ public class UIMapNodeGate : UIMapNode, IPointerDownHandler, IPointerUpHandler, 
 
 	public void OnUnlockAnimationEnd()
 	{
-		burstOnUnlock.gameObject.SetActive(false);
+		if (burstOnUnlock)
+			burstOnUnlock.gameObject.SetActive(false);
 	}
 
 	#endregion

@@ -235,3 +235,23 @@ public class MapTests : IClassFixture<MapTests.Progress>
 		Assert.DoesNotContain("Menu Support", output);
 	}
 }
+
+/// The map started in this process, for a gate set up as the builders leave none.
+[Collection("Engine")]
+public class InProcessMapTests : IClassFixture<RunningGame>
+{
+	const string Worlds = "Menu/Canvas Map/Metaverse/Content/Worlds";
+	readonly RunningGame game;
+	public InProcessMapTests(RunningGame game) { this.game = game; }
+
+	[Fact]
+	public void AGateWithNoBurstStillRevealsTheNextArea()
+	{
+		foreach (LevelAsset level in World.FindByGroupID(0).levels) Profile.current.GetProgressOrInitialize(level).wins = 1;
+		UIScreenMetaverse.instance.RebuildAll();
+		UnityEngine.GameObject.Find(Worlds + "/World 0/Gates/Gate 0").GetComponent<UIMapNodeGate>().burstOnUnlock = null;
+		string output = game.Run("click " + Worlds + "/World 0/Gates/Gate 0/Unlock; wait 3; show " + Worlds + "/World 1/Arcade_2");
+		Assert.True(World.FindByGroupID(1).unlocked);
+		Assert.Contains("Thumb", output);
+	}
+}
