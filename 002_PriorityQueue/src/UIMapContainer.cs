@@ -49,8 +49,8 @@ public class UIMapContainer : MonoBehaviour {
         nodes = GetComponentsInChildren<UIMapNode>();
         countPuzzleNodes = nodes.Length;
         if (this.gates && countPuzzleNodes > 0) {
-            // Holds at most 32 gates; more overflows the array. A gate is added once per puzzle
-            // condition found in world, so it can appear more than once.
+            // Holds at most 32 gates; more overflows the array. A gate is added once, at its first
+            // puzzle condition found in world.
             var gatesToDisplay = new UIMapNodeGate[32];
             int countGates = 0;
             foreach (Transform child in this.gates.transform) {
@@ -61,6 +61,7 @@ public class UIMapContainer : MonoBehaviour {
                         var puzzle = gate.conditions[i] as UIMapNodePuzzle;
                         if (puzzle != null && world.GetIndex(puzzle.puzzle) >= 0) {
                             gatesToDisplay[countGates++] = gate;
+                            break;
                         }
                     }
                 }

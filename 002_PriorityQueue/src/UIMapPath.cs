@@ -75,9 +75,9 @@ public class UIMapPath : MonoBehaviour {
 			Vector2 p1 = points[ti + 1];
 			Vector2 pd = p1 - p0;
 			float pdMagnitude = pd.magnitude;
-			// A segment with p0 equal to p1 has zero magnitude, so this divides by zero and its
-			// vertices are not finite.
-			Vector2 n = pd.Perpendicular() / pdMagnitude;
+			// A segment with p0 equal to p1 has zero magnitude; it gets a zero normal, so its
+			// four vertices sit on that point.
+			Vector2 n = pdMagnitude > 0 ? pd.Perpendicular() / pdMagnitude : Vector2.zero;
 
 			// Draw four vertices of enclosing box aligned around p0-p1
 

@@ -255,6 +255,10 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 	{
 		UIDoubleTicketsNotifier.Hide();
 	}
+	void OnDestroy()
+	{
+		Profile.onCloudChange -= OnProfileChangedFromCloud;
+	}
 
 	IEnumerator IntroFlyByBegin()
 	{
@@ -307,8 +311,8 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 			// Check for unlockable gate //
 			UIMapNodeGate gate = FindUnlockableGate();
 			// An unlockable gate takes priority. Next comes the last played level, then the start
-			// level. If the node for that level is not found, the first hot node in each container
-			// is tried.
+			// level. If the node for that level is not found, the first container with a hot node
+			// gives the focus.
 			if (gate) {
 				ZoomTo(gate.center, true);
 			} else {
@@ -318,6 +322,7 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 						var node = containers[i].FindFirstHotNode() as UIMapNodePuzzle;
 						if (node != null) {
 							ZoomTo(node.puzzle, true);
+							break;
 						}
 					}
 				}
