@@ -468,7 +468,7 @@ public class UICarouselMenu : UIScreen, IScrollHandler
             // count-1 widths away.
             bool condLeft = i == 0 && zeroIndex == count - 1;
             bool condRight = i == count - 1 && zeroIndex == 0;
-            int shift = condLeft ? 1 : condRight ? -1 : i - zeroIndex;
+            int shift = i == zeroIndex ? 0 : condLeft ? 1 : condRight ? -1 : i - zeroIndex;
             bool isActiveMenu =
                     (i >= zeroIndex - 1 && i <= zeroIndex + 1)
                 || (i == 0 && zeroIndex == count - 1)

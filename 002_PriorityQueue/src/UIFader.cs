@@ -138,10 +138,10 @@ public class UIFader : MonoBehaviour
     private IEnumerator animateAlphaTo(float goal, float duration)
     {
         // Stops clicks reaching a panel that is on its way out; restored once it is deactivated at
-        // the end.
-        if (manageActivation && goal == 0f && cgroup)
+        // the end, or by a fade-in that cuts the fade-out short.
+        if (manageActivation && cgroup)
         {
-            cgroup.blocksRaycasts = false;
+            cgroup.blocksRaycasts = goal != 0f;
         }
 
         var alpha = getAlpha();

@@ -36,7 +36,7 @@ public class UIFocusNavigator : MonoBehaviour, IPointerEnterHandler, IDeselectHa
             animator.Rebind();
         }
 
-        var isSelectable = selectOnEnable && EventSystem.current;
+        var isSelectable = selectOnEnable && shouldShow && EventSystem.current;
 
         if (isSelectable)
         {

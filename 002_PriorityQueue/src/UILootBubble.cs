@@ -151,8 +151,8 @@ public class UILootBubble : Graphic, ICanvasRaycastFilter, IBeginDragHandler, IE
 		Vector3 currentDrag = data.pressEventCamera.ScreenToWorldPoint(data.position);
 		rectTransform.position = currentDrag - offsetDrag;
 		body.bodyType = RigidbodyType2D.Dynamic;
-		// Throws using the last per-frame drag movement scaled by the smoothed frame time.
-		body.velocity = velocityDrag * Time.smoothDeltaTime;
+		// Throws using the last per-frame drag movement divided by the smoothed frame time.
+		body.velocity = velocityDrag / Time.smoothDeltaTime;
 	}
 
 	/// hide our ugly debug mesh

@@ -245,9 +245,11 @@ public class InProcessServiceTests : IClassFixture<RunningGame>
 		Assert.Contains("Title \"Purchase failed\"", declined);
 		Assert.Contains("(PaymentDeclined)", declined);
 		Assert.False(product.isOwned);
+		// Closed and tapped Buy again at once: the alert is back over the offer and takes the next tap on its Close.
+		string again = game.Run("tap 540 560; tap 540 760; wait 1; show " + Alert + "; tap 540 560; wait 1; show " + Alert + "; show " + Offer + "/Offer/Price");
+		GameProcess.InOrder(again, "Title \"Purchase failed\"", "no object at " + Alert, "Price \"$0.01\"");
 
 		int tickets = Profile.current.tickets;
-		game.Run("click " + Alert + "/Close; wait 1");
 		UnityPurchasing.ApproveNextPurchaseForTest();
 		Assert.Contains("Title \"Thank you!\"", game.Run("click " + Offer + "/Offer/Buy; wait 1; show " + Alert));
 		Assert.True(product.isOwned);
