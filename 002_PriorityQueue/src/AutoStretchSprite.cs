@@ -22,7 +22,7 @@ public class AutoStretchSprite : MonoBehaviour
 
     void Start () 
     {
-        if(!theCamera.orthographic)
+        if(theCamera && !theCamera.orthographic)
         {
             Debug.LogWarning("AutoStretchSprite only works with an orthographic camera!");
         }

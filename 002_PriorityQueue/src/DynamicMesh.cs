@@ -84,7 +84,9 @@ public class DynamicMesh {
             }
             if ( crenderer ) {
                 crenderer.cull = !value;
-                crenderer.Clear();
+                if ( !value ) {
+                    crenderer.Clear();
+                }
             }
         }
     }

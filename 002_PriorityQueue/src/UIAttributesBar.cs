@@ -514,9 +514,9 @@ public class UIAttributesBar : MonoBehaviour
                     popup.gameObject.SetActive(false);
                 }
                 refreshBarOpenButton();
+                return true;
             }
         }
-        // This always returns false, even after the offer has been revoked.
         return false;
     }
 

@@ -46,6 +46,7 @@ public class UICapsule : MonoBehaviour
 		float radius = radiusInTexture;
 		Vector2 sizeOfContent = CalculateSizeToEnclose();
 		sizeOfContent = Vector2.Max(sizeOfContent, Vector2.zero);
+		sizeOfContent = new Vector2(Mathf.Clamp(sizeOfContent.x, minSize.x, maxSize.x), Mathf.Clamp(sizeOfContent.y, minSize.y, maxSize.y));
 		// Half the shorter side plus padding, so the round ends fit the short axis. For content
 		// 300x100 with padding 20, this is 70.
 		float distanceBetweenCenterAndSide = 0.5f * (sizeOfContent.x > sizeOfContent.y ? sizeOfContent.y : sizeOfContent.x) + padding;
