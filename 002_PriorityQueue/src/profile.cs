@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using CodeStage.AntiCheat.ObscuredTypes;
 using I2.Loc;
@@ -105,7 +106,7 @@ public class Profile
 
     public static Profile current => _current;
 
-    private static BinaryFormatter formatter = new BinaryFormatter();
+    private static BinaryFormatter formatter = new BinaryFormatter { Binder = new SavedTypesBinder() };
 
     public delegate void OnCloudChange(Profile profile);
 
@@ -405,7 +406,7 @@ public class Profile
         }
 
         if (updated)
-            Save();
+            Save(false);
     }
 
     /// <summary>
@@ -597,7 +598,8 @@ public class Profile
         catch (Exception) {}
 
         // repair and recalculate things after load
-        repairProgress();
+        if (success)
+            repairProgress();
 
         return success;
     }
@@ -636,8 +638,8 @@ public class Profile
                 if (colorset == "night" && od != null && !od.isOwned)
                     colorset = "normal";
 
-                formatter.Serialize(stream, tickets);
                 if ((int)tickets < 0) tickets = 0;
+                formatter.Serialize(stream, tickets);
 
                 formatter.Serialize(stream, infinite);
 
@@ -732,6 +734,30 @@ public class Profile
         public int Compare(Profile a, Profile b)
         {
             return string.Compare(a.id, b.id);
+        }
+    }
+
+    /// <summary>
+    /// Lets the formatter read only the types that <see cref="Save"/> writes, so a profile's bytes from a file or the
+    /// cloud can't make it create any other type.
+    /// </summary>
+    class SavedTypesBinder : SerializationBinder
+    {
+        // Each dictionary holds the comparer of its keys, which the runtime writes under this type.
+        static readonly Type comparer = typeof(EqualityComparer<>).Assembly.GetType("System.Collections.Generic.GenericEqualityComparer`1");
+
+        static readonly Type[] savedTypes = {
+            typeof(int), typeof(long), typeof(float), typeof(bool), typeof(Dictionary<string, string>), typeof(Dictionary<int, string>),
+            comparer.MakeGenericType(typeof(string)), comparer.MakeGenericType(typeof(int)), typeof(KeyValuePair<string, string>), typeof(KeyValuePair<int, string>),
+            typeof(ObscuredBool), typeof(ObscuredInt), typeof(ObscuredLong), typeof(InfiniteGame),
+        };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (Array.IndexOf(savedTypes, type) < 0)
+                throw new SerializationException("A profile doesn't save type " + typeName);
+            return type;
         }
     }
     #endregion

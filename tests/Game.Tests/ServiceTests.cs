@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using CodeStage.AntiCheat.Detectors;
+using CodeStage.AntiCheat.ObscuredTypes;
 using Heyzap;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -60,6 +64,46 @@ public class ServiceTests
 		Assert.Contains("Status \"0/3\"", third);
 		Assert.Equal(half, File.ReadAllBytes(file));
 		Assert.Equal(2, Directory.GetFiles(damaged, "UPup13374rMy_*").Length);
+
+		// Two profiles of the older version 6, which kept the last level played before the colour set: that one
+		// loads, one holding a type that no save writes there is skipped. So is the first profile cut short after
+		// progress that the load erases, and it is left as it is.
+		string older = GameProcess.NewDataFolder();
+		WriteVersion6(Path.Combine(older, "UPup13374rMy_ALevel"), "fd02d3ad977c74fd5a432e1600284880");
+		WriteVersion6(Path.Combine(older, "UPup13374rMy_BVersion"), new Version(1, 0));
+		string cut = Path.Combine(older, "UPup13374rMy_" + id);
+		File.Copy(Path.Combine(data, "UPup13374rMy_" + id), cut);
+		AddLevelOfNewerVersion(cut, 4);
+		byte[] cutBytes = File.ReadAllBytes(cut);
+		string fourth = GameProcess.Run("Intro", Intro, older);
+		Assert.Contains("Loaded profile ID: ALevel", fourth);
+		Assert.DoesNotContain("Loaded profile ID: BVersion", fourth);
+		Assert.DoesNotContain("Loaded profile ID: " + id, fourth);
+		Assert.Equal(cutBytes, File.ReadAllBytes(cut));
+	}
+
+	// A profile file as version 6 wrote it, for a new player.
+	static void WriteVersion6(string file, object lastPlayed)
+	{
+		var formatter = new BinaryFormatter();
+		using var stream = File.Create(file);
+		foreach (object part in new object[] { 6, new Dictionary<string, string>(), new Dictionary<int, string>(), new string[0], "",
+			(ObscuredBool)false, 0.75f, 1f, lastPlayed, "normal", (ObscuredInt)20, new InfiniteGame() })
+			formatter.Serialize(stream, part);
+	}
+
+	// Adds to a profile file progress of a level this build lacks (a newer version's), which the load erases; the
+	// file keeps its first parts only, when given.
+	static void AddLevelOfNewerVersion(string file, int parts = int.MaxValue)
+	{
+		var formatter = new BinaryFormatter();
+		var read = new List<object>();
+		using (var stream = File.OpenRead(file))
+			while (stream.Position < stream.Length) read.Add(formatter.Deserialize(stream));
+		var progress = (Dictionary<string, string>)read[2];
+		progress["a level of a newer version"] = progress.Values.First();
+		using (var stream = File.Create(file))
+			foreach (object part in read.Take(parts)) formatter.Serialize(stream, part);
 	}
 
 	[Fact]
@@ -73,6 +117,13 @@ public class ServiceTests
 		// The same player on another device wins the next level there.
 		string other = GameProcess.Copy(data);
 		GameProcess.Run("Intro", Intro + "; " + WinT2, other);
+
+		// It replaces too a profile whose progress the load repairs.
+		string lacking = GameProcess.Copy(data);
+		AddLevelOfNewerVersion(Path.Combine(lacking, "UPup13374rMy_" + id));
+		foreach (string f in Directory.GetFiles(Path.Combine(other, "cloud")))
+			File.Copy(f, Path.Combine(lacking, "cloud", Path.GetFileName(f)), true);
+		Assert.Contains("Status \"2/3\"", GameProcess.Run("Intro", Intro + "; show " + TutorialStatus, lacking));
 
 		using var game = new LiveGame(data);
 		Assert.Contains("Status \"1/3\"", game.Send(Intro + "; wait 2; show " + TutorialStatus));
