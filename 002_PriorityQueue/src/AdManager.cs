@@ -321,6 +321,8 @@ public class AdManager : Singleton<AdManager>, IAdManager
                 break;
 
             case "failed":
+                AdLoadingOverlay.Show(false, true);
+
                 // The placement passed on may be null when the tag matches no placement.
                 if(onAdShowComplete != null)
                 {

@@ -238,6 +238,7 @@ public class CloudSave : Singleton<CloudSave> {
             });
         } catch( Exception ex ){ 
             Debug.LogException( ex );
+            onComplete( null );
         }
     }
 

@@ -92,8 +92,12 @@ public class IAP_Button : MonoBehaviour, IAP_Store.IPurchaseListener
 
 	public void OnPurchaseFailed(Product iap, PurchaseFailureReason reason)
 	{
-		// There is no product id check here, so every enabled purchase button fires its failure
-		// event for any failure.
+		// Failures of other products are ignored. A null product (the store not ready) reaches
+		// every enabled purchase button.
+		if (iap != null && iap.definition.id != this.product.id)
+		{
+			return;
+		}
 		Debug.Log(string.Format("IAP_Button.OnPurchaseFailed(Product {0}, PurchaseFailureReason {1})", iap, reason));
 		this.onPurchaseFailed.Invoke(iap, reason);
 	}

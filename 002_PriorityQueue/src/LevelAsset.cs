@@ -516,7 +516,7 @@ public class LevelAsset : ScriptableObject {
         /// </summary>
         public void release(bool force=false) {
             if (force || --refCount == 0) {
-                if (request != null && sprite) {
+                if (sprite) {
                     GameObject.DestroyImmediate(sprite.texture);
                     GameObject.DestroyImmediate(sprite);
                     sprite = null;

@@ -83,9 +83,14 @@ public class UIScreenProfiles : UIScreen
     #region Profile Slots
     void Awake()
     {
-        // Subscribed in Awake and never removed, so cloud changes refresh the slots even while
-        // this screen is inactive.
+        // Subscribed in Awake and removed only at destroy, so cloud changes refresh the slots even
+        // while this screen is inactive.
         Profile.onCloudChange += OnCloudChange;
+    }
+
+    void OnDestroy()
+    {
+        Profile.onCloudChange -= OnCloudChange;
     }
 
     void OnCloudChange(Profile profile)

@@ -71,10 +71,17 @@ public class DevToolTests
 		File.Copy(Path.Combine(data, "screenshot_A.jpg"), thumb + "A.jpg", true);
 		try {
 			Sprite shown = null;
-			World.FindByGroupID(0).levels[0].thumbnail.loadAsync(new GameObject().AddComponent<UILevelThumbnail>(), s => shown = s);
+			LevelAsset.AsyncThumbnail thumbnail = World.FindByGroupID(0).levels[0].thumbnail;
+			thumbnail.retain();
+			thumbnail.loadAsync(new GameObject().AddComponent<UILevelThumbnail>(), s => shown = s);
 			EngineLoop.Run(0.1f);
 			Assert.Equal(new Rect(0, 0, 256, 256), shown.rect);
 			Assert.Equal("Tutorial_1_A", shown.name);
+			// Its last owner's release frees the loaded sprite and its texture.
+			Texture2D texture = shown.texture;
+			thumbnail.release();
+			Assert.False(shown);
+			Assert.False(texture);
 		}
 		finally {
 			File.Delete(thumb + "normal.jpg");
