@@ -17,6 +17,9 @@ public class AI_JellyCrab : AI_Predator
 
 	protected override void UpdateIdleBehavior()
 	{
+		canPlayNoticeSound = true;
+		canPlayLostSound = true;
+
 		if(marker.cell == null)
 		{
 			DoIdleSwimAnimation();

@@ -18,8 +18,8 @@ public class AI_Predator : AI_Swim
 	public string soundOnNotice;
 	public string soundOnLost;
 
-	bool canPlayNoticeSound = true;
-	bool canPlayLostSound = true;
+	protected bool canPlayNoticeSound = true;
+	protected bool canPlayLostSound = true;
 	
 	void onGoalNextLapAngle(AI_Swim who)
 	{

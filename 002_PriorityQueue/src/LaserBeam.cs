@@ -26,6 +26,13 @@ public class LaserBeam : MonoBehaviour
 	{
 		rendrr = GetComponent<Renderer>();
 		line = GetComponent<LineRenderer>();
+		// A run cut short by a disable or deactivation is ended here: its effect and stretch go.
+		StopAllCoroutines();
+		if (effectOrigin)
+		{
+			Destroy(effectOrigin);
+			transform.localScale = scaleOriginal;
+		}
 		// this start is required because the line does not render properly until one simulation tick has done
 		StartCoroutine(runLaser());
 	}

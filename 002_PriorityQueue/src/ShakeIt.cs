@@ -253,6 +253,7 @@ public class ShakeIt : MonoBehaviour
 			}
 		}
 		running = false;
+		timeFadeStart = float.MaxValue; // no fade
 	}
 
 	IEnumerator RunShake ()

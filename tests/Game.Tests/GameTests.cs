@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// The jobs of a level (GameController and the Game scene) and the developer tools the Game scene
@@ -263,5 +264,87 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		int second = output.IndexOf("no foam", StringComparison.Ordinal);
 		Assert.DoesNotContain("Intro Loader", output.Substring(0, second));
 		GameProcess.InOrder(output.Substring(second), "DebugSceneLoader", "Loading \"Welcome\"", "Intro Loader");
+	}
+}
+
+/// The level's creatures and effects, driven in the game started in this process.
+[Collection("Engine")]
+public class InProcessGameTests : IClassFixture<RunningGame>
+{
+	readonly RunningGame game;
+	public InProcessGameTests(RunningGame game) { this.game = game; }
+
+	[Fact]
+	public void AJellyCrabNoticesPreyAgainAfterGoingBackToIdle()
+	{
+		LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_2"));
+		game.Run("wait 8");
+		var crab = UnityEngine.Object.FindObjectOfType<AI_JellyCrab>();
+		var star = UnityEngine.Object.FindObjectOfType<AI_Star>().GetComponent<Marker>();
+		crab.soundOnNotice = "Crab/Notice";
+		Foam.Cell crabCell = crab.GetComponent<Marker>().cell, home = star.cell;
+		Foam.Cell next = crabCell.edges.Select(e => e.neighborOf(crabCell)).First(c => c != Foam.outside);
+		int Notices() => Fabric.EventManager.postedEvents.Count(p => p.eventName == "Crab/Notice");
+		// The star drifts into the crab's neighbour cell, back home (the crab idles), and in again.
+		int before = Notices();
+		star.cell = next;
+		game.Run("wait 0.1");
+		star.cell = home;
+		game.Run("wait 1");
+		star.cell = next;
+		game.Run("wait 0.1");
+		star.cell = home;
+		Assert.Equal(2, Notices() - before);
+		game.Run("click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
+	}
+
+	[Fact]
+	public void ASwimmerAtFullAngularRateTurnsAtTheDesiredRateWithoutOvershooting()
+	{
+		var fish = new GameObject("Fish").AddComponent<AI_Blowfish>();
+		fish.curveAnimSpeedForDistance = AnimationCurve.Linear(0, 1, 10, 1);
+		fish.curveVelocityForDistance = AnimationCurve.Linear(0, 0, 1, 1);
+		fish.curveRotVelocityForHeading = AnimationCurve.Linear(-180, -180, 180, 180);
+		fish.curveSlideForDistance = AnimationCurve.Linear(0, 0.5f, 10, 0.5f);
+		fish.rateAngular = 1;
+		// Facing up, the target to its right: 90 degrees off, so its first stroke turns it at 90 degrees a second.
+		fish.targetToTrack = new Vector2(1, 0);
+		for (int i = 0; i < 60 && fish.body.angularVelocity == 0; i++) EngineLoop.Step(1f / 60f);
+		UnityEngine.Object.Destroy(fish.gameObject);
+		Assert.InRange(Math.Abs(fish.body.angularVelocity), 89, 90);
+	}
+
+	[Fact]
+	public void AShakerAddedAfterAFadeOutShakes()
+	{
+		var shake = new GameObject("Shaken").AddComponent<ShakeIt>();
+		shake.shakers.Add(new ShakeIt.Shaker());
+		shake.StartShaking();
+		shake.BeginFadeOut(0.1f);
+		EngineLoop.Run(0.5f);
+		Assert.True(shake.transform.localPosition.magnitude < 1e-4f);
+		shake.AddShaker(shake.shakers[0].cloneTransient(Vector3.one * 0.2f));
+		EngineLoop.Run(0.1f);
+		Assert.True(shake.transform.localPosition.magnitude > 0.01f);
+		UnityEngine.Object.Destroy(shake.gameObject);
+	}
+
+	[Fact]
+	public void ALaserBeamRestartedAfterADeactivationHasOneEffectAndItsOwnThickness()
+	{
+		LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_2"));
+		game.Run("wait 8");
+		var toolbox = UnityEngine.Object.FindObjectOfType<Toolbox>();
+		var laser = UnityEngine.Object.Instantiate(toolbox.prefabLaser, toolbox.transform, false).GetComponent<LaserBeam>();
+		laser.posEnd = new Vector3(0, 2, -1);
+		game.Run("wait 0.5");
+		Vector3 beam = laser.transform.localScale;
+		laser.gameObject.SetActive(false);
+		laser.gameObject.SetActive(true);
+		game.Run("wait 0.5");
+		Assert.Equal(beam, laser.transform.localScale);
+		Assert.Equal(1, laser.transform.childCount);
+		UnityEngine.Object.Destroy(laser.gameObject);
+		game.Run("click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
 	}
 }
