@@ -22,7 +22,7 @@ public static partial class Scenes
 			t.sources = new[] { new Texture2D(64, 64), new Texture2D(64, 64) };
 			t.image.texture = t.sources[0];
 		}));
-		SceneManager.RegisterBuilder("Test_CirclePacker", () => Test<Test_CirclePacker>(null));
+		SceneManager.RegisterBuilder("Test_CirclePacker", () => Test<Test_CirclePacker>(t => t.GetComponent<FoamBackground>().gradient = new Gradient()));
 		SceneManager.RegisterBuilder("Test_ListPerformance", () => Test<Test_ListPerformance>(null));
 		SceneManager.RegisterBuilder("Test_PhysicsPool", () => Test<Test_PhysicsPool>(null));
 		SceneManager.RegisterBuilder("DebugSceneLoader", () => Test<DebugSceneLoader>(null));

@@ -99,12 +99,11 @@ public class CameraCapture : MonoBehaviour
         if(texture == null && cam)
         {
             RenderTexture rtTemp = null; 
+            RenderTexture origRT = RenderTexture.active;
+            RenderTexture origTargetTexture = cam.targetTexture;
 
             try
             {
-                RenderTexture origRT = RenderTexture.active;
-                RenderTexture origTargetTexture = cam.targetTexture;
-
                 int screenWidth = ScreenAspectManager.width;
 				int screenHeight = ScreenAspectManager.height;
 
@@ -127,9 +126,11 @@ public class CameraCapture : MonoBehaviour
                 cam.targetTexture = origTargetTexture;
 
             }
-            catch(Exception)
+            catch(Exception e)
             {
-                // After an error the active target and camera target are not restored.
+                Debug.LogException(e);
+                RenderTexture.active = origRT;
+                cam.targetTexture = origTargetTexture;
                 Release();
             }
 

@@ -37,7 +37,7 @@ public class CameraDrag2D : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        this.enabled = !enableOnlyInEditor;
+        this.enabled = !enableOnlyInEditor || Application.isEditor;
     }
 
     // Update is called once per frame

@@ -55,9 +55,9 @@ public class DebugStats : MonoBehaviour
 	}
 
 	public static PerfSample AddPerformanceSample(string name, Stopwatch sw) {
-		sw.Stop();
 		if (instance == null)
 			return null;
+		sw.Stop();
 		instance.availableStopwatches.Add(sw);
 		// ElapsedMilliseconds is whole milliseconds, so 2.7 ms is recorded as 0.002 s.
 		return instance.AddPerformanceSample(name, (float)sw.ElapsedMilliseconds * 0.001f);

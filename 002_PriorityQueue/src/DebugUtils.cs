@@ -104,7 +104,7 @@ public class DebugUtils : MonoBehaviour
 		}
 
 		if (Mathf.Abs(ang) < 0.01f) {
-			Debug.DrawLine(p0, p1, col);
+			Debug.DrawLine(p0, p1, col, duration);
 			return;
 		}
 		Vector2 cp = (p0 + center) - (sag / c) * center.Perpendicular();

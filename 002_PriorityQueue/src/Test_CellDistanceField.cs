@@ -157,10 +157,10 @@ public class Test_CellDistanceField : MonoBehaviour
         Vector2 offset = new Vector2(Mathf.Sin(halfDivisionAngle), Mathf.Cos(halfDivisionAngle));
 
         float sf = Mathf.Sin(halfDivisionAngle);
-        // Derived from the half-slice sine; c = 1 - s is used with it to build the other slice
-        // boundary vector.
+        // Derived from the half-slice sine; c = 1 - 2 s sf is the half-slice cosine, used with sf to
+        // build the other slice boundary vector.
         float s = (1f - Mathf.Sqrt(1f - sf * sf)) / (sf * 2f);
-        float c = 1f - s;
+        float c = 1f - 2f * s * sf;
 
         float angle = 0f;
         for (int i = 0; i < warpMapSlices; i++)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;
@@ -5,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// FoamBackground is fetched on click, so it must also be present when saving.
 /// </summary>
-[RequireComponent(typeof(CirclePacker))]
+[RequireComponent(typeof(CirclePacker), typeof(FoamBackground))]
 /// <summary>
 /// Test script to draw packed circles
 /// </summary>
@@ -42,15 +43,18 @@ public class Test_CirclePacker : MonoBehaviour
         {
             var t = DebugStats.StartTimer();
             packer.restart(true);
-            UnityEngine.Debug.Log("Time to prepump packer: " + t.ElapsedMilliseconds + " ms");
+            UnityEngine.Debug.Log("Time to prepump packer: " + t?.ElapsedMilliseconds + " ms");
             foam = null;
         }
+        // A left-click builds the foam from the packed seeds, then renders and saves it.
+        if (foam == null && Input.GetMouseButtonDown(0))
+            foam = new FoamGenerator().build(new List<BubbleSeed>(packer.seeds).GetRange(0, packer.numBubbles), new Foam.Physics());
         if (foam != null) {
             if (Input.GetMouseButtonDown(0)) {
                 Vector2 vp = packer.viewport;
                 var t = DebugStats.StartTimer();
                 Texture2D texture = GetComponent<FoamBackground>().generate(foam, vp.x, vp.y);
-                UnityEngine.Debug.Log("Time to render foam: " + t.ElapsedMilliseconds + " ms");
+                UnityEngine.Debug.Log("Time to render foam: " + t?.ElapsedMilliseconds + " ms");
                 byte[] bytes = texture.EncodeToPNG();
                 // Writes into the project's data folder and overwrites background.png each time.
                 string filePath = Application.dataPath + "/background.png";

@@ -47,12 +47,29 @@ public class DevToolTests
 	[InlineData("Test_CellSimplification", "wait 2; show Debug Canvas", "Simplification")]
 	[InlineData("Test_PhysicsPool", "wait 2; show Debug Canvas", "Move Capsules")]
 	[InlineData("Test_CirclePacker", "wait 2; tap 540 960 right", "prepump packer(.|\\n)*prepump packer")]
+	[InlineData("Test_CirclePacker", "wait 2; tap 540 960", "prepump packer(.|\\n)*render foam")]
 	[InlineData("Test_ListPerformance", "wait 11; show Debug Canvas", "\\\\nfull\"")]
 	public void TimedToolsReportTheirTimings(string scene, string commands, string expected)
 	{
 		string output = GameProcess.Run(scene, commands);
 		Assert.Matches(expected, output);
 		Assert.DoesNotContain("[Exception]", output);
+	}
+
+	[Theory]
+	[InlineData("Test_PhysicsPool")]
+	[InlineData("Test_CellSimplification")]
+	[InlineData("Test_CirclePacker")]
+	public void TimedToolsRunWithoutTheStatsComponent(string scene)
+	{
+		Load<MonoBehaviour>(scene);
+		Object.Destroy(GameObject.Find("Debug"));
+		var log = new StringWriter();
+		TextWriter console = System.Console.Out;
+		System.Console.SetOut(log);
+		try { EngineLoop.Run(2); }
+		finally { System.Console.SetOut(console); }
+		Assert.DoesNotContain("[Exception]", log.ToString());
 	}
 
 	[Fact]
