@@ -183,7 +183,7 @@ public abstract class AI_Swim : MonoBehaviour {
 					
 				// Branchless
 				// Angular movement is rate of difference between current and desired multiplied by drag coeffecient
-				body.angularVelocity	+= rateAngular * (angularDesired - body.angularVelocity);
+				body.angularVelocity	+= Mathf.Min(1f, rateAngular * body.mass) * (angularDesired - body.angularVelocity);
 				
 				// Translational movement 
 				float _sidewaysRatio	= curveSlideForDistance.Evaluate(distance);

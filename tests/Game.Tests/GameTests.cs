@@ -306,6 +306,7 @@ public class InProcessGameTests : IClassFixture<RunningGame>
 		fish.curveVelocityForDistance = AnimationCurve.Linear(0, 0, 1, 1);
 		fish.curveRotVelocityForHeading = AnimationCurve.Linear(-180, -180, 180, 180);
 		fish.curveSlideForDistance = AnimationCurve.Linear(0, 0.5f, 10, 0.5f);
+		fish.distForOrienation = 0.5f;
 		fish.rateAngular = 1;
 		// Facing up, the target to its right: 90 degrees off, so its first stroke turns it at 90 degrees a second.
 		fish.targetToTrack = new Vector2(1, 0);
