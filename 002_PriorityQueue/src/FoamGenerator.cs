@@ -234,6 +234,7 @@ public class FoamGenerator {
                 // remove recursive edges
                 if (e0.v0 == e0.v1) {
                     current.edges.RemoveAt (i--);
+                    continue;
                 }
                 var e1 = current.edges [(i + 1) % current.edges.Count];
 
@@ -274,7 +275,7 @@ public class FoamGenerator {
             var cell = foam.Factory_Cell ();
             // Cells with no outside edges get 14% more pressure; the pressure also grows with
             // radius^1.5.
-            float cellPressure = cell.hasAnyOutsideEdges ? 1f : 1.14f;
+            float cellPressure = (bubble.edges.Count == 0 || bubble.edges.Exists (e => e.b1 == null)) ? 1f : 1.14f;
             cell.pressure = pressureInside * Mathf.Pow (bubble.radius, 1.5f) * cellPressure * 15f;
 
             cell.SetColor (bubble.seed.color);

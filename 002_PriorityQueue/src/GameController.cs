@@ -1961,7 +1961,7 @@ public class GameController : MonoBehaviour {
 
             // without at least partial partitioning to temporal sources of cell pressure, smaller cells with less motivation to grow away suffer from too much obstruction
             // which here will hinder the growth forced by the curves, and prevent them from making much progress.  Apply some influence for calm behavior.
-            float pressureOrig = cell.pressure + (1.0f - influenceOfPriorAnim) * cell.pressureDelta;
+            float pressureOrig = cell.pressure + influenceOfPriorAnim * cell.pressureDelta;
             // power is 1 when growthFactor is 0. Otherwise large cells raise the curve to a higher
             // power. For example, a base of 5 with growthFactor 0.25 gives 4^0.25, about 1.41.
             float power = Mathf.Pow(Mathf.Max(1.0f, pressureOrig - 1.0f), growthFactor);
@@ -1970,7 +1970,7 @@ public class GameController : MonoBehaviour {
 
             // with 2f at pressure source, * 4.0f dynamic motion provski, large cells were pushed way out, to about 8. Mid-sized by 7.  To stay close to original value on push
             // but still enable more subtle reaction on small cells, use a setpoint like 1.2f, which will do what 0.8ish did before on smaller cells
-            float change = (growthFactor == 0.0f) ? changeFactor : Mathf.Max(maxPressureChange, pressureOrig * changeFactor);
+            float change = (growthFactor == 0.0f) ? changeFactor : Mathf.Min(maxPressureChange, pressureOrig * changeFactor);
             float timeStart = Time.time;
 
             if (curve.keys[0].time != 0) {

@@ -205,6 +205,31 @@ public class FoamTests
 	}
 
 	[Fact]
+	public void OnlyACellWithNoOuterWallGetsTheInnerPressure()
+	{
+		// A bubble ringed by six, all of radius 0.5 and 0.9 apart.
+		var seeds = new List<BubbleSeed> { new BubbleSeed(Vector2.zero, 0.5f) };
+		for (int i = 0; i < 6; i++) seeds.Add(new BubbleSeed(0.9f * new Vector2(Mathf.Cos(i * Mathf.PI / 3), Mathf.Sin(i * Mathf.PI / 3)), 0.5f));
+		var foam = new FoamGenerator().build(seeds, new Foam.Physics());
+		float border = new Foam.Physics().pressureInside * Mathf.Pow(0.5f, 1.5f) * 15f;
+
+		Assert.False(foam.cells[0].hasAnyOutsideEdges);
+		Assert.Equal(1.14f * border, foam.cells[0].pressure, 3);
+		Assert.All(foam.cells.Skip(1), c => Assert.Equal(border, c.pressure, 3));
+	}
+
+	[Fact]
+	public void SeedsTooCrowdedToMergeInFivePassesStillBuildEveryCell()
+	{
+		// Merging stops at its pass limit with a bubble's last wall of no length left for the gap filling.
+		var seeds = new[] { (1f, 2.09f, 0.55f), (1.11f, 2.26f, 0.43f), (1.54f, 1.77f, 0.14f), (1.1f, 1.56f, 0.52f), (1.8f, 1.66f, 0.27f), (1.73f, 1.54f, 0.27f) };
+		var foam = new FoamGenerator().build(seeds.Select(s => new BubbleSeed(new Vector2(s.Item1, s.Item2), s.Item3)).ToList(), new Foam.Physics());
+
+		Assert.Equal(6, foam.cells.Count);
+		Assert.All(foam.cells, c => Assert.NotEmpty(c.edges));
+	}
+
+	[Fact]
 	public void ASavedFoamLoadsWithItsCellsAndTheOutside()
 	{
 		var foam = Build(true, C.red, C.yellow, C.blue, C.green);

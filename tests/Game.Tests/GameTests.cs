@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The jobs of a level (GameController and the Game scene) and the developer tools the Game scene
@@ -39,7 +43,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 				+ "click Game Screens/Infinity Notice/OK; wait 8", Crab));
 			Blowfish = GameProcess.Copy(Crab);
 			Assert.Contains("name=Arcade_2 group=1 number=1 wins=1",
-				GameProcess.Run("Intro", Play + "; tap 540 1124; wait 0.7; tap 767 1068; wait 0.7; tap 454 777; wait 5; tap 540 300; wait 8", Blowfish));
+				GameProcess.Run("Intro", Play + "; tap 540 1124; wait 0.7; tap 750 1056; wait 0.7; tap 461 789; wait 5; tap 540 300; wait 8", Blowfish));
 		}
 	}
 
@@ -62,8 +66,8 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		GameProcess.InOrder(output, "black mix black", "moves 3, next tool MixColor yellow", "Help \"Shadow bubbles cannot be filled\"",
 			"Help \"Tap inside a bubble to fill it with", "moves 3, next tool MixColor yellow", "moves 2, next tool MixColor yellow");
 		string[][] foams = Foams(output);
-		Assert.Contains(foams[1], c => c.StartsWith("cell 0 red mix red") && c.EndsWith("at (-0.00, 0.38)"));
-		Assert.Contains(foams[2], c => c.Contains("orange mix orange") && c.EndsWith(", 0.40)"));
+		Assert.Contains(foams[1], c => c.StartsWith("cell 0 red mix red") && c.EndsWith(", 0.33)"));
+		Assert.Contains(foams[2], c => c.Contains("orange mix orange") && c.EndsWith(", 0.34)"));
 		Assert.Single(foams[2], c => c.Contains(" red mix red"));
 	}
 
@@ -75,21 +79,21 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string output = GameProcess.Run("Game", "wait 3; foam; tap 845 1002; wait 0.6; foam; tap 689 907; wait 0.6; tap 627 784; wait 0.6; tap 495 752; wait 0.6; "
 			+ "foam; tap 623 915; wait 0.6; foam");
 		string[][] foams = Foams(output);
-		Assert.Contains(foams[0], c => c.Contains("yellow mix yellow area 0.36 at (1.08"));
+		Assert.Contains(foams[0], c => c.Contains("yellow mix yellow area 0.31 at (1.01"));
 		Assert.Single(foams[0], c => c.Contains("yellow mix yellow"));
 		Assert.Equal(foams[0].Length - 1, foams[1].Length);
 		Assert.DoesNotContain(foams[1], c => c.Contains("yellow") || c.Contains("at (1.0"));
 		Assert.Contains(foams[2], c => c.Contains("yellow mix yellow area 0.3"));
-		Assert.Contains(foams[2], c => c.Contains("purple mix purple area 0.5"));
+		Assert.Contains(foams[2], c => c.Contains("purple mix purple area 0.4"));
 		Assert.Equal(foams[2].Length - 1, foams[3].Length);
 		Assert.DoesNotContain(foams[3], c => c.Contains("yellow") || c.Contains("purple"));
-		Assert.Contains(foams[3], c => c.Contains("brown mix brown area 1."));
+		Assert.Contains(foams[3], c => c.Contains("brown mix brown area 0.8"));
 	}
 
 	[Fact]
 	public void HoldingABubbleShowsTheMixTheCurrentToolWouldMake()
 	{
-		// After a cut at the bottom and a yellow drop that makes the blue bubble at (-0.52, -0.26) green, a right click on the
+		// After a cut at the bottom and a yellow drop that makes the blue bubble at (-0.50, -0.25) green, a right click on the
 		// purple bubble at (0.01, 0.06) shows the yellow drop would make it brown; the next yellow drop held on the green one keeps it green.
 		string output = GameProcess.Run("Game", "wait 3; tap 554 762; wait 0.6; tap 426 867; wait 0.6; show HUD Portrait/Header/Fader/Mix Help; tap 540 934 right; wait 0.3; "
 			+ "show HUD Portrait/Header/Fader/Mix Help; hold 426 867 1.2; show HUD Portrait/Header/Fader/Mix Help");
@@ -122,13 +126,13 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	[Fact]
 	public void EveryTenBeadsOfOneColourGiveFiveMoves()
 	{
-		// 21 of the procedural level's 30 moves (pixels as the camera zooms in): purple matches of four, three (a cut
-		// merges a red and a blue bubble into a purple one between two) and three send ten purple beads; the tenth adds five moves.
-		const string taps = "429 742, 774 984, 792 977, 406 898, 654 1219, 307 1030, wait, 251 904, 890 980, 991 1144, 628 1087, 227 899, 444 782, "
-			+ "577 667, wait, 1004 1081, 1018 1117, 978 1237, 309 889, 543 802, 551 669, 475 795, 1151 1039";
+		// 22 of the procedural level's 30 moves (pixels as the camera zooms in): purple matches of three (a purple bubble
+		// blows in beside two), four and three send ten purple beads; the tenth adds five moves.
+		const string taps = "436 752, 759 981, 759 981, 360 904, 711 1253, wait, 337 985, 473 1054, 863 978, 746 1171, 744 1177, 690 681, "
+			+ "740 1172, 682 896, 547 596, 472 1077, wait, 870 1114, 310 1128, 724 1206, 675 1018, 912 997, 916 1001, 671 1014";
 		string output = GameProcess.Run("Game", "wait 3; " + string.Join("; ", taps.Split(", ").Select(t => t == "wait" ? "wait 3" : "tap " + t + "; wait 3"))
 			+ "; foam; wait 16; foam; show HUD Portrait/Counters");
-		GameProcess.InOrder(output, "moves 9, next tool MixColor yellow", "moves 14, next tool MixColor yellow", "Counter 6", "Text \"10\"");
+		GameProcess.InOrder(output, "moves 8, next tool MixColor yellow", "moves 13, next tool MixColor yellow", "Counter 6", "Text \"10\"");
 	}
 
 	[Fact]
@@ -157,8 +161,10 @@ public class GameTests : IClassFixture<GameTests.Journey>
 
 	[Theory]
 	[InlineData("T3", "tap 305 923; wait 4", "Title \"Star lost!\"", "Body \"A star swam away\"", "Tutorial_3")]
-	[InlineData("Crab", "tap 583 931; wait 8", "Title \"Caught!\"", "Body \"The crab caught a star\"", "Arcade_2")]
-	[InlineData("Blowfish", "tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 18",
+	[InlineData("Crab", "tap 583 931; wait 10", "Title \"Caught!\"", "Body \"The crab caught a star\"", "Arcade_2")]
+	[InlineData("Blowfish", "tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; "
+		+ "tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 1; "
+		+ "tap 421 1007; wait 1; tap 421 1007; wait 1; tap 421 1007; wait 18",
 		"Title \"Overflow!\"", "Body \"", "Arcade_3")]
 	public void FaultScreensNameTheirReasonAndRetryRestarts(string profile, string play, string title, string body, string level)
 	{
@@ -178,7 +184,7 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		string[][] foams = Foams(output);
 		GameProcess.InOrder(output, "moves 29", "moves 30", "Pause Menu", "Resume", "Restart", "moves 30", "moves 30", "Game Screens\n");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 10 red"));
-		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.37"));
+		Assert.Contains(foams[1], c => c.StartsWith("cell 0 clear mix clear area 0.31"));
 		Assert.Equal(foams[2], foams[3]);
 		Assert.DoesNotContain("Pause Menu", output.Substring(output.LastIndexOf("Game Screens", StringComparison.Ordinal)));
 	}
@@ -245,14 +251,14 @@ public class GameTests : IClassFixture<GameTests.Journey>
 	public void CameraDrag2DZoomsTheGameCameraWithTheWheelAndPansItWithTheMiddleButton()
 	{
 		// The first tool, a cut, is spent at the bottom; the yellow drop then misses above the foam at first; halved by
-		// the wheel, the same pixel lands in the clear bubble at (-0.27, 0.73).
+		// the wheel, the same pixel lands in the clear bubble at (-0.24, 0.67).
 		const string cut = "wait 3; tap 554 762; wait 0.6; ";
 		string output = GameProcess.Run("Game", cut + "tap 540 1260; wait 0.5; " + Help + "; foam; wait 2; scroll 540 960 10; wait 1; tap 540 1260; wait 0.5; foam");
 		string[][] foams = Foams(output);
 		GameProcess.InOrder(output, "Help \"Tap inside a bubble", "moves 29", "moves 28");
 		Assert.Contains(foams[0], c => c.StartsWith("cell 8 clear mix clear"));
-		Assert.Contains(foams[1], c => c.StartsWith("cell 11 yellow mix yellow") && c.Contains("at (-0.3"));
-		// Dragged up 300 pixels with the middle button, the pixel above the foam lands in the purple bubble at (0.00, 0.05).
+		Assert.Contains(foams[1], c => c.StartsWith("cell 11 yellow mix yellow") && c.Contains("at (-0.2"));
+		// Dragged up 300 pixels with the middle button, the pixel above the foam lands in the purple bubble at (0.01, 0.06).
 		Assert.Contains(Foams(GameProcess.Run("Game", cut + "drag 540 960 540 1260 middle; wait 0.5; tap 540 1260; wait 0.5; foam"))[0], c => c.Contains("brown mix brown"));
 	}
 
@@ -263,5 +269,35 @@ public class GameTests : IClassFixture<GameTests.Journey>
 		int second = output.IndexOf("no foam", StringComparison.Ordinal);
 		Assert.DoesNotContain("Intro Loader", output.Substring(0, second));
 		GameProcess.InOrder(output.Substring(second), "DebugSceneLoader", "Loading \"Welcome\"", "Intro Loader");
+	}
+}
+
+/// The pressure animations that a fill and a cut start (GameController.animatePressureChange with their
+/// arguments), run in this process on the procedural level before its random tweaks begin.
+[Collection("Engine")]
+public class PressureAnimationTests
+{
+	[Fact]
+	public void AFillsRiseIsCappedAndACutCarriesOnlyItsShareOfAPendingRise()
+	{
+		Application.SetPersistentDataPath(GameProcess.NewDataFolder());
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Game");
+		EngineLoop.Run(0.5f);
+		var game = UnityEngine.Object.FindObjectOfType<GameController>();
+		var animate = typeof(GameController).GetMethod("animatePressureChange", BindingFlags.NonPublic | BindingFlags.Instance);
+		var cell = game.foam.cells.OrderByDescending(c => c.pressure).First();
+		float start = cell.pressure;
+
+		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.2f, game.animInjectPressure, 0.25f, 0.2f }));
+		EngineLoop.Run(1.2f);
+		Assert.Equal(start + 0.5f * game.physics.pressureInside, cell.pressure, 2);
+
+		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.2f, game.animInjectPressure, 0.25f, 0.2f }));
+		EngineLoop.Run(0.5f);
+		float pressure = cell.pressure, pending = cell.pressureDelta;
+		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.5f, game.animKnockPressure, 0.35f, 0.07f }));
+		EngineLoop.Run(1.5f);
+		Assert.InRange(cell.pressure - pressure, 0.07f * pending, 0.07f * pending + 0.06f);
 	}
 }

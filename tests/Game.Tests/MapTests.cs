@@ -155,8 +155,8 @@ public class MapTests : IClassFixture<MapTests.Progress>
 		// The fork before Arcade_3 shows the stage of its conditions (Arcade_1, Arcade_2): one passed
 		// is stage 1; Arcade_2's win makes it 3 and opens Arcade_3 behind it.
 		const string fork = "show " + Worlds + "/World 1/Fork; show " + Worlds + "/World 1/Arcade_3";
-		string output = GameProcess.Run("Intro", "wait 6; " + fork + "; tap 540 960; wait 4; tap 540 1124; wait 0.7; tap 767 1068; wait 0.7; "
-			+ "tap 454 777; wait 5; tap 540 300; wait 9; " + fork, GameProcess.Copy(progress.Endless));
+		string output = GameProcess.Run("Intro", "wait 6; " + fork + "; tap 540 960; wait 4; tap 540 1124; wait 0.7; tap 750 1056; wait 0.7; "
+			+ "tap 461 789; wait 5; tap 540 300; wait 9; " + fork, GameProcess.Copy(progress.Endless));
 		GameProcess.InOrder(output, "Fork (image Fork 1)\nArcade_3\nFrame (image none)\nThumb\nToken (image none)\n[Log]", "level.win", "name=Arcade_2",
 			"Fork (image Fork 3)\nArcade_3\nFrame (image none)\nThumb\nToken (image none)\nSelector(Clone)");
 	}

@@ -101,7 +101,7 @@ public class ServiceTests
 			+ "click Menu/Canvas Map/Review Prompt/Enjoying Foam?/Happy; wait 1; click Menu/Canvas Map/Review Prompt/Rate us?/Later; wait 3; "
 			+ "tap 540 960; wait 4; " + AskForHint + "; click Game Screens/Offer/Watch Video; wait 3; " + AskForHint + "; "
 			// win it; on the blowfish's level two red ticket bubbles and a red fill joining them pay two tickets, home doubles them by video
-			+ "click Game Screens/Offer/Close; wait 1; tap 540 1124; wait 0.7; tap 767 1068; wait 0.7; tap 454 777; wait 5; tap 540 300; wait 8; "
+			+ "click Game Screens/Offer/Close; wait 1; tap 540 1124; wait 0.7; tap 750 1056; wait 0.7; tap 461 789; wait 5; tap 540 300; wait 8; "
 			+ "tap 540 960; wait 4; tap 421 1007; wait 0.3; tap 661 854; wait 6; tap 490 837; wait 11; click HUD Portrait/Pause; wait 1; "
 			+ "click Game Screens/Pause Menu/Panel/Home; wait 3; show Menu/Canvas Map/Ticket Counter/Count; show Canvas Overlays/Double Tickets; "
 			+ "click Canvas Overlays/Double Tickets/Accept; wait 1; show Menu/Canvas Map/Ticket Counter/Count; show Canvas Overlays/Double Tickets; "
