@@ -55,9 +55,9 @@ public static class CompGeom
     }
 
     public static float areaOfChord( float radius, float height ) {
-        // A height above the radius returns the full disc area, while a height between r and 2r
-        // still uses the segment formula.
-        if( height > radius )
+        // A height above 2r returns the full disc area, while a height between r and 2r still
+        // uses the segment formula.
+        if( height > 2f * radius )
             return Mathf.PI * radius * radius;
 
         float lhs = radius * radius * Mathf.Acos(1f - height / radius);

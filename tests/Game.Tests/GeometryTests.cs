@@ -1,4 +1,5 @@
 using System.Linq;
+using ArrayExtensions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -37,6 +38,23 @@ public class GeometryTests
 		var corners = hull.Take(n).Distinct().ToArray();
 		Assert.Equal(4, corners.Length);
 		Assert.DoesNotContain(new Vector2(1, 0.5f), corners);
+	}
+
+	[Fact]
+	public void AChordBeyondTheCentreLeavesTheDiscLessTheSmallerSegment()
+	{
+		Assert.Equal(Mathf.PI / 2, CompGeom.areaOfChord(1, 1), 4);
+		Assert.Equal(Mathf.PI - CompGeom.areaOfChord(1, 0.5f), CompGeom.areaOfChord(1, 1.5f), 4);
+		Assert.Equal(Mathf.PI, CompGeom.areaOfChord(1, 2), 4);
+	}
+
+	[Fact]
+	public void FindFromBackwardChecksDownToTheFirstIndex()
+	{
+		var items = new[] { new object(), new object(), new object(), new object() };
+		Assert.Equal(0, items.FindFromBackward(items[0], 2, 3));
+		Assert.Equal(-1, items.FindFromBackward(items[0], 3, 3));
+		Assert.Equal(1, items.FindFromBackward(items[1], 3, 3));
 	}
 
 	[Fact]

@@ -65,7 +65,7 @@ namespace ArrayExtensions
         /// 5, 4 and 3; by default only index 0 is checked.
         /// </summary>
         public static int FindFromBackward<T>(this T[] haystack, T needle, int start = 0, int length=0) where T : class {
-            for( int end = length > 0 ? Mathf.Max(0, start-length) : -1, i = start; i > end; i-- )
+            for( int end = length > 0 ? Mathf.Max(-1, start-length) : -1, i = start; i > end; i-- )
                 if (haystack[i] == needle)
                     return i;
             return -1;
