@@ -35,7 +35,7 @@ public class Downsampler : MonoBehaviour {
 			// Only intermediate targets are released; the source texture is never released here.
 			if (previousTexture != source) RenderTexture.ReleaseTemporary(previousTexture);
 			previousTexture = rt;
-			texelSize *= 0.5f;
+			texelSize *= 2f;
 		}
 
 		// Point filtering keeps hard pixel edges when the small image is stretched to the

@@ -73,6 +73,11 @@ public class FoamGlow : MonoBehaviour
     {
         if (cam && cam.gameObject)
             Destroy(cam.gameObject);
+        cmdbuf.Release();
+        Destroy(materialSilhouette);
+        Destroy(materialKnockout);
+        Destroy(materialBlur);
+        Destroy(boxToDrawIt);
     }
 
     void LateUpdate()

@@ -238,11 +238,12 @@ public class FoamRenderer : MonoBehaviour {
 		}
 
 		// A different color set makes every cached material stale, since each one baked in colors
-		// from the old set; clearing the table forces CreateMixData to rebuild them.
+		// from the old set; clearing the table destroys them and forces CreateMixData to rebuild them.
 		if (resolveColorSet()) {
 			for (int a = 0; a < 3; a++) {
 				for (int b = 0; b < 11; b++) {
 					for (int c = 0; c < 11; c++) {
+						if (mixTable[a,b,c] != null) { Destroy(mixTable[a,b,c].material); }
 						mixTable[a,b,c] = null;
 					}
 				}
@@ -988,7 +989,7 @@ public class FoamRenderer : MonoBehaviour {
 						if (md.rateOfRotation != 0) {
 							// The mix texture turns at revolutionsPerSecond times rateOfRotation;
 							// the 2×2 rotation matrix goes to the shader as a Vector4.
-							float radians = Mathf.PI * Time.time * this.revolutionsPerSecond * md.rateOfRotation;
+							float radians = 2f * Mathf.PI * Time.time * this.revolutionsPerSecond * md.rateOfRotation;
 
 							float sr = Mathf.Cos (radians);
 							float cr = Mathf.Sin (radians);

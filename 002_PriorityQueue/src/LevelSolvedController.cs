@@ -49,6 +49,8 @@ public class LevelSolvedController : MonoBehaviour
 
     private float timeTooken = float.MaxValue;
 
+    private ParticleSystem.MinMaxGradient bubbleStartColor;
+
     /// <summary>
     /// Each category cycles through its terms in shuffled order; after the last one the list is
     /// reshuffled, so no term repeats until all have been shown.
@@ -104,6 +106,7 @@ public class LevelSolvedController : MonoBehaviour
         
     public void Awake()
     {
+        bubbleStartColor = particleBubbles.main.startColor;
     }
 
     public void OnEnable()
@@ -317,9 +320,8 @@ public class LevelSolvedController : MonoBehaviour
         // color used to that edge color.
         var brightEdge = (Color)game.colorset.colorEdgeOutside;
         var main = particleBubbles.main;
-        var startColor = main.startColor;
-        // Multiplies the current min and max, so each enable tints again on top of the previous
-        // tint.
+        // Tints the colors the bubbles had at Awake, so each enable tints them once.
+        var startColor = bubbleStartColor;
         startColor.colorMin *= brightEdge;
         startColor.colorMax *= brightEdge;
         main.startColor = startColor;

@@ -223,7 +223,7 @@ public class Marker : MonoBehaviour
         public void Dispose() { }
         public static implicit operator bool(NeighborEnumerator it)
         {
-            return it.hub.cell && it.imarker < it.hub.cell.edges.Count;
+            return it.hub.cell && it.iedge < it.hub.cell.edges.Count;
         }
 
         public object Current { get { return neighbor; } }

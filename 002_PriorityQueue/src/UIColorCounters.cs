@@ -350,6 +350,10 @@ public class UIColorCounters : MonoBehaviour
             {
                 StartCoroutine(activateBonus(effect, colorCountr));
             }
+            else
+            {
+                StartCoroutine(recycleParticleSystemOnComplete(poolBonusEffect, effect, true));
+            }
         }
     }
 

@@ -33,6 +33,7 @@ namespace UnityEngine.Rendering
 		public void SetRenderTarget(RenderTargetIdentifier rt) {}
 		public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) {}
 		public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex) {}
+		public void Release() {}
 	}
 }
 
