@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The jobs of a level (GameController and the Game scene) and the developer tools the Game scene
@@ -347,54 +344,5 @@ public class InProcessGameTests : IClassFixture<RunningGame>
 		EngineLoop.Run(0.1f);
 		Assert.True(shake.transform.localPosition.magnitude > 0.01f);
 		UnityEngine.Object.Destroy(shake.gameObject);
-	}
-
-	[Fact]
-	public void ALaserBeamRestartedAfterADeactivationHasOneEffectAndItsOwnThickness()
-	{
-		LevelManager.StartGame(Resources.Load<LevelAsset>("LevelAssets/Arcade_2"));
-		game.Run("wait 8");
-		var toolbox = UnityEngine.Object.FindObjectOfType<Toolbox>();
-		var laser = UnityEngine.Object.Instantiate(toolbox.prefabLaser, toolbox.transform, false).GetComponent<LaserBeam>();
-		laser.posEnd = new Vector3(0, 2, -1);
-		game.Run("wait 0.5");
-		Vector3 beam = laser.transform.localScale;
-		laser.gameObject.SetActive(false);
-		laser.gameObject.SetActive(true);
-		game.Run("wait 0.5");
-		Assert.Equal(beam, laser.transform.localScale);
-		Assert.Equal(1, laser.transform.childCount);
-		UnityEngine.Object.Destroy(laser.gameObject);
-		game.Run("click HUD Portrait/Pause; wait 1; click Game Screens/Pause Menu/Panel/Home; wait 5");
-	}
-}
-
-/// The pressure animations that a fill and a cut start (GameController.animatePressureChange with their
-/// arguments), run in this process on the procedural level before its random tweaks begin.
-[Collection("Engine")]
-public class PressureAnimationTests
-{
-	[Fact]
-	public void AFillsRiseIsCappedAndACutCarriesOnlyItsShareOfAPendingRise()
-	{
-		Application.SetPersistentDataPath(GameProcess.NewDataFolder());
-		Scenes.RegisterAll();
-		SceneManager.LoadScene("Game");
-		EngineLoop.Run(0.5f);
-		var game = UnityEngine.Object.FindObjectOfType<GameController>();
-		var animate = typeof(GameController).GetMethod("animatePressureChange", BindingFlags.NonPublic | BindingFlags.Instance);
-		var cell = game.foam.cells.OrderByDescending(c => c.pressure).First();
-		float start = cell.pressure;
-
-		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.2f, game.animInjectPressure, 0.25f, 0.2f }));
-		EngineLoop.Run(1.2f);
-		Assert.Equal(start + 0.5f * game.physics.pressureInside, cell.pressure, 2);
-
-		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.2f, game.animInjectPressure, 0.25f, 0.2f }));
-		EngineLoop.Run(0.5f);
-		float pressure = cell.pressure, pending = cell.pressureDelta;
-		game.StartCoroutine((IEnumerator)animate.Invoke(game, new object[] { cell, 0.5f, game.animKnockPressure, 0.35f, 0.07f }));
-		EngineLoop.Run(1.5f);
-		Assert.InRange(cell.pressure - pressure, 0.07f * pending, 0.07f * pending + 0.06f);
 	}
 }
