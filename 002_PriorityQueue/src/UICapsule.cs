@@ -56,8 +56,8 @@ public class UICapsule : MonoBehaviour
 
 		// So the width and the height become to the size of the element and add the element height.
 		// For x and y multiply it by distance so you have them scaled equally while scaling the background.
-		float xSize = Mathf.Clamp(sizeOfContent.x, minSize.x, maxSize.x) + padding * 2;
-		float ySize = Mathf.Clamp(sizeOfContent.y, minSize.y, maxSize.y) + padding * 2;
+		float xSize = sizeOfContent.x + padding * 2;
+		float ySize = sizeOfContent.y + padding * 2;
 		// Divided by the scale so the scaled size equals xSize: 340 / 0.556 ≈ 612.
 		this.rxfm.sizeDelta = new Vector2(xSize / capsuleScale, ySize / capsuleScale);
 		// Driven properties are overwritten here, so inspector edits to them do not persist.
