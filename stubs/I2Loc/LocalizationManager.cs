@@ -250,7 +250,7 @@ namespace I2.Loc
 			{
 				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 				{
-					path = Path.Combine(dir.FullName, "002_PriorityQueue", "Resources", DataFile);
+					path = Path.Combine(dir.FullName, "Resources", DataFile);
 					if (File.Exists(path))
 						return path;
 				}
