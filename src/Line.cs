@@ -155,7 +155,7 @@ public struct Line
         var lt0 = crossZn      * fin_inv;
         var lt1 = crossZt      * fin_inv;
         result.t0 = lt0; result.t1 = lt1;
-        result.point = e0.p0 + (float)lt0 * u;
+        result.point = e0.p0 + lt0 * u;
 
         if(e0.type != Type.Infinite || e1.type != Type.Infinite)
         {

@@ -56,7 +56,7 @@ public class SmallestEnclosingCircle
 			if (rem + b > 2)
 			{
 				// A random pivot keeps the expected running time linear whatever the input order.
-				uint rand = (uint)FastRandom.uintValue % (uint)rem;
+				uint rand = FastRandom.uintValue % (uint)rem;
 				
 				Vector2 temp = points[s];
 				points[s] = points[s + rand];

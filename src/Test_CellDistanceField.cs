@@ -225,8 +225,8 @@ public class Test_CellDistanceField : MonoBehaviour
         // this is needed to add a bit of a border around the object
         float ratio = (float)(fieldRes + 1) / fieldRes;
         // Step spans the widened range, so the last column lands about one texel past maxBounds.
-        float stepX = (float)(ratio * (maxBounds.x - minBounds.x)) / fieldRes;
-        float stepY = (float)(ratio * (maxBounds.y - minBounds.y)) / fieldRes;
+        float stepX = ratio * (maxBounds.x - minBounds.x) / fieldRes;
+        float stepY = ratio * (maxBounds.y - minBounds.y) / fieldRes;
 
         float fy = minBounds.y;
         for (int y = 0; y < texture.height; y++)
