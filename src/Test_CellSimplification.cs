@@ -48,30 +48,30 @@ public class Test_CellSimplification : MonoBehaviour
             Array.Copy(pts, edge, totalPs);
             edge[totalPs] = pts[0];
 
-            Triangulator triagnAlt = new Triangulator();
+            Triangulator triangulator = new Triangulator();
             var timer = DebugStats.StartTimer();
             // Runs the build 250 times so the timing sample is long enough to measure.
             for (int j = 0; j < 250; j++) {
                 if (useDouglasPeucker) {
-                    triagnAlt.buildDouglasPeucker(edge, totalPs, segments, thresholdDistance);
+                    triangulator.buildDouglasPeucker(edge, totalPs, segments, thresholdDistance);
                 } else {
-                    triagnAlt.buildAdaptive(edge, totalPs, segments, thresholdDistance);
+                    triangulator.buildAdaptive(edge, totalPs, segments, thresholdDistance);
                 }
             }
             DebugStats.AddPerformanceSample("Simplification", timer);
             // Reuses the edge array as the output buffer and then trims it to the vertex count
             // that was written.
-            int total = triagnAlt.copyVerticesTo(ref edge, 0);
+            int total = triangulator.copyVerticesTo(ref edge, 0);
             Array.Resize(ref edge, total);
             plotPoints(edge, colorSimplified);
         }
 
         DebugUtils.ClearText();
-        Vector2 p2 = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector2 mouseWorld = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
         for (int i = 0; i < pts.Length; i++) {
             Vector2 p = pts[i];
             // 0.0004 is a squared distance, a pick radius of 0.02 world units.
-            if (p.DistanceSqTo(p2) <= 0.0004f) {
+            if (p.DistanceSqTo(mouseWorld) <= 0.0004f) {
                 DebugUtils.DrawCircle(p, 0.01f, Color.white, 8, 0f);
                 DebugUtils.DrawText(p + Vector2.right * 0.06f, i.ToString(), Color.yellow);
                 break;

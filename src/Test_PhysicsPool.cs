@@ -8,7 +8,7 @@ using System.Diagnostics;
 /// </summary>
 public class Test_PhysicsPool : MonoBehaviour
 {
-	CapsuleCollider[] list;
+	CapsuleCollider[] capsules;
 
 	public int capacity = 1000;
 
@@ -18,7 +18,7 @@ public class Test_PhysicsPool : MonoBehaviour
 
 	void Start()
 	{
-		list = new CapsuleCollider[capacity];
+		capsules = new CapsuleCollider[capacity];
 
 		for (int i = 0; i < capacity; ++i)
 		{
@@ -28,7 +28,7 @@ public class Test_PhysicsPool : MonoBehaviour
 			capsule.direction = 1;
 			capsule.height = 0.4f;
 			capsule.radius = 0.1f;
-			list[ i ] = capsule;
+			capsules[ i ] = capsule;
 		}
 	}
 
@@ -41,7 +41,7 @@ public class Test_PhysicsPool : MonoBehaviour
 			// Indices are picked with replacement, so one frame may move the same capsule more
 			// than once.
 			int index = Random.Range(0, capacity);
-			list[ index ].center = new Vector3( Random.Range( -0.5f * size.x, 0.5f * size.x ), Random.Range( -0.5f * size.y, 0.5f * size.y ), 0 );
+			capsules[ index ].center = new Vector3( Random.Range( -0.5f * size.x, 0.5f * size.x ), Random.Range( -0.5f * size.y, 0.5f * size.y ), 0 );
 		}
 
         DebugStats.AddPerformanceSample("Move Capsules", timer);
