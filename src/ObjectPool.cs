@@ -17,9 +17,9 @@ public class ObjectPool
 		stored = new Stack<GameObject>(initial);
 		for (int i = 0; i < initial; i++)
 		{
-			GameObject obj = Object.Instantiate(prefab);
-			obj.SetActive(false);
-			stored.Push(obj);
+			GameObject instance = Object.Instantiate(prefab);
+			instance.SetActive(false);
+			stored.Push(instance);
 		}
 	}
 
@@ -27,11 +27,11 @@ public class ObjectPool
 	{
 		while (stored.Count > 0)
 		{
-			GameObject obj = stored.Pop();
-			if (obj != null)
+			GameObject instance = stored.Pop();
+			if (instance != null)
 			{
-				obj.SetActive(true);
-				return obj;
+				instance.SetActive(true);
+				return instance;
 			}
 		}
 		GameObject made = Object.Instantiate(prefab);
@@ -39,9 +39,9 @@ public class ObjectPool
 		return made;
 	}
 
-	public void GiveBack(GameObject obj)
+	public void GiveBack(GameObject instance)
 	{
-		obj.SetActive(false);
-		stored.Push(obj);
+		instance.SetActive(false);
+		stored.Push(instance);
 	}
 }
