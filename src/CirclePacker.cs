@@ -176,7 +176,7 @@ public class CirclePacker : MonoBehaviour
         
         coverage = 0;
 
-        float coveredAreaAdded = 0;
+        float areaOutsideWalls = 0;
         // Edge handling runs only when bubbles are pushed outward or not pushed at all; an inward
         // force keeps them off the walls by itself.
         if ( forceToCenter <= 0 ) {
@@ -193,14 +193,14 @@ public class CirclePacker : MonoBehaviour
                 {
                     // Takes away the part of a bubble that pokes past the wall so coverage counts
                     // only visible area; the centre may rest on the wall but never cross it.
-                    coveredAreaAdded += CompGeom.areaOfChord(r0, -maxWidth - blob.center.x);
+                    areaOutsideWalls += CompGeom.areaOfChord(r0, -maxWidth - blob.center.x);
                     if ( blob.center.x < -hwidth ) {
                         blob.center = new Vector2(-hwidth, blob.center.y);
                     }
                 }
                 else if (blob.center.x > maxWidth)
                 {
-                    coveredAreaAdded += CompGeom.areaOfChord(r0, blob.center.x - maxWidth);
+                    areaOutsideWalls += CompGeom.areaOfChord(r0, blob.center.x - maxWidth);
                     if ( blob.center.x > hwidth ) {
                         blob.center = new Vector2(hwidth, blob.center.y);
                     }
@@ -208,14 +208,14 @@ public class CirclePacker : MonoBehaviour
                 
                 if (blob.center.y < -maxHeight)
                 {
-                    coveredAreaAdded += CompGeom.areaOfChord(r0, -maxHeight - blob.center.y);
+                    areaOutsideWalls += CompGeom.areaOfChord(r0, -maxHeight - blob.center.y);
                     if ( blob.center.y < -hheight ) {
                         blob.center = new Vector2(blob.center.x, -hheight);
                     }
                 }
                 else if (blob.center.y > maxHeight)
                 {
-                    coveredAreaAdded += CompGeom.areaOfChord(r0, blob.center.y - maxHeight);
+                    areaOutsideWalls += CompGeom.areaOfChord(r0, blob.center.y - maxHeight);
                     if ( blob.center.y > hheight ) {
                         blob.center = new Vector2(blob.center.x, hheight);
                     }
@@ -317,6 +317,6 @@ public class CirclePacker : MonoBehaviour
 
         // coverage holds the sum of r squared until here, then becomes the area less the parts
         // outside the edges.
-        coverage = coverage * Mathf.PI - coveredAreaAdded;
+        coverage = coverage * Mathf.PI - areaOutsideWalls;
     }
 }
