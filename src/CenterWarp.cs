@@ -102,7 +102,7 @@ public static class CenterWarp {
 
   static float CatmullRom(float t) {
       const int NumberOfCurveSegments = 2;
-      const int Colomn0 = 0;
+      const int Column0 = 0;
       const int Column1 = 1;
       const int Column2 = 2;
       const int Column3 = 3;
@@ -114,10 +114,10 @@ public static class CenterWarp {
       t3 = t3 - curveSegment;
 
       float c1 = 2.0f * spline[curveSegment + Column1];
-      float c2 = spline[curveSegment + Column2] - spline[curveSegment + Colomn0];
-      float c3 = 2.0f * spline[curveSegment + Colomn0] - 5.0f * spline[curveSegment + Column1]
+      float c2 = spline[curveSegment + Column2] - spline[curveSegment + Column0];
+      float c3 = 2.0f * spline[curveSegment + Column0] - 5.0f * spline[curveSegment + Column1]
       + 4.0f * spline[curveSegment + Column2] - spline[curveSegment + Column3];
-      float c4 = -spline[curveSegment + Colomn0] + 3.0f * spline[curveSegment + Column1]
+      float c4 = -spline[curveSegment + Column0] + 3.0f * spline[curveSegment + Column1]
       - 3.0f * spline[curveSegment + Column2] + spline[curveSegment + Column3];
 
       return 0.5f * (c1 + c2 * t3 + c3 * t3 * t3 + c4 * t3 * t3 * t3);
