@@ -53,14 +53,14 @@ public class AutoStretchSprite : MonoBehaviour
         var width = sr.sprite.bounds.size.x;
         var height = sr.sprite.bounds.size.y;
         
-        // orthoWidth is in fact the view's vertical extent and orthoHeight its horizontal one;
-        // scale.x uses the horizontal one.
-        var orthoWidth = cam.orthographicSize * 2f;
+        // orthoHeight is the view's vertical extent and orthoWidth its horizontal one; scale.x
+        // uses the horizontal one.
+        var orthoHeight = cam.orthographicSize * 2f;
         // Example: size 5 gives 10 units tall; on 1080x1920 the width is 10/1920*1080 = 5.625
         // units.
-        var orthoHeight = (orthoWidth / ScreenAspectManager.height) * ScreenAspectManager.width;
+        var orthoWidth = (orthoHeight / ScreenAspectManager.height) * ScreenAspectManager.width;
 
-        Vector3 scale = new Vector3(orthoHeight / width, orthoWidth / height, 1f);
+        Vector3 scale = new Vector3(orthoWidth / width, orthoHeight / height, 1f);
         
         if (keepAspect)
         { 

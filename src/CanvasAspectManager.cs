@@ -28,8 +28,8 @@ public class CanvasAspectManager : MonoBehaviour {
         
         // Portrait is when width is less than height; a square screen counts as landscape. Only
         // the mobile values are read, so the desktop fields have no effect here.
-        bool ratio = ScreenAspectManager.width < ScreenAspectManager.height;
-        float value = ratio ? portraitMobile : landscapeMobile;
+        bool isPortrait = ScreenAspectManager.width < ScreenAspectManager.height;
+        float value = isPortrait ? portraitMobile : landscapeMobile;
 
         // Assigning only on change avoids marking the scaler dirty every frame, since this runs in
         // edit mode too.

@@ -36,19 +36,19 @@ public class UIOrientationTweaker : MonoBehaviour
 
     void Awake()
     {
-        var doEnable = false;
+        var doDisable = false;
 
         switch (deviceType)
         {
             case DeviceType.iPhoneX:
                 if (!DeviceRegulator.is_iPhoneX)
                 {
-                    doEnable = true;
+                    doDisable = true;
                 }
                 break;
         }
 
-        if (doEnable)
+        if (doDisable)
         {
             enabled = false;
             return;
