@@ -106,12 +106,12 @@ public class TextAnimator : MonoBehaviour
 			Transform letter = letters[i].transform;
 
 			int materialIndex = charInfo.materialReferenceIndex;
-			int y = charInfo.vertexIndex;
+			int vertexIndex = charInfo.vertexIndex;
 
 			Vector3[] dstVertices	= textInfo.meshInfo[materialIndex].vertices;
 
-			Vector3 lb	= dstVertices[y+0];
-			Vector3 rt	= dstVertices[y+2];
+			Vector3 lb	= dstVertices[vertexIndex+0];
+			Vector3 rt	= dstVertices[vertexIndex+2];
 			// Midpoint of the bottom-left and top-right corners plus jitter, e.g. corners (0,0)
 			// and (10,20) with no jitter give (5,10).
 			Vector3 center = new Vector2( lb.x + rt.x + Random.Range( -randomOffset.x, randomOffset.x ), lb.y + rt.y + Random.Range( -randomOffset.y, randomOffset.y ) ) * 0.5f;
@@ -182,7 +182,7 @@ public class TextAnimator : MonoBehaviour
 				Extents box				= line.lineExtents;
 				// Stores the reciprocal of the line width so r maps x across the line to 0..1; a
 				// zero-width line gives infinity.
-				float boxWidth			= 1f / (box.max.x - box.min.x);		// avoid division in the loop
+				float boxWidthInv		= 1f / (box.max.x - box.min.x);		// avoid division in the loop
 				float wiggle			= Mathf.Sin( wigglePhase + Time.time * wiggleTimeScale * Mathf.PI ); 
 					  // Amplitude grows as localScale.y moves away from 1, with wiggleMinimum
 					  // keeping some motion at scale 1.
@@ -194,7 +194,7 @@ public class TextAnimator : MonoBehaviour
 				{
 					Vector3 original = dstVertices[vertexIndex + j];
 
-					float r					= (original.x - box.min.x) * boxWidth;
+					float r					= (original.x - box.min.x) * boxWidthInv;
 					float adjust			= curvature.Evaluate( r );
 					// Scales height about the ground line, e.g. ground 0, y 10 and adjust 1.5 give
 					// 15.

@@ -117,15 +117,15 @@ public class TextArc : MonoBehaviour
 			float boxWidthInv		= 1 / boxWidth;
 			// A quarter of the line width divided by the radius, used as the half-span angle in
 			// radians.
-			float fivenSOne			= 0.25f * boxWidth / radius;
+			float halfSpanAngle		= 0.25f * boxWidth / radius;
 			float x					= box.min.x + boxWidth * 0.5f;
 			float y					= ygroundline - radius;
 			float charX				= 0.5f * (dstVertices[vertexIndex].x + dstVertices[vertexIndex + 2].x);
-			float charWidth			= (charX - box.min.x) * boxWidthInv;
+			float charFraction		= (charX - box.min.x) * boxWidthInv;
 
-			// Maps the character centre from 0..1 across the line to an angle from -fivenSOne to
-			// +fivenSOne, reversed when flipped, e.g. 0.5 gives angleOrigin.
-			float angle				= angleOrigin * Mathf.Deg2Rad + (flip ? fivenSOne - fivenSOne * 2 * charWidth : -fivenSOne + fivenSOne * 2 * charWidth);
+			// Maps the character centre from 0..1 across the line to an angle from -halfSpanAngle to
+			// +halfSpanAngle, reversed when flipped, e.g. 0.5 gives angleOrigin.
+			float angle				= angleOrigin * Mathf.Deg2Rad + (flip ? halfSpanAngle - halfSpanAngle * 2 * charFraction : -halfSpanAngle + halfSpanAngle * 2 * charFraction);
 
 			float sin				= Mathf.Sin( angle );
 			float cos				= Mathf.Cos( angle );
