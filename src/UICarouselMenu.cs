@@ -125,7 +125,7 @@ public class UICarouselMenu : UIScreen, IScrollHandler
         }
 
         menus.Clear();
-        foreach (Transform child in (Transform)container)
+        foreach (Transform child in container)
         {
             if (child)
             {
@@ -320,18 +320,18 @@ public class UICarouselMenu : UIScreen, IScrollHandler
         int current = Mathf.RoundToInt(-scroller.content.anchoredPosition.x / menuWidth);
 
         // find the closest index to the one we want
-        int un = current / count * count + index;
-        if ((un - current) >= count / 2)
+        int candidate = current / count * count + index;
+        if ((candidate - current) >= count / 2)
         {
-            targetMenu = un - count;
+            targetMenu = candidate - count;
         }
-        else if ((current - un) > count / 2)
+        else if ((current - candidate) > count / 2)
         {
-            targetMenu = un + count;
+            targetMenu = candidate + count;
         }
         else
         {
-            targetMenu = un;
+            targetMenu = candidate;
         }
 
         // owing to the bizarre nature of the spring animation we have to make it expecially sluggish at times
@@ -446,15 +446,15 @@ public class UICarouselMenu : UIScreen, IScrollHandler
             return;
         }
         float xScroll = -scroller.content.anchoredPosition.x;
-        float half = xScroll / menuWidth;
+        float page = xScroll / menuWidth;
         if (menuMap)
         {
-            menuMap.setRingPosition(half);
+            menuMap.setRingPosition(page);
         }
         // Only the nearest menu and its two neighbours stay active, placed around the rounded
         // scroll page. The first and last menus are neighbours across the wrap, so the ring looks
         // seamless in both directions.
-        int zeroIndex = Mathf.RoundToInt(half);
+        int zeroIndex = Mathf.RoundToInt(page);
         float center = menuWidth * zeroIndex;
         zeroIndex %= count;
         zeroIndex = (zeroIndex < 0) ? zeroIndex + count : zeroIndex;

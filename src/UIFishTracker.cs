@@ -46,8 +46,8 @@ public class UIFishTracker : MonoBehaviour {
 		float noWleft = -offInset;
 		float needSbottom = vAreaInset;
 		float noSbottom = -offInset;
-		float needErightmon = canSize.x - hAreaInset;
-		float noErightmon = canSize.x + offInset;
+		float needEright = canSize.x - hAreaInset;
+		float noEright = canSize.x + offInset;
 
 		// choose the direction by unity's corner screen coords
 		DirIndex dir = DirIndex.S;
@@ -62,7 +62,7 @@ public class UIFishTracker : MonoBehaviour {
 				dir = DirIndex.W;
 			}
 		}
-		else if (bfPosUI.x > needErightmon) {
+		else if (bfPosUI.x > needEright) {
 			if (bfPosUI.y > needNtop) {
 				dir = DirIndex.NE;
 			}
@@ -78,7 +78,7 @@ public class UIFishTracker : MonoBehaviour {
 		}
 
 		// not off screen yet?
-		if (bfPosUI.y < noNtop && bfPosUI.y > noSbottom && bfPosUI.x > noWleft && bfPosUI.x < noErightmon ) {
+		if (bfPosUI.y < noNtop && bfPosUI.y > noSbottom && bfPosUI.x > noWleft && bfPosUI.x < noEright ) {
 			dir = DirIndex.None;
 		}
 

@@ -207,8 +207,8 @@ public class UIPopupMessage : MonoBehaviour
 
 		// Strips a trailing period only when it is the first and only period in the message;
 		// "Done." loses it, "A. B." keeps it.
-		int lastIndex = msg.IndexOf(".");
-		if ((lastIndex >= 0) && (lastIndex == msg.Length - 1))
+		int periodIndex = msg.IndexOf(".");
+		if ((periodIndex >= 0) && (periodIndex == msg.Length - 1))
 		{
 			msg = msg.Substring(0, msg.Length - 1);
 		}
