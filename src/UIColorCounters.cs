@@ -158,9 +158,9 @@ public class UIColorCounters : MonoBehaviour
     #region Convenience Functions
     public static Vector3 GetScreenPosition(Vector3 posWorld, RectTransform canvas)
     {
-        Vector2 posViewport = Camera.main.WorldToScreenPoint(posWorld);
-        float w = ((posViewport.x / Screen.width) * canvas.sizeDelta.x) * canvas.localScale.x;
-        float h = ((posViewport.y / Screen.height) * canvas.sizeDelta.y) * canvas.localScale.y;
+        Vector2 posScreen = Camera.main.WorldToScreenPoint(posWorld);
+        float w = ((posScreen.x / Screen.width) * canvas.sizeDelta.x) * canvas.localScale.x;
+        float h = ((posScreen.y / Screen.height) * canvas.sizeDelta.y) * canvas.localScale.y;
         return new Vector3(w, h);
     }
     #endregion
@@ -247,7 +247,7 @@ public class UIColorCounters : MonoBehaviour
 
         // goal meter
         bool enableCheck = false;
-        GameObject gameObject = counter.GetChild(Child.Goal).gameObject;
+        GameObject goalMeter = counter.GetChild(Child.Goal).gameObject;
         if (LevelManager.level)
         {
             LevelAsset.Goal goal = LevelManager.level.findGoalWithColor(LevelAsset.Goal.Type.CollectColor, color);
@@ -265,7 +265,7 @@ public class UIColorCounters : MonoBehaviour
                 }
             }
         }
-        gameObject.SetActive(enableCheck);
+        goalMeter.SetActive(enableCheck);
     }
 
     private void setBeadColor(Image bead, CellColor cell_color, Color color)
@@ -283,7 +283,7 @@ public class UIColorCounters : MonoBehaviour
         float thresholdDist = 0.15f * layout.cellSize.x;
         float flip = UnityEngine.Random.value > 0.5f ? 1 : -1;
         Vector3 origin = xfm.localPosition;
-        Transform targetCircle = getCounter(color).GetChild(2);
+        Transform targetCircle = getCounter(color).GetChild(Child.Circle);
         Vector2 targetPrev = parent.InverseTransformPoint(targetCircle.position);
         float trip = Vector2.Distance(targetPrev, origin);
         float fraction = 0;
@@ -293,12 +293,12 @@ public class UIColorCounters : MonoBehaviour
         float burstToSide = -burstToSideFactor + (hash % 9) * ((2 * burstToSideFactor) / 8);
         while (fraction < 1)
         {
-            targetCircle = getCounter(color).GetChild(2);
+            targetCircle = getCounter(color).GetChild(Child.Circle);
             Vector2 target = parent.InverseTransformPoint(targetCircle.position);
             // if the circle has moved, resynch (takes into account removed counters)
-            Vector2 horiz = target - (Vector2)xfm.localPosition;
+            Vector2 direction = target - (Vector2)xfm.localPosition;
             // calculate magnitude and normalize
-            float distance = horiz.magnitude;
+            float distance = direction.magnitude;
             // Arrival is within 15 percent of a cell width of the circle.
             if(distance < thresholdDist)
             {
@@ -317,18 +317,18 @@ public class UIColorCounters : MonoBehaviour
             }
             fractionPrev = fraction;
 
-            horiz /= (distance);
+            direction /= (distance);
             // The step is capped at 0.1 seconds, so a stalled frame cannot throw the bead past its
             // counter. dither varies the speed per bead.
             float speed = Mathf.Min(Time.smoothDeltaTime, 0.1f) * velocityScale * dither[hash & 7];
-            xfm.localPosition += (Vector3)(envelopeVelocityTo.Evaluate(fraction) * speed * (horiz));
-            xfm.localPosition += (Vector3)((envelopeVelocityPerp.Evaluate(fraction) * flip + burstToSide) * speed * (horiz.Perpendicular()));
+            xfm.localPosition += (Vector3)(envelopeVelocityTo.Evaluate(fraction) * speed * (direction));
+            xfm.localPosition += (Vector3)((envelopeVelocityPerp.Evaluate(fraction) * flip + burstToSide) * speed * (direction.Perpendicular()));
             xfm.localScale = Vector3.one * (envelopeScale.Evaluate(fraction) * Mathf.SmoothStep(scaleForScreen, 1, fraction));
             burstToSide *= dampingInitialBurst;
             yield return null;
         }
         // final splash
-        Transform xfmTarget = getCounter(color).GetChild(2);
+        Transform xfmTarget = getCounter(color).GetChild(Child.Circle);
         Color colorCountr = xfmTarget.GetComponent<Image>().color;
         Color colorSplash = Color.Lerp(colorCountr, Color.white, 0.1f);
         spawnSplashEffect(poolHitEffect, parent, xfmTarget.position, colorSplash);
