@@ -300,10 +300,10 @@ public class UIAttributesBar : MonoBehaviour
         #pragma warning restore 219
     }
 
-    public void OnAttributeButton(GameObject obj)
+    public void OnAttributeButton(GameObject button)
     {
         openedByUser = true;
-        Attribute attribute = GetAttributeForButton(obj);
+        Attribute attribute = GetAttributeForButton(button);
         UIPopupMessage popup = GetPopupForAttribute(attribute);
         if (popup.gameObject.activeSelf)
         {
@@ -566,11 +566,11 @@ public class UIAttributesBar : MonoBehaviour
 
     public void SetBadge(Attribute type, Sprite icon)
     {
-        GameObject obj = GetButtonForAttribute(type);
-        obj.SetActive(icon != null);
+        GameObject badge = GetButtonForAttribute(type);
+        badge.SetActive(icon != null);
         if (icon != null)
         {
-            UnityEngine.UI.Image img = obj.GetComponent<UnityEngine.UI.Image>();
+            UnityEngine.UI.Image img = badge.GetComponent<UnityEngine.UI.Image>();
             img.sprite = icon;
         }
     }
