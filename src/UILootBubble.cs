@@ -73,7 +73,7 @@ public class UILootBubble : Graphic, ICanvasRaycastFilter, IBeginDragHandler, IE
 		transform.localScale = new Vector3(scaleAmt, scaleAmt, scaleAmt);
 
 		// set color - cycle it every frame
-		Foam.Cell.Color color = (Foam.Cell.Color)(foam.cells[0].color + 1);
+		Foam.Cell.Color color = foam.cells[0].color + 1;
 		if ((int)color > 7) {
 			color = Foam.Cell.Color.red;
 		}
