@@ -381,7 +381,7 @@ public class UICarouselMenu : UIScreen, IScrollHandler
         {
             if (Profile.current.MarkConceptSeen(concept))
             {
-                Profile.current.Save(true);
+                Profile.current.Save();
             }
         }
     }

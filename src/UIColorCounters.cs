@@ -218,7 +218,7 @@ public class UIColorCounters : MonoBehaviour
             StartCoroutine(flyBeadTo(newBead.transform, color, numActive));
             
             ShakeIt shaker = newBead.GetComponent<ShakeIt>();
-            shaker.shakers[1].Seed(float.MaxValue);
+            shaker.shakers[1].Seed();
             shaker.StartShaking(1);
         }
     }

@@ -52,7 +52,7 @@ public class UIFaultScreen : MonoBehaviour, UIFader.IFadeInEndHandler {
 			bool queue = AchievementManager.instance.Update_Increment(achiev);
 			// Saves only when the increment reports something to queue.
 			if (queue) {
-				Profile.current.Save(true);
+				Profile.current.Save();
 			}
 		}
 	}

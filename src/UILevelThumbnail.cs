@@ -75,7 +75,7 @@ public class UILevelThumbnail : MonoBehaviour {
 
 		// stop watching and load new thumb
 		if (retained != null) {
-			retained.release(false);
+			retained.release();
 			retained = null;
 		}
 		thumbnail.retain();
@@ -109,7 +109,7 @@ public class UILevelThumbnail : MonoBehaviour {
 		image.material = materialNormal;
 
 		if (retained != null) {
-			retained.release(false);
+			retained.release();
 			retained = null;
 		}
 	}

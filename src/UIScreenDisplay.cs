@@ -167,6 +167,6 @@ public class UIScreenDisplay : UIScreen {
         var res = screenSizeList[index];
         // Fullscreen is set before the size so the size is applied in the chosen mode.
         Screen.fullScreen = toggleFullscreen.isOn;
-        ProfileGlobal.instance.SetScreenSize(res.width, res.height, true);
+        ProfileGlobal.instance.SetScreenSize(res.width, res.height);
     }
 }
