@@ -436,11 +436,11 @@ public class UIAttributesBar : MonoBehaviour
         float angle = orient == Orientation.Right ? -90f : 0f;
         for (int i = 0; i < (int)Attribute.End; i++)
         {
-            Transform transform = badgesPanel.transform.GetChild(i);
+            Transform badge = badgesPanel.transform.GetChild(i);
             Quaternion quat = Quaternion.AngleAxis(angle, Vector3.forward);
-            transform.localRotation = quat;
+            badge.localRotation = quat;
             btnBarOpen.GetChild(i).localRotation = quat;
-            Transform arrow = transform.Find("Arrow");
+            Transform arrow = badge.Find("Arrow");
             if (arrow)
             {
                 // Negating w gives the inverse rotation, which turns the arrow back against the
