@@ -9,13 +9,13 @@ public class UIScreenManager : MonoBehaviour {
     /// <summary>
     /// Input is left unchanged during the first switch in Start.
     /// </summary>
-    bool initializating = true;
+    bool initializing = true;
 
     void Start() {
         SwitchToScreen(screens[0]);
         // The manager stays disabled so LateUpdate only runs after an overlapped switch.
         enabled = false;
-        initializating = false;
+        initializing = false;
     }
 
     public void EnableInput(bool enable) {
@@ -25,7 +25,7 @@ public class UIScreenManager : MonoBehaviour {
     }
 
     public void SwitchToScreen(GameObject next) {
-        if (!initializating)
+        if (!initializing)
             EnableInput(true);
         for (int i = 0; i < screens.Length; ++i) {
             if (screens[i] != next)
