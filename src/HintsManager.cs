@@ -176,7 +176,7 @@ public class HintsManager : MonoBehaviour
 		{
 			this.pointer.gameObject.SetActive(false);
 		}
-		this.RemoveEdgeBlips(-1);
+		this.RemoveEdgeBlips();
 	}
 
 	public void Initialize(GameController game, bool startImmediately = false)
@@ -191,13 +191,13 @@ public class HintsManager : MonoBehaviour
 		// The pointer is built once and reused by later calls. Touch devices get the touch prefab.
 		if (this.pointer == null)
 		{
-			GameObject original = (!Input.touchSupported) ? this.prefabMousePointer : this.prefabTouchPointer;
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original, Vector3.zero, Quaternion.identity, base.transform);
-			this.pointer = gameObject.GetComponent<Animator>();
-			Transform transform = this.pointer.transform.Find("hand");
-			transform.GetComponent<SpriteRenderer>().color = game.colorset.colorMoveCircle;
-			Transform transform2 = transform.Find("finger");
-			transform2.GetComponent<SpriteRenderer>().color = game.colorset.colorMoveCircle;
+			GameObject prefabPointer = (!Input.touchSupported) ? this.prefabMousePointer : this.prefabTouchPointer;
+			GameObject pointerObject = UnityEngine.Object.Instantiate<GameObject>(prefabPointer, Vector3.zero, Quaternion.identity, base.transform);
+			this.pointer = pointerObject.GetComponent<Animator>();
+			Transform hand = this.pointer.transform.Find("hand");
+			hand.GetComponent<SpriteRenderer>().color = game.colorset.colorMoveCircle;
+			Transform finger = hand.Find("finger");
+			finger.GetComponent<SpriteRenderer>().color = game.colorset.colorMoveCircle;
 			this.icon = this.pointer.GetComponentInChildren<ToolboxIcon>();
 			this.contact = this.pointer.transform.Find("contact").GetComponent<SpriteRenderer>();
 			this.zoomer = game.cameraMain.GetComponent<CameraZoomRelative>();
@@ -225,17 +225,17 @@ public class HintsManager : MonoBehaviour
 			hintGlue.cell = cell;
 			if (hint.tool == Toolbox.Tool.Type.DeleteEdge)
 			{
-				Vector2 v = cell.calculateCenter();
+				Vector2 center = cell.calculateCenter();
 				// hint.angle is in degrees, and this direction is up rotated by it.
-				Vector2 vector = Vector2.up.Rotate(hint.angle * 0.017453292f);
+				Vector2 direction = Vector2.up.Rotate(hint.angle * Mathf.Deg2Rad);
 				foreach (Foam.Edge edge in cell.edges)
 				{
-					Vector2 lhs = (edge[cell, 0].point - v).Perpendicular();
-					Vector2 lhs2 = (edge[cell, 1].point - v).Perpendicular();
+					Vector2 perp0 = (edge[cell, 0].point - center).Perpendicular();
+					Vector2 perp1 = (edge[cell, 1].point - center).Perpendicular();
 					// The first edge whose two endpoints fall on opposite sides of the hint
 					// direction is the one the direction crosses. If none matches, edge stays null
 					// and the hint targets the cell centre.
-					if (Vector2.Dot(lhs, vector) < 0f && Vector2.Dot(lhs2, vector) >= 0f)
+					if (Vector2.Dot(perp0, direction) < 0f && Vector2.Dot(perp1, direction) >= 0f)
 					{
 						hintGlue.edge = edge;
 						break;
@@ -249,49 +249,49 @@ public class HintsManager : MonoBehaviour
 	{
 		if (this.game == null || this.game.foam == null || this.game.level == null || this.game.toolbox == null)
 		{
-			this.RemoveEdgeBlips(-1);
+			this.RemoveEdgeBlips();
 			return;
 		}
 		Foam foam = this.game.foam;
 		TutorialGuide tutorialGuide = this.game.level.tutorialGuide;
 		// Blips show only for edge-blip tutorials while DeleteEdge is the current tool. Otherwise
-		// num is 0 and every blip is removed.
-		bool flag = (tutorialGuide != TutorialGuide.InsideEdgeBlips && tutorialGuide != TutorialGuide.OutsideEdgeBlips) || this.game.toolbox.toolCurrent == null || this.game.toolbox.toolCurrent.type != Toolbox.Tool.Type.DeleteEdge;
-		bool flag2 = tutorialGuide == TutorialGuide.OutsideEdgeBlips;
-		int num = (flag) ? 0 : foam.edges.Count;
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		// countEdges is 0 and every blip is removed.
+		bool hideBlips = (tutorialGuide != TutorialGuide.InsideEdgeBlips && tutorialGuide != TutorialGuide.OutsideEdgeBlips) || this.game.toolbox.toolCurrent == null || this.game.toolbox.toolCurrent.type != Toolbox.Tool.Type.DeleteEdge;
+		bool outsideEdges = tutorialGuide == TutorialGuide.OutsideEdgeBlips;
+		int countEdges = (hideBlips) ? 0 : foam.edges.Count;
+		int countNeeded = 0;
+		for (int i = 0; i < countEdges; i++)
 		{
-			if (foam.edges[i].isOutside == flag2)
+			if (foam.edges[i].isOutside == outsideEdges)
 			{
-				num2++;
+				countNeeded++;
 			}
 		}
-		int num3 = (this.edgeBlips == null) ? 0 : this.edgeBlips.Count;
+		int countBlips = (this.edgeBlips == null) ? 0 : this.edgeBlips.Count;
 		// The pool grows or shrinks to one blip per matching edge, removing from the end.
-		if (num2 != num3)
+		if (countNeeded != countBlips)
 		{
 			if (this.edgeBlips == null)
 			{
-				this.edgeBlips = new ListFast<GameObject>(num2 + 8);
+				this.edgeBlips = new ListFast<GameObject>(countNeeded + 8);
 			}
-			if (num3 > num2)
+			if (countBlips > countNeeded)
 			{
-				this.RemoveEdgeBlips(num3 - num2);
+				this.RemoveEdgeBlips(countBlips - countNeeded);
 			}
-			else if (num3 < num2)
+			else if (countBlips < countNeeded)
 			{
-				this.AddEdgeBlips(num2 - num3);
+				this.AddEdgeBlips(countNeeded - countBlips);
 			}
 		}
 		int j = 0;
-		int num4 = 0;
-		while (j < num)
+		int iBlip = 0;
+		while (j < countEdges)
 		{
 			Foam.Edge edge = foam.edges[j];
-			if (edge.isOutside == flag2)
+			if (edge.isOutside == outsideEdges)
 			{
-				this.edgeBlips[num4++].transform.localPosition = edge.calculateArcPoint(edge.start, 0.5f);
+				this.edgeBlips[iBlip++].transform.localPosition = edge.calculateArcPoint(edge.start, 0.5f);
 			}
 			j++;
 		}
@@ -305,12 +305,12 @@ public class HintsManager : MonoBehaviour
 		}
 		// A negative count removes all blips. Larger counts are clamped to the list size.
 		count = ((count >= 0) ? Mathf.Min(count, this.edgeBlips.Count) : this.edgeBlips.Count);
-		int num = this.edgeBlips.Count - 1;
+		int last = this.edgeBlips.Count - 1;
 		for (int i = count; i > 0; i--)
 		{
-			UnityEngine.Object.Destroy(this.edgeBlips[num]);
-			this.edgeBlips.RemoveAt(num);
-			num--;
+			UnityEngine.Object.Destroy(this.edgeBlips[last]);
+			this.edgeBlips.RemoveAt(last);
+			last--;
 		}
 	}
 
@@ -318,8 +318,8 @@ public class HintsManager : MonoBehaviour
 	{
 		for (int i = 0; i < count; i++)
 		{
-			GameObject item = UnityEngine.Object.Instantiate<GameObject>(this.prefabEdgeBlip, Vector3.zero, Quaternion.identity, base.transform);
-			this.edgeBlips.Add(item);
+			GameObject blip = UnityEngine.Object.Instantiate<GameObject>(this.prefabEdgeBlip, Vector3.zero, Quaternion.identity, base.transform);
+			this.edgeBlips.Add(blip);
 		}
 	}
 
