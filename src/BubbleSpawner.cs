@@ -32,7 +32,7 @@ public class BubbleSpawner
     {
         public int lo;
         public int hi;
-        public Range(int a, int b) { lo = a; hi = b; }
+        public Range(int lo, int hi) { this.lo = lo; this.hi = hi; }
         /// <summary>
         /// Both ends are inclusive: lo 2, hi 4 yields 2, 3 or 4, because the int overload of
         /// Random.Range excludes its upper bound.
@@ -314,7 +314,7 @@ public class BubbleSpawner
             this.countPending--;
             // Catch-up toggles, so with four or more pending only every other bubble forces the
             // closest target.
-            this.playingCatchup = !this.playingCatchup && this.countPending >= 4;
+            this.playingCatchup = !this.playingCatchup && this.countPending >= catchupThreshold;
             force = force || this.playingCatchup;
         }
 
