@@ -174,13 +174,13 @@ public class BubbleSpawner
             {
                 definition = new ColorCard[]
                 {
-                    new ColorCard(Foam.Cell.Color.clear, 12, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.red, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.yellow, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.blue, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.orange, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.green, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.purple, 2, Foam.Cell.Content.Empty),
+                    new ColorCard(Foam.Cell.Color.clear, 12),
+                    new ColorCard(Foam.Cell.Color.red, 2),
+                    new ColorCard(Foam.Cell.Color.yellow, 2),
+                    new ColorCard(Foam.Cell.Color.blue, 2),
+                    new ColorCard(Foam.Cell.Color.orange, 2),
+                    new ColorCard(Foam.Cell.Color.green, 2),
+                    new ColorCard(Foam.Cell.Color.purple, 2),
                 },
             },
         };

@@ -179,7 +179,7 @@ public class LevelAsset : ScriptableObject {
             bubbleSpawner.deckDesign == null ||
             bubbleSpawner.deckDesign.definition == null) {
 
-            bubbleSpawner = BubbleSpawner.CreateDefault(BubbleSpawner.Trigger.Off);
+            bubbleSpawner = BubbleSpawner.CreateDefault();
         }
     }
 
