@@ -380,7 +380,7 @@ public class Toolbox : MonoBehaviour
         motion.Stop();
 
         fader = view.xfmGlow.GetComponent<UIFader>();
-        yield return fader.fadeTo(0f, true);
+        yield return fader.fadeTo(0f);
         view.xfmGlow.gameObject.SetActive(false);
     }
 

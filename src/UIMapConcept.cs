@@ -96,7 +96,7 @@ public class UIMapConcept : UIMapEntity {
         this.gameObject.SetActive(false);
         // Saves only when MarkConceptSeen reports a change, so repeat calls do not write the
         // profile again.
-        if( Profile.current.MarkConceptSeen(this.conceptGroup) ) {Profile.current.Save(true);}
+        if( Profile.current.MarkConceptSeen(this.conceptGroup) ) {Profile.current.Save();}
         attachToNode.ForceShowAttractor();
     }
 

@@ -80,7 +80,7 @@ public class UIMapLoader : MonoBehaviour, UIFader.IFadeInEndHandler {
             callbackOnFadeDone();
         }
         StartCoroutine(waitToShowSpinner());
-        LevelManager.StartGame(this.puzzleToLoad, true);
+        LevelManager.StartGame(this.puzzleToLoad);
     }
 
     IEnumerator waitToShowSpinner() {

@@ -383,7 +383,7 @@ public class UIMapNodeGate : UIMapNode, IPointerDownHandler, IPointerUpHandler, 
 		animLocked = animReady = false;
 		realizeAnimParams();
 
-		metaverse.ZoomTo(center, false, 1);
+		metaverse.ZoomTo(center);
 		metaverse.SetBlowfishTarget(transform);
 		if (burstOnUnlock && worldNext)
 		{
@@ -405,7 +405,7 @@ public class UIMapNodeGate : UIMapNode, IPointerDownHandler, IPointerUpHandler, 
 			return;
 
 		worldNext.Unlock();
-		Profile.current.Save(true);
+		Profile.current.Save();
 
 		if (burstOnUnlock)
 			burstOnUnlock.gameObject.SetActive(true);

@@ -451,7 +451,7 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 		var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
 		if (shaker)
 		{
-			shaker.StartShaking(1, 0);
+			shaker.StartShaking(1);
 		}
 
 		EventManager.Instance.PostEvent(soundToPlay, gameObject);
@@ -482,7 +482,7 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 		{
 			var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
             if (shaker)
-                shaker.StartShaking(0, 0);
+                shaker.StartShaking(0);
 
             metaverse.RebuildConcepts();
 		}

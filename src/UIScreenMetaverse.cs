@@ -1207,7 +1207,7 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 			// reveal.
 			if (container.world.isArcadeWorld && notifyNewHighscore != World.Scoreboard.None) {
 				yield return new WaitForSeconds(0.5f);
-				popupNodeInfo.OpenFor(nodeSolved, notifyNewHighscore, true, null);
+				popupNodeInfo.OpenFor(nodeSolved, notifyNewHighscore, true);
 				ResumeInteractiveState(false);
 				yield break;
 			}
@@ -1335,7 +1335,7 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 			ZoomTo(rewardStar.center, false, 0.3f);
 			yield return new WaitForSeconds(2);
 			if (container.world.isArcadeWorld) {
-				popupNodeInfo.OpenFor(rewardStar, World.Scoreboard.None, true, null);
+				popupNodeInfo.OpenFor(rewardStar, World.Scoreboard.None, true);
 			}
 		}
 	}
