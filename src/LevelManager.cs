@@ -204,9 +204,9 @@ public class LevelManager : MonoBehaviour, ISerializationCallbackReceiver {
     }
 
     private void Awake() {
-        var a = GameObject.FindObjectOfType<AudioManager>();
-        if (a) {
-            a.captureDefaults();
+        var audioManager = GameObject.FindObjectOfType<AudioManager>();
+        if (audioManager) {
+            audioManager.captureDefaults();
         }
         ProfileGlobal.CreateInstance();
     }

@@ -80,12 +80,12 @@ public class UIMapNodeFork : UIMapNode {
             // The editor always shows stage 0.
             if (!Application.isPlaying) return 0;
             if (Profile.current.isUnlocked) return this.visualStages.Length - 1;
-            int locked = 0;
+            int unlockedMask = 0;
             for (int i = 0; i < this.conditions.Length; i++) {
-                locked |= this.conditions[i].isUnlocked ? 1 << i : 0;
+                unlockedMask |= this.conditions[i].isUnlocked ? 1 << i : 0;
             }
-            if (locked >= this.visualStages.Length) return -1;
-            return locked;
+            if (unlockedMask >= this.visualStages.Length) return -1;
+            return unlockedMask;
         }
     }
 }

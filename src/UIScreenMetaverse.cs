@@ -241,8 +241,8 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 		this.shouldActivateBlowfish = false;
 		if (winForBlowfish) {
 			this.blowfish.gameObject.SetActive(false);
-			var progress2 = Profile.current.GetProgress(winForBlowfish);
-			this.shouldActivateBlowfish = (progress2 != null) && (progress2.wins > 0);
+			var progressBlowfish = Profile.current.GetProgress(winForBlowfish);
+			this.shouldActivateBlowfish = (progressBlowfish != null) && (progressBlowfish.wins > 0);
 			// If setup already finished, the blowfish appears now. Otherwise Update spawns it on a
 			// screen edge once overlays are gone.
 			if (initialized && shouldActivateBlowfish) {
@@ -732,18 +732,18 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 
 		if (imageZoomBtnIcon != null)
 		{
-			var obj = imageZoomBtnIcon.transform.parent.gameObject;
+			var zoomButton = imageZoomBtnIcon.transform.parent.gameObject;
 			if (isZoomedOut) {
 				if (zoomInGraphic)
 					imageZoomBtnIcon.sprite = zoomInGraphic;
-				obj.SetActive(canAccessUI && (zoomInGraphic != null));
+				zoomButton.SetActive(canAccessUI && (zoomInGraphic != null));
 				popupNodeInfo.Close();
 				foreach (var group in groups) {
 					group.blocksRaycasts = false;
 				}
 			} else {
 				imageZoomBtnIcon.sprite = zoomOutGraphic;
-				obj.SetActive(canAccessUI && (zoomOutGraphic != null));
+				zoomButton.SetActive(canAccessUI && (zoomOutGraphic != null));
 				foreach (var group in groups) {
 					group.blocksRaycasts = true;
 				}
@@ -1040,10 +1040,10 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 		return objSelector;
 	}
 
-	public void ReleaseSelector(GameObject obj)
+	public void ReleaseSelector(GameObject selector)
 	{
 		if (poolSelectors != null) {
-			this.poolSelectors.GiveBack(obj);
+			this.poolSelectors.GiveBack(selector);
 		}
 	}
 
@@ -1058,10 +1058,10 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 		return objF2P;
 	}
 
-	public void ReleaseF2PBuy(GameObject obj)
+	public void ReleaseF2PBuy(GameObject f2pBuy)
 	{
 		if (poolF2PBuy != null) {
-			poolF2PBuy.GiveBack(obj);
+			poolF2PBuy.GiveBack(f2pBuy);
 		}
 	}
 

@@ -100,8 +100,8 @@ public class UIToolboxView : MonoBehaviour {
 
 			// Icons are matched to tools by child index; missing ones come from the pool.
 			if(t >= numPooledIcons){
-				GameObject obj = poolIcons.TakeFrom();
-				obj.transform.SetParent(rxfm, false);
+				GameObject newIcon = poolIcons.TakeFrom();
+				newIcon.transform.SetParent(rxfm, false);
 				++numPooledIcons;
 			}
 			RectTransform xform = rxfm.GetChild(t) as RectTransform;

@@ -285,9 +285,9 @@ public class World : ScriptableObject {
 	/// qualifying worlds is random.
 	/// </summary>
 	public static World FindAlmostCompleteWorld( out int remaining ) {
-		var l = GetAllWorlds();
-		var worlds = new World[l.Length];
-		System.Array.Copy(l, worlds, l.Length);
+		var allWorlds = GetAllWorlds();
+		var worlds = new World[allWorlds.Length];
+		System.Array.Copy(allWorlds, worlds, allWorlds.Length);
 		worlds.Shuffle();
 		for (var i=0; i<worlds.Length; i++) {
 			var world = worlds[i];
