@@ -1194,7 +1194,7 @@ public class UIScreenMetaverse : UIScreen, IPointerDownHandler, IPointerUpHandle
 	IEnumerator animatePuzzleSolved(UIMapNodePuzzle nodeSolved)
 	{
 		screenManager.EnableInput(false);
-		var container = FindContainerFor((UIMapNode)nodeSolved);
+		var container = FindContainerFor(nodeSolved);
 		float delayBeforeZoom = 1;
 		// A node not yet marked Completed is being solved for the first time. Only then do the
 		// token fly and the world-complete celebration run.

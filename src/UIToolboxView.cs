@@ -175,7 +175,7 @@ public class UIToolboxView : MonoBehaviour {
 			float movesRemain = Mathf.Max(numMoves - numVisibleTools, 0);
 			// Parsing assumes the text always holds an integer.
 			if(int.Parse(textMovesCount.text) != movesRemain){
-				textMovesCount.SetText("{0}", (float)movesRemain);
+				textMovesCount.SetText("{0}", movesRemain);
 			}
 		}
 	}
