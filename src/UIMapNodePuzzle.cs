@@ -448,7 +448,7 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 	public IEnumerator animateSolved(string soundToPlay)
 	{
 		yield return new WaitForSeconds(0.5f);
-		var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
+		var shaker = transform.GetChild(Child.Thumb).GetComponent<ShakeIt>();
 		if (shaker)
 		{
 			shaker.StartShaking(1);
@@ -480,7 +480,7 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 
         if (nodeState == State.Playable)
 		{
-			var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
+			var shaker = transform.GetChild(Child.Thumb).GetComponent<ShakeIt>();
             if (shaker)
                 shaker.StartShaking(0);
 
