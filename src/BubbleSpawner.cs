@@ -355,10 +355,10 @@ public class BubbleSpawner
         blowfish.notifyOfNewTarget(posTargetPrev);
     }
 
-    private IEnumerable<Foam.Vertex> findPotentialTargetVertices(Location loca)
+    private IEnumerable<Foam.Vertex> findPotentialTargetVertices(Location location)
     {
         Vector2 pos;
-        switch (loca)
+        switch (location)
         {
             case BubbleSpawner.Location.AnyVertex:
             {
@@ -380,11 +380,11 @@ public class BubbleSpawner
             case BubbleSpawner.Location.NearbyFish:
             {
                 pos = blowfish.transform.localPosition;
-                Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.25f /* 0.5^2 = 0.25 */);
+                Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.25f /* 0.5^2 = 0.25 */);
                 // The closest vertex is appended so the set is non-empty whenever the foam has
                 // vertices, even when none fall within the radius.
-                return pzero != null ? pnear.Concat(pzero) : pnear;
+                return closest != null ? nearby.Concat(closest) : nearby;
             }
             case BubbleSpawner.Location.CloseToMarker:
             {
@@ -395,18 +395,18 @@ public class BubbleSpawner
                     if(m.componentWithAI is AI_Predator)
                         continue;
                     pos = m.transform.localPosition;
-                    Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                    IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
-                    return pzero != null ? pnear.Concat(pzero) : pnear;
+                    Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                    IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
+                    return closest != null ? nearby.Concat(closest) : nearby;
                 }
                 return OneVertexSet(null);
             }
             case BubbleSpawner.Location.NearPrevFill:
             {
                 pos = game.pointOfPrevFill;
-                Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
-                return pzero != null ? pnear.Concat(pzero) : pnear;
+                Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
+                return closest != null ? nearby.Concat(closest) : nearby;
             }
         }
         return null;
