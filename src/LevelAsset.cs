@@ -147,10 +147,10 @@ public class LevelAsset : ScriptableObject {
     private void OnEnable() {
         // "(Clone)" is stripped so instantiated copies load the same thumbnail resources as their
         // source asset.
-        var temp = name.Contains("(Clone)")?
+        var baseName = name.Contains("(Clone)")?
                 name.Replace("(Clone)", string.Empty) : name;
-        thumbnail = new LevelAsset.AsyncThumbnail(temp, "normal");
-        thumbnailCB = new LevelAsset.AsyncThumbnail(temp, "colorblind");
+        thumbnail = new LevelAsset.AsyncThumbnail(baseName, "normal");
+        thumbnailCB = new LevelAsset.AsyncThumbnail(baseName, "colorblind");
         // Null lists mean a fresh asset, and directions is overwritten only in that case.
         if (bubbles == null) {
             directions = "Fit the bubbles into the goal circle";
