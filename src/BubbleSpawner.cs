@@ -32,7 +32,7 @@ public class BubbleSpawner
     {
         public int lo;
         public int hi;
-        public Range(int a, int b) { lo = a; hi = b; }
+        public Range(int lo, int hi) { this.lo = lo; this.hi = hi; }
         /// <summary>
         /// Both ends are inclusive: lo 2, hi 4 yields 2, 3 or 4, because the int overload of
         /// Random.Range excludes its upper bound.
@@ -174,13 +174,13 @@ public class BubbleSpawner
             {
                 definition = new ColorCard[]
                 {
-                    new ColorCard(Foam.Cell.Color.clear, 12, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.red, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.yellow, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.blue, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.orange, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.green, 2, Foam.Cell.Content.Empty),
-                    new ColorCard(Foam.Cell.Color.purple, 2, Foam.Cell.Content.Empty),
+                    new ColorCard(Foam.Cell.Color.clear, 12),
+                    new ColorCard(Foam.Cell.Color.red, 2),
+                    new ColorCard(Foam.Cell.Color.yellow, 2),
+                    new ColorCard(Foam.Cell.Color.blue, 2),
+                    new ColorCard(Foam.Cell.Color.orange, 2),
+                    new ColorCard(Foam.Cell.Color.green, 2),
+                    new ColorCard(Foam.Cell.Color.purple, 2),
                 },
             },
         };
@@ -314,7 +314,7 @@ public class BubbleSpawner
             this.countPending--;
             // Catch-up toggles, so with four or more pending only every other bubble forces the
             // closest target.
-            this.playingCatchup = !this.playingCatchup && this.countPending >= 4;
+            this.playingCatchup = !this.playingCatchup && this.countPending >= catchupThreshold;
             force = force || this.playingCatchup;
         }
 
@@ -355,10 +355,10 @@ public class BubbleSpawner
         blowfish.notifyOfNewTarget(posTargetPrev);
     }
 
-    private IEnumerable<Foam.Vertex> findPotentialTargetVertices(Location loca)
+    private IEnumerable<Foam.Vertex> findPotentialTargetVertices(Location location)
     {
         Vector2 pos;
-        switch (loca)
+        switch (location)
         {
             case BubbleSpawner.Location.AnyVertex:
             {
@@ -380,11 +380,11 @@ public class BubbleSpawner
             case BubbleSpawner.Location.NearbyFish:
             {
                 pos = blowfish.transform.localPosition;
-                Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.25f /* 0.5^2 = 0.25 */);
+                Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.25f /* 0.5^2 = 0.25 */);
                 // The closest vertex is appended so the set is non-empty whenever the foam has
                 // vertices, even when none fall within the radius.
-                return pzero != null ? pnear.Concat(pzero) : pnear;
+                return closest != null ? nearby.Concat(closest) : nearby;
             }
             case BubbleSpawner.Location.CloseToMarker:
             {
@@ -395,18 +395,18 @@ public class BubbleSpawner
                     if(m.componentWithAI is AI_Predator)
                         continue;
                     pos = m.transform.localPosition;
-                    Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                    IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
-                    return pzero != null ? pnear.Concat(pzero) : pnear;
+                    Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                    IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
+                    return closest != null ? nearby.Concat(closest) : nearby;
                 }
                 return OneVertexSet(null);
             }
             case BubbleSpawner.Location.NearPrevFill:
             {
                 pos = game.pointOfPrevFill;
-                Foam.Vertex pzero = this.foam.vertices.FindClosestTo(pos);
-                IEnumerable<Foam.Vertex> pnear = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
-                return pzero != null ? pnear.Concat(pzero) : pnear;
+                Foam.Vertex closest = this.foam.vertices.FindClosestTo(pos);
+                IEnumerable<Foam.Vertex> nearby = this.foam.vertices.Where(v => v.point.DistanceSqTo(pos) < 0.5f /* 0.707^2 = 0.5 */);
+                return closest != null ? nearby.Concat(closest) : nearby;
             }
         }
         return null;

@@ -448,10 +448,10 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 	public IEnumerator animateSolved(string soundToPlay)
 	{
 		yield return new WaitForSeconds(0.5f);
-		var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
+		var shaker = transform.GetChild(Child.Thumb).GetComponent<ShakeIt>();
 		if (shaker)
 		{
-			shaker.StartShaking(1, 0);
+			shaker.StartShaking(1);
 		}
 
 		EventManager.Instance.PostEvent(soundToPlay, gameObject);
@@ -480,9 +480,9 @@ public class UIMapNodePuzzle : UIMapNode, IPointerDownHandler, IPointerUpHandler
 
         if (nodeState == State.Playable)
 		{
-			var shaker = transform.GetChild(1).GetComponent<ShakeIt>();
+			var shaker = transform.GetChild(Child.Thumb).GetComponent<ShakeIt>();
             if (shaker)
-                shaker.StartShaking(0, 0);
+                shaker.StartShaking(0);
 
             metaverse.RebuildConcepts();
 		}

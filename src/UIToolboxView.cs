@@ -100,8 +100,8 @@ public class UIToolboxView : MonoBehaviour {
 
 			// Icons are matched to tools by child index; missing ones come from the pool.
 			if(t >= numPooledIcons){
-				GameObject obj = poolIcons.TakeFrom();
-				obj.transform.SetParent(rxfm, false);
+				GameObject newIcon = poolIcons.TakeFrom();
+				newIcon.transform.SetParent(rxfm, false);
 				++numPooledIcons;
 			}
 			RectTransform xform = rxfm.GetChild(t) as RectTransform;
@@ -175,7 +175,7 @@ public class UIToolboxView : MonoBehaviour {
 			float movesRemain = Mathf.Max(numMoves - numVisibleTools, 0);
 			// Parsing assumes the text always holds an integer.
 			if(int.Parse(textMovesCount.text) != movesRemain){
-				textMovesCount.SetText("{0}", (float)movesRemain);
+				textMovesCount.SetText("{0}", movesRemain);
 			}
 		}
 	}
