@@ -29,8 +29,8 @@ public class CardDeck<T> where T : ICard
     /// <summary>
     /// Rebuild the card deck with all cards included in the definition.
     /// </summary>
-    public void Build( List<T> defintion, bool shuffled = true ){
-        Build( defintion.ToArray(), shuffled );
+    public void Build( List<T> definition, bool shuffled = true ){
+        Build( definition.ToArray(), shuffled );
     }
 
     /// <summary>
