@@ -38,9 +38,9 @@ namespace SerializationSurrogates {
 	/// </summary>
 	public class ForVector2 : ISerializationSurrogate {
 		public void GetObjectData(System.Object obj, SerializationInfo info, StreamingContext context) {
-			Vector2 v3 = (Vector2)obj; // Cast to v2
-			info.AddValue("x", v3.x); // Add the x parameter
-			info.AddValue("y", v3.y); // Add the y parameter
+			Vector2 v2 = (Vector2)obj; // Cast to v2
+			info.AddValue("x", v2.x); // Add the x parameter
+			info.AddValue("y", v2.y); // Add the y parameter
 		}
 
 		public System.Object SetObjectData(System.Object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) {
