@@ -62,23 +62,23 @@ public class UIScreenAchievements : MonoBehaviour {
             Build();
         }
 
-        var list = AchievementManager.instance.achievements;
+        var achievements = AchievementManager.instance.achievements;
         var nSlots = containerForSlots.childCount;
 
         // Each frame adds at most three slots, so a long list is spread over several frames.
-        for (int n = Mathf.Min(list.Length, nSlots + 3); nSlots < n; ++nSlots) {
-            var other = list[nSlots];
-            var isHidden = other.hidden && !other.unlocked;
-            var isIncremental = other.isIncremental;
+        for (int n = Mathf.Min(achievements.Length, nSlots + 3); nSlots < n; ++nSlots) {
+            var achievement = achievements[nSlots];
+            var isHidden = achievement.hidden && !achievement.unlocked;
+            var isIncremental = achievement.isIncremental;
             var prefab = isHidden ? prefabSlotHidden : isIncremental ? prefabSlotIncremental : prefabSlotNormal;
             var go = Instantiate(prefab, containerForSlots.position, Quaternion.identity, containerForSlots);
             var slot = go.GetComponent<UIAchievementSlot>();
-            slot.achievement = other;
+            slot.achievement = achievement;
         }
 
         // Slots are revealed and the layout rebuilt once, when the last one exists and the first
         // is still inactive.
-        if (nSlots == list.Length && !containerForSlots.GetChild(0).gameObject.activeSelf) {
+        if (nSlots == achievements.Length && !containerForSlots.GetChild(0).gameObject.activeSelf) {
             foreach (Transform child in containerForSlots) {
                 child.gameObject.SetActive(true);
             }
@@ -91,9 +91,9 @@ public class UIScreenAchievements : MonoBehaviour {
     /// Clears every slot so Update can recreate them for the current profile.
     /// </summary>
     public void Build() {
-        var list = AchievementManager.instance.achievements;
+        var achievements = AchievementManager.instance.achievements;
         var complete = AchievementManager.instance.CountComplete(Profile.current);
-        textProgress.SetText("{0} / {1}", complete, list.Length);
+        textProgress.SetText("{0} / {1}", complete, achievements.Length);
         while (containerForSlots.childCount > 0)
             DestroyImmediate(containerForSlots.GetChild(0).gameObject);
     }
