@@ -72,17 +72,17 @@ public class UIProfileSlot : MonoBehaviour
 			((RectTransform)imageCloudIcon.transform).anchoredPosition = pos;
 		}
 
-		int count = 0;
-		int solved = 0;
+		int puzzlesSolved = 0;
+		int achievementsComplete = 0;
 		int achievementCount = AchievementManager.instance ? AchievementManager.instance.achievements.Length : 0;
 		int puzzleCount = World.totalPuzzles;
 
 		if (profile)
 		{
-			count = profile.CountSolvedPuzzles();
-			solved = AchievementManager.instance ? AchievementManager.instance.CountComplete(profile) : 0;
-			textPuzzles.SetText("{0}/{1}", count, puzzleCount);
-			textAchievements.SetText("{0}/{1}", solved, achievementCount);
+			puzzlesSolved = profile.CountSolvedPuzzles();
+			achievementsComplete = AchievementManager.instance ? AchievementManager.instance.CountComplete(profile) : 0;
+			textPuzzles.SetText("{0}/{1}", puzzlesSolved, puzzleCount);
+			textAchievements.SetText("{0}/{1}", achievementsComplete, achievementCount);
 		}
 		else
 		{
