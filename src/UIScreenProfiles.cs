@@ -114,7 +114,7 @@ public class UIScreenProfiles : UIScreen
             newObject.name = "Slot " + (newObject.transform.GetSiblingIndex() + 1);
         }
 
-        int indexForEmpty = 0;
+        int indexOfCurrent = 0;
 
         UIProfileSlot[] slotsArray = containerSlots.GetComponentsRecursive<UIProfileSlot>();
         Profile previousProfile = null;
@@ -122,16 +122,16 @@ public class UIScreenProfiles : UIScreen
         {
             UIProfileSlot slot = slotsArray[i];
             Profile profile = Profile.GetByIndex(i);
-            // Despite the name, this is true when this slot or the one before it has a profile.
-            bool isEmpty = profile || previousProfile;
-            slot.SetProfile(profile, isEmpty);
+            // True when this slot or the one before it has a profile.
+            bool show = profile || previousProfile;
+            slot.SetProfile(profile, show);
             
             previousProfile = profile;
-            if (profile == Profile.current) { indexForEmpty = i; }
+            if (profile == Profile.current) { indexOfCurrent = i; }
         }
 
         // If nextToUse is 0 this divides by zero, which gives NaN for float.
-        return (float)indexForEmpty / nextToUse;
+        return (float)indexOfCurrent / nextToUse;
     }
 
     /// <summary>
