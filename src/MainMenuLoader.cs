@@ -140,10 +140,10 @@ public class MainMenuLoader : MonoBehaviour
         int sizeTitleLines = textTitle.textInfo.lineCount;
         // Places the trademark at the bottom-right of the title's last line; needs the text to be
         // laid out already.
-        var subInfo = textTitle.textInfo.lineInfo[sizeTitleLines - 1];
-        var lineExtents = subInfo.lineExtents;
-        Vector2 topLeft = new Vector2(lineExtents.max.x, lineExtents.min.y);
-        var fp = textTitle.transform.TransformPoint(topLeft + offsetTrademark);
+        var lastLine = textTitle.textInfo.lineInfo[sizeTitleLines - 1];
+        var lineExtents = lastLine.lineExtents;
+        Vector2 bottomRight = new Vector2(lineExtents.max.x, lineExtents.min.y);
+        var fp = textTitle.transform.TransformPoint(bottomRight + offsetTrademark);
         trademark.position = fp;
         trademark.gameObject.SetActive(true);
     }
