@@ -183,9 +183,8 @@ public class UIReviewPrompt : MonoBehaviour, UIFader.IFadeOutEndHandler
 
     void AnalyticsEvent(string name, string state)
     {
-        var thename = name;
         Analytics.CustomEvent(
-            thename,
+            name,
             new Dictionary<string, object>
             {
                 { "state", state },
