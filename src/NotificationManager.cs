@@ -108,8 +108,8 @@ public class NotificationManager : MonoBehaviour
         DateTime when;
         // The int overload of Random.Range excludes its maximum, so this picks sound 0 or 1 and
         // keeps index 2 for special notifications.
-        var soundIndexRoutine = (int)(UnityEngine.Random.Range(0, 2));
-        var soundIndexSpecial = (int)2; // sound used for particular notifications which are deemed more important
+        var soundIndexRoutine = UnityEngine.Random.Range(0, 2);
+        var soundIndexSpecial = 2; // sound used for particular notifications which are deemed more important
 
         if (Utils.inProductionBuild) // disable on developer builds so that we don't eat up allowed daily allotment on iOS
         {
