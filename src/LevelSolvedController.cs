@@ -345,8 +345,8 @@ public class LevelSolvedController : MonoBehaviour
         if(world != null && progress != null && progress.wins <= 0)
         {
             // Adds one to count this level, which hasn't been recorded as won yet.
-            int index = world.CountComplete() + 1;
-            if(index >= world.levels.Length)
+            int countComplete = world.CountComplete() + 1;
+            if(countComplete >= world.levels.Length)
             {
                 EventManager.Instance.PostEvent(audioWorldComplete);
 
