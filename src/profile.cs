@@ -243,9 +243,9 @@ public class Profile
         } catch (Exception) { }
     }
 
-    public static implicit operator bool(Profile foo)
+    public static implicit operator bool(Profile profile)
     {
-        return (foo != null);
+        return (profile != null);
     }
 
     public LevelProgress GetProgress(LevelAsset level)
