@@ -74,12 +74,12 @@ public class UIScreenOffer : UIScreenMonetize
     {
         if (!gameObject.activeSelf) { return; }
         LevelProgress progress = Profile.current.GetProgressOrInitialize(game.level);
-        int valuesFound = (game.level.hintMode == HintMode.FastRunAll) ? 1 : maxHintStrings;
-        int progressUsed = Mathf.Min(progress.hints, valuesFound);
-        int progressTotal = Mathf.Min(game.level.hints.Count, valuesFound);
-        string termPercentUsed = String.Format(Localize.MainTranslation, progressUsed, progressTotal);
+        int hintLimit = (game.level.hintMode == HintMode.FastRunAll) ? 1 : maxHintStrings;
+        int progressUsed = Mathf.Min(progress.hints, hintLimit);
+        int progressTotal = Mathf.Min(game.level.hints.Count, hintLimit);
+        string progressText = String.Format(Localize.MainTranslation, progressUsed, progressTotal);
 
-        Localize.MainTranslation = termPercentUsed;
+        Localize.MainTranslation = progressText;
     }
 
     public override void OnFadeOutStart()
