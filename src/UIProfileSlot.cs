@@ -98,7 +98,7 @@ public class UIProfileSlot : MonoBehaviour
 			levelToShow = World.FindByGroupID(0).levels[0];
 		}
 
-		thumb.Setup(levelToShow, profile ? profile.colorset : "normal");
+		thumb.Setup(levelToShow, profile ? profile.colorset : ColorSet.DefaultID);
 
 		imageSelected.gameObject.SetActive(isCurrent);
 

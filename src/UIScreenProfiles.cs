@@ -154,7 +154,7 @@ public class UIScreenProfiles : UIScreen
         }
         overlayRename.SetActive(true);
 
-        List<string> terms = LocalizationManager.GetTermsList("Profiles/Names");
+        List<string> terms = LocalizationManager.GetTermsList(Profile.NAME_GROUP);
         for(int i=0; i < terms.Count; i++)
         {
             int index = Profile.GetNameIndexFromTerm(terms[i]);
