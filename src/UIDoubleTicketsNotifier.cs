@@ -145,7 +145,7 @@ public class UIDoubleTicketsNotifier : MonoBehaviour {
 		if (tCounter) {
 			// Adds the collected amount once more on top of what was already earned, doubling the
 			// total.
-			tCounter.ChangeValue ((int)Profile.current.ticketsCollected, true, true);
+			tCounter.ChangeValue ((int)Profile.current.ticketsCollected);
 		} else {
 			Profile.current.tickets += Profile.current.ticketsCollected;
 			Profile.current.Save(true);

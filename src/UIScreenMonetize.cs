@@ -96,7 +96,7 @@ public abstract class UIScreenMonetize : MonoBehaviour, UIFader.IFadeInEndHandle
 
         // Tickets are spent before the reward is granted, and the screen then fades out, which
         // also restores the game visuals.
-        ticketCounter.ChangeValue(-usage, true, true);
+        ticketCounter.ChangeValue(-usage);
         rewardPurchase();
 
         GetComponent<UIFader>().fadeOut();
