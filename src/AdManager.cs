@@ -66,7 +66,7 @@ public class AdManager : Singleton<AdManager>, IAdManager
             
             if(!isReadyToPlay(ad))
             {
-                AdLoadingOverlay.Show(false, true);
+                AdLoadingOverlay.Show(false);
                 // A failed load still counts as an ad shown and restarts the gap since the last
                 // ad, with adLastShown cleared.
                 MarkAdShown(null);
@@ -278,7 +278,7 @@ public class AdManager : Singleton<AdManager>, IAdManager
             case "hide":
                 //  Enable the game’s music again.
                 AudioListener.pause = false;
-                AdLoadingOverlay.Show(false, true);
+                AdLoadingOverlay.Show(false);
 
                 // Rewarded ads end on their incentivized result events, not on hide, so the reward
                 // outcome is not lost.
@@ -321,7 +321,7 @@ public class AdManager : Singleton<AdManager>, IAdManager
                 break;
 
             case "failed":
-                AdLoadingOverlay.Show(false, true);
+                AdLoadingOverlay.Show(false);
 
                 // The placement passed on may be null when the tag matches no placement.
                 if(onAdShowComplete != null)

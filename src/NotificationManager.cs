@@ -461,7 +461,7 @@ public class NotificationManager : MonoBehaviour
                             // Saves at once so the skip survives a quit before the normal save.
                             Profile.current.Save(true); // isolate our skip action from other events in case a "crash" or "quit app" event occurs without a save/exit!
 
-                            metaverse.RebuildAll(MapPart.All);
+                            metaverse.RebuildAll();
 
                             ZoomMetaverseTo(metaverse.FindNodeFor(level).center, false);
                         }
