@@ -47,7 +47,7 @@ public class LevelSolvedController : MonoBehaviour
     public float timeBeforeSkipEpic = 2.0f;
     private float timeBeforeSkip;
 
-    private float timeTooken = float.MaxValue;
+    private float timeTaken = float.MaxValue;
 
     private ParticleSystem.MinMaxGradient bubbleStartColor;
 
@@ -112,7 +112,7 @@ public class LevelSolvedController : MonoBehaviour
     public void OnEnable()
     {
         // Clamped to zero in case timeRoundStart is later than now.
-        timeTooken = Mathf.Max(0f, Time.time - game.timeRoundStart);
+        timeTaken = Mathf.Max(0f, Time.time - game.timeRoundStart);
 
         particleWorldComplete.gameObject.SetActive(false);
         worldComplete = false;
@@ -203,7 +203,7 @@ public class LevelSolvedController : MonoBehaviour
             var previousBestRemain = progress.movesRemain;
             // A timeBest of 0 means no time stored yet, so the new time is taken as is.
             progress.timeBest = (previousBest != 0f) ?
-                Mathf.Min(previousBest, timeTooken) : timeTooken;
+                Mathf.Min(previousBest, timeTaken) : timeTaken;
             // Moves left only ever goes up, e.g. a best of 3 and 5 left now gives 5.
             progress.movesRemain = Mathf.Max(previousBestRemain, game.toolbox.countMoves);
 
@@ -243,7 +243,7 @@ public class LevelSolvedController : MonoBehaviour
                 data.Add("number", LevelManager.world.GetIndex(levelCompleted));
                 data.Add("wins", progress.wins);
                 data.Add("tries", progress.tries);
-                data.Add("time", timeTooken);
+                data.Add("time", timeTaken);
                 data.Add("moves", game.toolbox.countMoves);
                 data.Add("ver", FormatBuildVersion.cached);
                 Analytics.CustomEvent(name, data);
