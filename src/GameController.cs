@@ -1676,7 +1676,7 @@ public class GameController : MonoBehaviour {
 
             // The template's text must contain the literal AWESOME for the localized phrase to be
             // inserted.
-            string message = stringGoodJobTemplate.Replace("AWESOME", ScriptLocalization.Get(masteryCombo[nextComboMsg], true, 0, true, false, null, null));
+            string message = stringGoodJobTemplate.Replace("AWESOME", ScriptLocalization.Get(masteryCombo[nextComboMsg]));
             hud.openGoodJobBar(message);
       }
 
@@ -2513,7 +2513,7 @@ public class GameController : MonoBehaviour {
                         case GameController.Interaction.Miss:
                               // The localized fill-miss text takes the tool's colour name in {0}.
                               // Its tags are then replaced by the colour set.
-                              string message = ScriptLocalization.Get("Game/Warning/FillMiss", true, 0, true, false, null, null).Replace("{0}", tool.color.ToString());
+                              string message = ScriptLocalization.Get("Game/Warning/FillMiss").Replace("{0}", tool.color.ToString());
                               showUserWarning(colorset.replaceTags(message, "drop_os", "c"), audio.IllegalOutside);
                               toolbox.pulseCurrentTool();
                               break;
