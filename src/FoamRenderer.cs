@@ -329,7 +329,7 @@ public class FoamRenderer : MonoBehaviour {
 		float timeStart = useUnscaledTime ? Time.unscaledTime : Time.time;
 		float frameRate = anim.frameRate;
 		// Spans the first frame to the last, so with 10 frames at 20 fps the duration is 0.45 s.
-		float duration = ((float)(anim.Length-1)) / frameRate;
+		float duration = (anim.Length-1) / frameRate;
 		bool abort = false;
 
 		while (!abort) {
@@ -640,7 +640,7 @@ public class FoamRenderer : MonoBehaviour {
 
 		if (this.scaleMesh != 1) {
 			for (int i = 0; i < vi; i++) {
-				verts[i] = (Vector3)verts[i] * this.scaleMesh;
+				verts[i] = verts[i] * this.scaleMesh;
 			}
 		}
 
@@ -947,7 +947,7 @@ public class FoamRenderer : MonoBehaviour {
 
 		if (scaleMesh != 1f) {
 			for (i = 0; i < vc; i++) {
-				verts[i] = (Vector3)verts[i] * scaleMesh;
+				verts[i] = verts[i] * scaleMesh;
 			}
 		}
 
@@ -1049,7 +1049,7 @@ public class FoamRenderer : MonoBehaviour {
 
 		if (this.scaleMesh != 1) {
 			for (int i = 0; i < vc; i++) {
-				points[i] = (Vector3)points[i] * this.scaleMesh;
+				points[i] = points[i] * this.scaleMesh;
 			}
 		}
 
