@@ -991,10 +991,10 @@ public class FoamRenderer : MonoBehaviour {
 							// the 2×2 rotation matrix goes to the shader as a Vector4.
 							float radians = 2f * Mathf.PI * Time.time * this.revolutionsPerSecond * md.rateOfRotation;
 
-							float sr = Mathf.Cos (radians);
-							float cr = Mathf.Sin (radians);
+							float cos = Mathf.Cos (radians);
+							float sin = Mathf.Sin (radians);
 
-							Vector4 mixRotation = new Vector4 (sr, -cr, cr, sr);
+							Vector4 mixRotation = new Vector4 (cos, -sin, sin, cos);
 							m.SetVector (matp_RotationUV2, mixRotation);
 						}
 					}
