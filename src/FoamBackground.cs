@@ -30,10 +30,10 @@ public class FoamBackground : MonoBehaviour
     /// object; if a sprite renderer is found, it is also given a sprite.
     /// </summary>
     public Texture2D generate(Foam foam, float width, float height){
-        var obj = new GameObject ("mesh", typeof (MeshFilter), typeof (MeshRenderer));
-        obj.transform.SetParent (transform, false);
-        obj.layer = 30;
-        var mf = obj.GetComponent<MeshFilter> ();
+        var mesh_obj = new GameObject ("mesh", typeof (MeshFilter), typeof (MeshRenderer));
+        mesh_obj.transform.SetParent (transform, false);
+        mesh_obj.layer = 30;
+        var mf = mesh_obj.GetComponent<MeshFilter> ();
         if (randomSeed > 0) {
             // The seed is bumped after use, so each call gives a different but repeatable layout;
             // a seed of zero or below leaves the random state alone.
@@ -41,7 +41,7 @@ public class FoamBackground : MonoBehaviour
         }
         var mesh = buildMesh (foam);
         mf.mesh = mesh;
-        var mr = obj.GetComponent<MeshRenderer> ();
+        var mr = mesh_obj.GetComponent<MeshRenderer> ();
         mr.material = material;
         mr.receiveShadows = false;
         mr.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
@@ -55,7 +55,7 @@ public class FoamBackground : MonoBehaviour
         cam.backgroundColor = colorBackground;
         // The camera sees only layer 30, which the mesh object uses, so other scene objects stay
         // out of the picture.
-        cam.cullingMask = 1 << obj.layer;
+        cam.cullingMask = 1 << mesh_obj.layer;
         cam.aspect = width / height;
         cam.orthographic = true;
         // The view is exactly height world units tall, and the aspect makes it width units wide.
@@ -89,7 +89,7 @@ public class FoamBackground : MonoBehaviour
         RenderTexture.active = holdActive;
         cam.targetTexture = null;
         Destroy (tex);
-        Destroy (obj);
+        Destroy (mesh_obj);
         Destroy (cam_obj);
         Destroy (mesh);
 
@@ -142,9 +142,9 @@ public class FoamBackground : MonoBehaviour
             // Grows the arrays to the next power of two before this cell's vertices are written;
             // for example, 4100 needed gives 8192.
             if (vnum + numMeshVerts > vertices.Length) {
-                int NlogN = Mathf.NextPowerOfTwo (vnum + numMeshVerts);
-                Array.Resize<Vector3> (ref vertices, NlogN);
-                Array.Resize<Color32> (ref colors, NlogN);
+                int newSize = Mathf.NextPowerOfTwo (vnum + numMeshVerts);
+                Array.Resize<Vector3> (ref vertices, newSize);
+                Array.Resize<Color32> (ref colors, newSize);
             }
 
             int pntcount = cell.copyClockwisePointsTo (points);
