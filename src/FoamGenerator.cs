@@ -287,9 +287,9 @@ public class FoamGenerator {
             // A bubble with no neighbours becomes two outer edges that share two points on
             // opposite sides of its circle.
             if (bubble.edges.Count == 0) {
-                Vector2 vector2 = Vector2.right * bubble.radius;
-                Foam.Vertex vert = foam.Factory_Vertex (bubble.center + vector2);
-                Foam.Vertex vert1 = foam.Factory_Vertex (bubble.center - vector2);
+                Vector2 offset = Vector2.right * bubble.radius;
+                Foam.Vertex vert = foam.Factory_Vertex (bubble.center + offset);
+                Foam.Vertex vert1 = foam.Factory_Vertex (bubble.center - offset);
                 Foam.Edge edge = new Foam.Edge (vert, vert1, Foam.outside, cell);
                 Foam.Edge edge1 = new Foam.Edge (vert1, vert, Foam.outside, cell);
                 cell.Add (edge);
