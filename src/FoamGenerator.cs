@@ -327,8 +327,7 @@ public class FoamGenerator {
 
     static void createVertex(Foam foam, Vertex v){
         if (v._vert == null) {
-            var vert = foam.Factory_Vertex (v.point);
-            v._vert = vert;
+            v._vert = foam.Factory_Vertex (v.point);
         }
     }
 
