@@ -152,14 +152,14 @@ public class FoamGlow : MonoBehaviour
         temporaryTexture2.anisoLevel = 0;
         temporaryTexture2.autoGenerateMips = false;
 
-        float y = 1f;
+        float widthMod = 1f;
         int passOffs = 2;
 
         for (int i = 0; i < blurIterations; i++)
         {
             // Each iteration widens the blur offset by one more texel.
             float iterationOffs = (i * 1.0f);
-            materialBlur.SetVector(idBlurParameter, new Vector4(blurSize * y + iterationOffs, -blurSize * y - iterationOffs, 0, 0));
+            materialBlur.SetVector(idBlurParameter, new Vector4(blurSize * widthMod + iterationOffs, -blurSize * widthMod - iterationOffs, 0, 0));
             // Passes 3 and 4 of the fast blur shader, one per direction, ping-pong between the two
             // textures.
             Graphics.Blit(renderTexture, temporaryTexture2, materialBlur, 1 + passOffs);
