@@ -1373,10 +1373,10 @@ public class GameController : MonoBehaviour {
                   // about 0.63.
                   colorEffect.a = Mathf.Min(1.0f, FAILURE_BEAM_THICKNESS * scalarCenterToSpray);
 
-                  Vector2 a = broken[Foam.outside, 0].point - center;
-                  Vector2 b = broken[Foam.outside, 1].point - center;
-                  float angleToFlow = Vector2.Angle(a, b);
-                  Quaternion heading = Quaternion.FromToRotation(new Vector3(1, 0, 0), a);
+                  Vector2 toStart = broken[Foam.outside, 0].point - center;
+                  Vector2 toEnd = broken[Foam.outside, 1].point - center;
+                  float angleToFlow = Vector2.Angle(toStart, toEnd);
+                  Quaternion heading = Quaternion.FromToRotation(new Vector3(1, 0, 0), toStart);
                   GameObject prefabToUse = (mixes == Foam.Cell.Color.wild) ? prefabWildSplash : prefabBurstSpray;
 
                   GameObject spray = Instantiate(prefabToUse, Vector3.back + (Vector3)center, heading);
@@ -2700,9 +2700,9 @@ public class GameController : MonoBehaviour {
 
             Foam.Cell left = edge.left;
             Foam.Cell right = edge.right;
-            Vector2 a = left.calculateCenter();
-            Vector2 b = right.calculateCenter();
-            Vector2 movementVector = b - a;
+            Vector2 leftCenter = left.calculateCenter();
+            Vector2 rightCenter = right.calculateCenter();
+            Vector2 movementVector = rightCenter - leftCenter;
             // The ticket animation only plays when both sides of the cut hold tickets.
             bool cutTickets = (left.content == right.content && left.content == Foam.Cell.Content.Ticket);
 
@@ -2735,7 +2735,7 @@ public class GameController : MonoBehaviour {
 
                   // if we cut out a ticket and the z-order hides it, unhide it
                   if (cutTickets) {
-                        StartCoroutine(animateLostTicket((left == cellToRender) ? b : a));
+                        StartCoroutine(animateLostTicket((left == cellToRender) ? rightCenter : leftCenter));
                   }
 
                   wildTracker.Reassign(cellIndirect, cellToRender);
@@ -3473,11 +3473,11 @@ public class GameController : MonoBehaviour {
                         cell = bseed.cell;
                   }
 
-                  GameObject prefab = Instantiate(mseed.prefab, transform, false);
-                  prefab.transform.localPosition = mseed.origin;
-                  prefab.transform.localScale = Vector3.Scale(prefab.transform.localScale, Vector3.one * mseed.scale);
+                  GameObject markerObject = Instantiate(mseed.prefab, transform, false);
+                  markerObject.transform.localPosition = mseed.origin;
+                  markerObject.transform.localScale = Vector3.Scale(markerObject.transform.localScale, Vector3.one * mseed.scale);
 
-                  Marker marker = prefab.GetComponent<Marker>();
+                  Marker marker = markerObject.GetComponent<Marker>();
                   marker.cell = cell;
 
                   markers.Add(marker);
