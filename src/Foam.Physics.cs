@@ -226,11 +226,11 @@ public partial class Foam {
 		}
 		float total = sampleLengths[count - 1];
 		float spacing = total / (n + 1);
-		float h = physics.bodySpacing;
+		float targetSpacing = physics.bodySpacing;
 
 		int target = n;
-		if (n < 1 || spacing > 1.5f * h || spacing < 0.6f * h) {
-			target = Mathf.Clamp(Mathf.RoundToInt(total / h) - 1, 1, Mathf.Max(1, physics.maxBodiesPerEdge));
+		if (n < 1 || spacing > 1.5f * targetSpacing || spacing < 0.6f * targetSpacing) {
+			target = Mathf.Clamp(Mathf.RoundToInt(total / targetSpacing) - 1, 1, Mathf.Max(1, physics.maxBodiesPerEdge));
 		}
 		if (target == n && minSeg > 0.4f * spacing && maxSeg < 2f * spacing) {
 			return;
