@@ -17,11 +17,11 @@ public class GlowMeshMapper : MonoBehaviour
 		}
 		Mesh sharedMesh = base.GetComponent<MeshFilter>().sharedMesh;
 		sharedMesh.MarkDynamic();
-		Vector2[] array = sharedMesh.uv;
+		Vector2[] uvs = sharedMesh.uv;
 		// The existing UV array is reused only when it has one entry per vertex.
-		if (array == null || array.Length != sharedMesh.vertices.Length)
+		if (uvs == null || uvs.Length != sharedMesh.vertices.Length)
 		{
-			array = new Vector2[sharedMesh.vertices.Length];
+			uvs = new Vector2[sharedMesh.vertices.Length];
 		}
 		Vector3[] vertices = sharedMesh.vertices;
 		// The box starts at the origin, so the origin always counts toward the width and centre.
@@ -32,18 +32,18 @@ public class GlowMeshMapper : MonoBehaviour
 		}
 		// Both axes use the width-based factor, so the aspect is kept. For example, width 4 with
 		// scaleTexture 1 gives 0.25, so a vertex 2 right of centre gets u = 1.
-		float num = this.scaleTexture / bounds.size.x;
-		float x = bounds.center.x;
-		float y = bounds.center.y;
-		Vector2 zero = Vector2.zero;
+		float uvScale = this.scaleTexture / bounds.size.x;
+		float centerX = bounds.center.x;
+		float centerY = bounds.center.y;
+		Vector2 uv = Vector2.zero;
 		for (int j = 0; j < vertices.Length; j++)
 		{
-			Vector2 a = vertices[j];
-			zero.x = 0.5f + (a.x - x) * num;
-			zero.y = 0.5f + (a.y - y) * num;
-			array[j] = zero;
+			Vector2 vertex = vertices[j];
+			uv.x = 0.5f + (vertex.x - centerX) * uvScale;
+			uv.y = 0.5f + (vertex.y - centerY) * uvScale;
+			uvs[j] = uv;
 		}
-		sharedMesh.uv = array;
+		sharedMesh.uv = uvs;
 		this.needsUpdate = false;
 	}
 
