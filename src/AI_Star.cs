@@ -68,8 +68,8 @@ public class AI_Star : AI_Swim {
 		bool startEscapePlan = true;
 		// A predator in the same cell overrides every goal, including Escape, and blocks
 		// JoinOthers through startEscapePlan.
-		int _num = marker.game.countMarkers;
-		for(int index = 0; index != _num; ++index){
+		int markerCount = marker.game.countMarkers;
+		for(int index = 0; index != markerCount; ++index){
 			Marker other = marker.game.getMarker(index);
 			if(other.cell == marker.cell
 				&& other.componentWithAI is AI_Predator){
@@ -157,8 +157,8 @@ public class AI_Star : AI_Swim {
 				if(onSwimGoal == null){
 					// Being in the same cell as another star counts as having joined; the star
 					// then just returns to the center.
-					_num = marker.game.countMarkers;
-					for(int index = 0; index != _num; ++index){
+					markerCount = marker.game.countMarkers;
+					for(int index = 0; index != markerCount; ++index){
 						Marker other = marker.game.getMarker(index);
 						if(other != marker
 							&& other.cell == marker.cell
