@@ -85,8 +85,7 @@ public class AI_Urchin : AI_Swim {
 			}
 			
 			if(cellToAttack){
-				Foam.Cell attackCell	= cellToAttack;
-				_locStealthDest			= attackCell.calculateCenterApprox();
+				_locStealthDest			= cellToAttack.calculateCenterApprox();
 			}
 		}else {
 			const float FACTOR		= 1.0f;	// Higher = travels faster
@@ -214,15 +213,15 @@ public class AI_Urchin : AI_Swim {
 		float centerMag				= foam.sec.radius * foam.sec.radius;
 		Foam.Cell _closest			= null;
 
-		for(int index = 0,_num = foam.cells.Count; index != _num; ++index){
+		for(int index = 0,_cellCount = foam.cells.Count; index != _cellCount; ++index){
 			Foam.Cell cell			= foam.cells[index];
 			Vector2 _center 		= cell.calculateCenterApprox();
 
 			// Distance to cell center
 			// Plus Distance from center of playboard to weight global distance
 			float distanceMagSq		= pt.DistanceSqTo(_center);
-			float cost				= _center.SqrMagnitude();
-			float calcDistanceSq	= distanceMagSq + (centerMag - cost);
+			float originDistSq		= _center.SqrMagnitude();
+			float calcDistanceSq	= distanceMagSq + (centerMag - originDistSq);
 
 			// Found new winner:
 			if(calcDistanceSq < distanceToBeat){
