@@ -62,8 +62,8 @@ public class AI_Blowfish : AI_Swim
 	{
 		if(debugShowForces)
 		{
-			DebugUtils.DrawOrigin(targetToTrack, 0.1f, Color.black, 0);
-			DebugUtils.DrawCircle(targetToTrack, 0.1f, Color.black, 36, 0, 0);
+			DebugUtils.DrawOrigin(targetToTrack, 0.1f, Color.black);
+			DebugUtils.DrawCircle(targetToTrack, 0.1f, Color.black);
 		}
 
 		Vector2 posme = transform.position;

@@ -49,7 +49,7 @@ public class AI_Key : MonoBehaviour
 					{
 						// Breaking the shared edge merges the two cells into the returned cell.
 						// Both markers move into it and the key sprite is hidden.
-						Cell c = marker.game.breakFoamEdge(e, null);
+						Cell c = marker.game.breakFoamEdge(e);
 						marker.cell = c;
 						other.cell = c;
 						

@@ -147,7 +147,7 @@ public class AI_Predator : AI_Swim
 				onSwimGoal = delegate(AI_Swim who) {
 				    MusicManager.current.QuickDropToLowestIntensity();
                     Fabric.EventManager.Instance.PostEvent(soundSeePrey);
-					marker.game.breakFoamEdge(edge, null);};
+					marker.game.breakFoamEdge(edge);};
 				velocitySpeedup = 2.0f;
 				radiusToGoal = proximityToGoal;
 

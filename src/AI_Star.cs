@@ -104,7 +104,7 @@ public class AI_Star : AI_Swim {
 					pointSwimTowards = edge.calculateArcPoint(marker.cell,0.5f);
 					onSwimGoal = delegate {
 						EventManager.Instance.PostEvent(soundOnHappy,gameObject);
-						marker.game.breakFoamEdge(edge,null);
+						marker.game.breakFoamEdge(edge);
 					};
 					radiusToGoal = radiusToEdge;
 				}
@@ -146,7 +146,7 @@ public class AI_Star : AI_Swim {
 
 						pointSwimTowards = edgeFriend.calculateArcPoint(marker.cell,0.5f);
 						onSwimGoal = delegate {		// Break the foam edge when we reach there
-							marker.game.breakFoamEdge(edgeFriend,null);
+							marker.game.breakFoamEdge(edgeFriend);
 							EventManager.Instance.PostEvent(soundOnHappy,gameObject);
 						};
 						radiusToGoal = radiusToEdge;

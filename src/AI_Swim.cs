@@ -113,7 +113,7 @@ public abstract class AI_Swim : MonoBehaviour {
 			// circle that fits inside the cell, checked every 0.2 s.
 			if(!marker.cell.isPointInside(body.position)){
 				Vector2[] _pts	= new Vector2[marker.cell.countBodies];
-				marker.cell.copyClockwisePointsTo(_pts,null);
+				marker.cell.copyClockwisePointsTo(_pts);
 				var _circle		= new LargestInsetCircle();
 				_circle.calculate(_pts,_pts.Length,0.05f);
 				body.position = _circle.center;
