@@ -75,9 +75,9 @@ public class AI_Blowfish : AI_Swim
 		float radiusNeedsBackup = distForOrienation * movementScale;
 
 		Vector2 dirToTarget = (targetToTrack - posme).normalized; //in word space
-		float f = Vector2Extensions.DistanceSqTo(posme, pointSwimTowards);
+		float distSqToSwimPoint = Vector2Extensions.DistanceSqTo(posme, pointSwimTowards);
 
-		if(f > distWait) // break idle...
+		if(distSqToSwimPoint > distWait) // break idle...
 			idleActive = false;
 
 		float distsq = Vector2Extensions.DistanceSqTo(pointSwimTowards, posme);
@@ -197,8 +197,8 @@ public class AI_Blowfish : AI_Swim
 		CancelInvoke("gotoNextTarget");
 
 		Vector2 toTarget = targets[1].pointInWorld - (Vector2)pos;
-		float v =  forwardVector.ClockwiseAngleTo( toTarget );
-		transform.rotation = Quaternion.Euler(0,0, -v*Mathf.Rad2Deg);
+		float angle =  forwardVector.ClockwiseAngleTo( toTarget );
+		transform.rotation = Quaternion.Euler(0,0, -angle*Mathf.Rad2Deg);
 
 		// Held still until node 0's time elapses; gotoNextTarget re-enables it.
 		enabled = false;
