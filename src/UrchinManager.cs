@@ -69,7 +69,7 @@ public class UrchinManager : MonoBehaviour {
 			// if stuff goes bad, they can return needlessly
 			if(gameObject.activeSelf){
 				for(int i = 0, imax = urchins.Count; i < imax; ++i){
-					AI_Urchin urchin = urchins[i] as AI_Urchin;
+					AI_Urchin urchin = urchins[i];
 					if(urchin.isAttacking || urchin.cellToWatch != null){
 						return true;
 					}
@@ -90,7 +90,7 @@ public class UrchinManager : MonoBehaviour {
 		// some may have already returned themselves, 
 		// so it's important to let each instance handle their own object pool
 		for(int i = 0, imax = urchins.Count; i < imax; ++i){
-			AI_Urchin urchin = urchins[i] as AI_Urchin;
+			AI_Urchin urchin = urchins[i];
 			urchinPool.GiveBack(urchin.gameObject);
 		}
 		urchins.Clear();
@@ -177,7 +177,7 @@ public class UrchinManager : MonoBehaviour {
 		}
 		
 		for(int i = 0; i < existingUrchins; ++i){
-			AI_Urchin urchin = urchins[i] as AI_Urchin;
+			AI_Urchin urchin = urchins[i];
 			Violation vio;
 			
 			// go after violators
@@ -250,7 +250,7 @@ public class UrchinManager : MonoBehaviour {
 			// on another test case, just one urchin was attacking the ring 
 			// while two others were attacking the bubbles
 			for(int i = 0, imax = urchins.Count; i < imax; ++i){
-				AI_Urchin urchin = urchins[i] as AI_Urchin;
+				AI_Urchin urchin = urchins[i];
 				// urchins might already be going into attack mode; don't interrupt
 				if(!urchin.isAttacking){
 					urchin.beginAttack();
@@ -269,7 +269,7 @@ public class UrchinManager : MonoBehaviour {
 
 		attackState = AttackState.Retreating;
 		for(int i = 0, imax = urchins.Count; i < imax; ++i){
-			AI_Urchin urchin = urchins[i] as AI_Urchin;
+			AI_Urchin urchin = urchins[i];
 			urchin.endAttack();
 		}
 		
@@ -305,10 +305,10 @@ public class UrchinManager : MonoBehaviour {
 		// Takes the first sprite no current urchin uses; if all are used, the last sprite is
 		// reused.
 		for(int i = 0, go = 0; i < urchinSprites.Length && go == 0; ++i){
-			sprite = urchinSprites[i] as Sprite;
+			sprite = urchinSprites[i];
 			go = 1;
 			for(int j = 0; j < urchins.Count; ++j){
-				AI_Urchin existing = urchins[j] as AI_Urchin;
+				AI_Urchin existing = urchins[j];
 				if(existing.GetComponent<SpriteRenderer>().sprite == sprite){
 					go = 0;
 					break;
@@ -335,7 +335,7 @@ public class UrchinManager : MonoBehaviour {
 		// no breaching outwards
 		int imax = foam.edges.Count;
 		for(int i = 0; i < imax; ++i){
-			Foam.Edge edge = foam.edges[i] as Foam.Edge;
+			Foam.Edge edge = foam.edges[i];
 
 			// only the outermost edges are worth analyzing
 			if(edge.isOutside){
@@ -396,7 +396,7 @@ public class UrchinManager : MonoBehaviour {
 
 	private bool isOccupied(Foam.Cell cell){
 		for(int k = 0, kmax = urchins.Count; k < kmax; ++k){
-			AI_Urchin urch = urchins[k] as AI_Urchin;
+			AI_Urchin urch = urchins[k];
 			if(urch.cellToWatch == cell){
 				return true;
 			}
