@@ -279,13 +279,13 @@ public class UrchinManager : MonoBehaviour {
 	private void sendAwayAllUrchins(){
 		timeViolationStarted = 0f;
 
-		bool anyAreby = false;
+		bool anySentAway = false;
 		for(int i = 0, imax = urchins.Count; i < imax; ++i){
 			AI_Urchin urchin = urchins[i];
-			anyAreby |= urchin.swimOffScreen( new AI_Swim.OnGoalReached(whenOffScreen) );
+			anySentAway |= urchin.swimOffScreen( new AI_Swim.OnGoalReached(whenOffScreen) );
 		}
 		
-		if(anyAreby){
+		if(anySentAway){
 			Fabric.EventManager.Instance.PostEvent(audioGroupRetreat);
 		}
 	}
