@@ -50,7 +50,7 @@ public class RingBoundaryMesh : MonoBehaviour
 
         float innerRadius = this.innerRadius;
         int ii = 0, si = 0;
-        bool parallel = this.textureMapping == UVDir.Perpendicular;
+        bool perpendicular = this.textureMapping == UVDir.Perpendicular;
 
         float ray = 0f;
         float addray = Mathf.PI * 2f / segments;
@@ -74,7 +74,7 @@ public class RingBoundaryMesh : MonoBehaviour
 
                 vertexCoord[ii] = v * outerRadius;
                 t = ray * uvStep + offset;
-                uvs[ii] = parallel ? new Vector2(1f, t) : new Vector2(t, 1);
+                uvs[ii] = perpendicular ? new Vector2(1f, t) : new Vector2(t, 1);
 
                 ray += addray;
                 ii++;
@@ -83,7 +83,7 @@ public class RingBoundaryMesh : MonoBehaviour
             vertexCoord[ii] = vertexCoord[1]; // connect final ray with the first one
 
             t = ray * uvStep + offset;
-            uvs[ii] = parallel ? new Vector2(1f, t) : new Vector2(t, 1);
+            uvs[ii] = perpendicular ? new Vector2(1f, t) : new Vector2(t, 1);
         }
         else
         {
@@ -107,8 +107,8 @@ public class RingBoundaryMesh : MonoBehaviour
                 vertexCoord[ii + 1] = v*outerRadius;
 
                 t = ray * uvStep + offset;
-                uvs[ii] = parallel ? new Vector2(1, t) : new Vector2(t, 1);
-                uvs[ii + 1] = parallel ? new Vector2(0f, t) : new Vector2(t, 0);
+                uvs[ii] = perpendicular ? new Vector2(1, t) : new Vector2(t, 1);
+                uvs[ii + 1] = perpendicular ? new Vector2(0f, t) : new Vector2(t, 0);
 
                 ray += addray;
                 ii += 2;
@@ -118,8 +118,8 @@ public class RingBoundaryMesh : MonoBehaviour
             vertexCoord[ii + 1] = vertexCoord[1];
 
             t = ray * uvStep + offset;
-            uvs[ii] = parallel ? new Vector2(1, t) : new Vector2(t, 1);
-            uvs[ii + 1] = parallel ? new Vector2(0f, t) :  new Vector2(t, 0);
+            uvs[ii] = perpendicular ? new Vector2(1, t) : new Vector2(t, 1);
+            uvs[ii + 1] = perpendicular ? new Vector2(0f, t) :  new Vector2(t, 0);
         }
 
         mesh.vertices  = vertexCoord;
