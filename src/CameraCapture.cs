@@ -60,9 +60,7 @@ public class CameraCapture : MonoBehaviour
             return null;
         }
         
-        Texture2D ret = instance.texture;
-        
-        return ret;
+        return instance.texture;
     }
 
     public static void Release()
