@@ -60,7 +60,7 @@ public class DebugStats : MonoBehaviour
 		sw.Stop();
 		instance.availableStopwatches.Add(sw);
 		// ElapsedMilliseconds is whole milliseconds, so 2.7 ms is recorded as 0.002 s.
-		return instance.AddPerformanceSample(name, (float)sw.ElapsedMilliseconds * 0.001f);
+		return instance.AddPerformanceSample(name, sw.ElapsedMilliseconds * 0.001f);
 	}
 	public PerfSample AddPerformanceSample(string name, float time) {
 		PerfSample sample;
