@@ -71,10 +71,10 @@ public class DebugUtils : MonoBehaviour
 	/// dir only gives the direction; it is divided by its length, so it must not be zero.
 	/// </summary>
 	public static void DrawArrowhead(Vector2 pt, Vector2 dir, float size, Color col, float duration = 0f) {
-		float l = dir.magnitude;
-		Vector2 a = dir / l;
+		float length = dir.magnitude;
+		Vector2 unitDir = dir / length;
 		const float angle = 135f*Mathf.Deg2Rad; // 135 degrees
-		Vector2 rhs = a.Rotate(angle) * size;
+		Vector2 rhs = unitDir.Rotate(angle) * size;
 		Debug.DrawLine(pt, pt + rhs, col, duration);
 		rhs = rhs.Rotate(90f*Mathf.Deg2Rad); // 90 degrees
 		Debug.DrawLine(pt, pt + rhs, col, duration);
