@@ -44,19 +44,19 @@ public class MissileManager : MonoBehaviour
         // Moves the colour 30% of the way toward white, e.g. pure red (1,0,0) becomes (1,0.3,0.3).
         color = Color.Lerp(color, Color.white, 0.3f);
 
-        var obj = effectsManager.Spawn(poolMissiles, transform, posStart, color);
-        var pos = obj.transform.localPosition;
+        var missileObject = effectsManager.Spawn(poolMissiles, transform, posStart, color);
+        var pos = missileObject.transform.localPosition;
         // Flattens depth so the missile sits in the parent's plane, whatever depth the start
         // position mapped to.
         pos.z = 0;
-        obj.transform.localPosition = pos;
+        missileObject.transform.localPosition = pos;
 
         // Runs the retarget delegate once before enabling, so the first Update already has a
         // target to read.
         if (UpdateTicketTarget != null)
-            UpdateTicketTarget(obj);
+            UpdateTicketTarget(missileObject);
 
-        var missile = obj.GetComponent<MissileSeeking>();
+        var missile = missileObject.GetComponent<MissileSeeking>();
         missile.colorStart = color;
         // Subscribes with += on a pooled object; MissileSeeking clears all handlers after firing,
         // so a reused missile never calls an earlier flight's handler.
@@ -73,15 +73,15 @@ public class MissileManager : MonoBehaviour
         if (poolGhosts == null)
             poolGhosts = new ObjectPool(prefabGhostMissile, 32);
 
-        var obj = effectsManager.Spawn(poolGhosts, transform, posStart, Color.white);
-        var pos = obj.transform.localPosition;
+        var missileObject = effectsManager.Spawn(poolGhosts, transform, posStart, Color.white);
+        var pos = missileObject.transform.localPosition;
         pos.z = 0;
-        obj.transform.localPosition = pos;
+        missileObject.transform.localPosition = pos;
 
         if (UpdateGhostTarget != null)
-            UpdateGhostTarget(obj);
+            UpdateGhostTarget(missileObject);
 
-        var missile = obj.GetComponent<MissileSeeking>();
+        var missile = missileObject.GetComponent<MissileSeeking>();
         missile.eventOnReachedTarget += OnTargetReached;
         missile.enabled = true;
 
