@@ -91,9 +91,9 @@ public class ParticleStarfield : ParticleBackground {
 			float cycleTime = cycleStep + particles[i].randomSeed * 0.001f;
 			// Only the fraction is kept so the gradient repeats.
 			float cycleCorrected = cycleTime - Mathf.Floor(cycleTime);
-			Color p = colorMap[i] * colorCycle.Evaluate(cycleCorrected);
-			p.a *= alpha;
-			particles[i].startColor = p;
+			Color color = colorMap[i] * colorCycle.Evaluate(cycleCorrected);
+			color.a *= alpha;
+			particles[i].startColor = color;
 		}
 
 		system.SetParticles(particles, live);
