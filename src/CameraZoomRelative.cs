@@ -41,9 +41,9 @@ public class CameraZoomRelative : MonoBehaviour
             float dim = (isBoundToWidth ? ScreenAspectManager.width : ScreenAspectManager.height) * invScreenDPI;
 
             // Screens smaller than the base size zoom in, by at most 2x.
-            float diff =  (dim < baseScreenInches ? Mathf.Min(baseScreenInches / dim, 2f) : 1f);
+            float zoomFactor =  (dim < baseScreenInches ? Mathf.Min(baseScreenInches / dim, 2f) : 1f);
             
-            return diff * maxOrthoSize / (sizeNow * (isBoundToWidth ? cam.aspect : 1f));
+            return zoomFactor * maxOrthoSize / (sizeNow * (isBoundToWidth ? cam.aspect : 1f));
 		}
     }
 
